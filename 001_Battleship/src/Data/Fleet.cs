@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace Battleship.Data
+{
+	/// <summary>
+	/// Empty component with no behaviour.
+	/// </summary>
+	public class Fleet : MonoBehaviour
+	{
+		void Start ()
+		{
+			
+		}
+		
+		void Update ()
+		{
+			
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Battleship.Switch
+{
+	/// <summary>
+	/// Holds no behaviour of its own.
+	/// </summary>
+	public class SwitchSetup : MonoBehaviour
+	{
+	}
+}
