@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Battleship.UI.Extensions;
 using Battleship.Feedback;
 
 namespace Battleship {

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Battleship.Audio;
-using FENLEREN.GameSparksServer;
-using FENLEREN.Extensions;
 using Battleship.UI;
 using Battleship.UI.MenuSystem;
 

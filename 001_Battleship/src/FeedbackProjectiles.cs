@@ -1,7 +1,6 @@
 using UnityEngine;
 using FENLEREN.Utils;
 using Battleship.Audio;
-using Battleship.Draggable;
 using Battleship.Data;
 using Battleship.Data.Action;
 using Battleship.Feedback;

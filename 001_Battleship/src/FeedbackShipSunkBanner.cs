@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Rewired.Utils;
 using Battleship.UI.MenuSystem;
 
 namespace Battleship

@@ -3,7 +3,6 @@ using Battleship.Feedback;
 using FENLEREN;
 using FENLEREN.Utils;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace Battleship {
 

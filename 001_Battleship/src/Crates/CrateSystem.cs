@@ -1,4 +1,3 @@
-using Battleship.GameLogic.Outcome;
 using FENLEREN;
 using FENLEREN.AssetBundles;
 using FENLEREN.Debugging;

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Battleship.Ranks;
 using FENLEREN.Core;
-using Battleship.UI.Cards;
 using FENLEREN.Utils;
 namespace Battleship.Data
 {

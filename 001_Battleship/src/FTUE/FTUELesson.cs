@@ -4,7 +4,6 @@ using I2.Loc;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Rewired;
 using FENLEREN;
 using FENLEREN.Debugging;
 using FENLEREN.Utils;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using I2.Loc;
-using Rewired;
-using Rewired.UI;
 using TMPro;
 using FENLEREN;
 

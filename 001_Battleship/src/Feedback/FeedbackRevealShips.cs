@@ -4,11 +4,7 @@ using Battleship.View;
 using Battleship.Audio;
 using Battleship.Data.Logic;
 using Battleship.Data;
-using Battleship.Match.Logic;
-using Battleship.Match;
-using Battleship.GameLogic.Networking;
 using GameSparks.Api.Requests;
-using Battleship.Match.Human;
 
 namespace Battleship.Feedback
 {

@@ -3,7 +3,6 @@ using FENLEREN.Debugging;
 using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
-using GameSparks.RT;
 using Battleship.Data;
 using Newtonsoft.Json;
 

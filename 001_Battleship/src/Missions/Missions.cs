@@ -1,17 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Battleship.Data;
-using Battleship.UI.Models;
 using UnityEngine;
 using System;
 using FENLEREN.Purchasing;
 using Battleship.UI;
-using Battleship.Content;
-using Battleship.Core;
-using Battleship.UI.Views;
 using FENLEREN;
-using Battleship.UI.Controllers;
-using Battleship.Analytics;
 using I2.Loc;
 
 namespace Battleship.Missions

@@ -1,7 +1,6 @@
 using System;
 using Battleship.Data;
 using Battleship.Data.Action;
-using Battleship.GameLogic.Board;
 using Battleship.GameLogic.Rules;
 using Battleship.View;
 using UnityEngine;

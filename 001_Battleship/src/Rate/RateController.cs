@@ -1,7 +1,6 @@
 using FENLEREN;
 using UnityEngine;
 using Battleship.UI.MenuSystem;
-using Battleship.UI.Localization;
 using FENLEREN.Analytics;
 using FENLEREN.Debugging;
 using FENLEREN.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Battleship.Data;
 using Battleship.Data.Descriptor;
-using Battleship.Purchasing;
 using Battleship.Style;
 using Battleship.UI.Elements;
 using I2.Loc;

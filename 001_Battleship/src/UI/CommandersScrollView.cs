@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Battleship.Audio;
 using Battleship.Data;
 using Battleship.Data.Descriptor;
-using DG.Tweening;
 using FENLEREN;
 using FENLEREN.Purchasing;
 using UnityEngine;

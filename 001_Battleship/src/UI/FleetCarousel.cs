@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Battleship.Data.Descriptor;
-using Battleship.Managing;
 using Battleship.Style;
 
 namespace Battleship.UI

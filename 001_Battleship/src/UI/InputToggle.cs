@@ -1,12 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Rewired;
 
-using FENLEREN.Controls;
 
 using Battleship.Data;
-using Battleship.Managing;
 using Battleship.Style;
 
 namespace Battleship.UI

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using DG.Tweening;
 using Battleship.Missions;
 
 namespace Battleship.UI

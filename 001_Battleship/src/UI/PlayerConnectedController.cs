@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using FENLEREN;
 using TMPro;
 using UnityEngine.UI;
-using DG.Tweening;
 using Battleship.Data;
 
 namespace Battleship.UI

@@ -3,7 +3,6 @@ using FENLEREN;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Battleship.Backend;
 using Battleship.Data;
 using Battleship.GameSparks;
 

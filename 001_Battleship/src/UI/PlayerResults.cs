@@ -1,15 +1,11 @@
 using Battleship.Audio;
-using strange.extensions.dispatcher.eventdispatcher.api;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Battleship.Backend;
 using Battleship.Data;
 using Battleship.GameLogic.Player;
 using Battleship.GameSparks;
 using FENLEREN.Analytics;
-using FENLEREN.Messenger;
-using FENLEREN.Messenger.Bundles;
 
 using UnityEngine.UI.Extensions;
 using Battleship.UI;

@@ -1,5 +1,3 @@
-using Battleship.UI.Buttons;
-using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

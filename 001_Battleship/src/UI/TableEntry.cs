@@ -1,9 +1,7 @@
 using Battleship.Audio;
-using strange.extensions.dispatcher.eventdispatcher.api;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Battleship.Backend;
 using Battleship.Data;
 using Battleship.GameLogic.Player;
 using Battleship.GameSparks;

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using FENLEREN.UI;
-using Sirenix.OdinInspector;
 using Battleship.Audio;
 
 namespace Battleship.UI

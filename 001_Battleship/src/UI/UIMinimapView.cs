@@ -1,7 +1,6 @@
 using System.Collections;
 using Battleship.Data;
 using Battleship.GameLogic.Player;
-using Battleship.Grid;
 using Battleship.View;
 using FENLEREN;
 using FENLEREN.Debugging;

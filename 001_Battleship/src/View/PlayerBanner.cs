@@ -2,10 +2,8 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Battleship.UI.Animation;
 using Battleship.Data;
 using Battleship.UI.Elements;
-using FENLEREN.Localization;
 using Battleship.UI;
 
 namespace Battleship.View

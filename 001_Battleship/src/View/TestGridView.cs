@@ -2,7 +2,6 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 
 using Battleship.Data;
-using Battleship.Controller;
 using Battleship.Data.Logic;
 using Battleship.View.Grid;
 using Battleship.Style;

@@ -1,4 +1,3 @@
-using FENLEREN.Async;
 using FENLEREN.Utils;
 using TMPro;
 using System;

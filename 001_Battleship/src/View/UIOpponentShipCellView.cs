@@ -8,7 +8,6 @@ using Battleship.Data.Logic;
 using Battleship.UI;
 using Battleship.Audio;
 using Battleship.Style;
-using Battleship.Serialisation;
 
 namespace Battleship.View {
     /// <summary>

@@ -7,7 +7,6 @@ using Battleship.Data.Descriptor;
 using Battleship.UI;
 using Battleship.Audio;
 using Battleship.Style;
-using Battleship.Serialisation;
 
 namespace Battleship.View {
     /// <summary>

@@ -11,7 +11,6 @@ using Battleship.Data;
 using Battleship.UI;
 using Battleship.Audio;
 using Battleship.Style;
-using Battleship.Serialisation;
 
 namespace Battleship.View {
     public class UIOpponentView : MonoBehaviour, IView {

@@ -6,7 +6,6 @@ using Battleship.Data;
 using Battleship.UI;
 using Battleship.Audio;
 using Battleship.Style;
-using Battleship.Serialisation;
 
 namespace Battleship.View {
     /// <summary>

@@ -4,7 +4,6 @@ namespace Battleship.Data.Logic {
     using UnityEngine;
     using FENLEREN;
     using FENLEREN.Debugging;
-    using GameSparks.RT;
     using GameSparks.Api.Messages;
     using Battleship.Audio;
 

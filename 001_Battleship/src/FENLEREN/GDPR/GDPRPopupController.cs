@@ -7,7 +7,6 @@ using Battleship;
 using FENLEREN.Debugging;
 using FENLEREN.GDPR;
 using FENLEREN.Utils;
-using FENLEREN.Utils.ObjDump;
 using UnityEngine;
 
 namespace FENLEREN.GDPR

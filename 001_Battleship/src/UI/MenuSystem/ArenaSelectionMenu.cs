@@ -13,9 +13,6 @@ using FENLEREN;
 using Battleship.GameSparks;
 
 using M = FENLEREN.Debugging.M;
-using Battleship.APIData;
-using FENLEREN.AssetKit;
-using Battleship.AssetKit;
 using GameSparks.Core;
 
 namespace Battleship.UI.MenuSystem

@@ -1,4 +1,3 @@
-using Battleship.CommanderWhoopass;
 using Battleship.Data;
 using FENLEREN;
 using FENLEREN.Analytics;

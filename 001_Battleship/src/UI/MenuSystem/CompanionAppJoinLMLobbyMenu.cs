@@ -10,7 +10,6 @@ using FENLEREN.Utils;
 
 using I2.Loc;
 
-using Battleship.Account;
 using Battleship.Ranks;
 using Battleship.Data;
 using Battleship.UI;

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using TMPro;
 
 using Battleship.Data;
-using Battleship.UI.Extension;
 
 namespace Battleship.UI.MenuSystem
 {

@@ -1,8 +1,5 @@
-using FENLEREN.Player;
-using FENLEREN.Tree;
 using UnityEngine;
 using UnityEngine.UI;
-using FENLEREN.Player.States;
 using TMPro;
 
 namespace Battleship.UI.MenuSystem

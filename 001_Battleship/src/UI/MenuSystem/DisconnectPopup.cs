@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Battleship.Settings;
 using Battleship.UI.MenuSystem;
 using FENLEREN;
-using FENLEREN.Player;
-using FENLEREN.Tree;
 using FENLEREN.Utils;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,5 @@
-using Battleship.Settings;
 using Battleship.UI.MenuSystem;
 using FENLEREN;
-using FENLEREN.Player;
 using UnityEngine;
 using UnityEngine.UI;
 

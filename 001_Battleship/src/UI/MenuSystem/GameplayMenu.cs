@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using FENLEREN.Protection;
 
 using GridView = Battleship.View.Game.GridView;
 

@@ -13,7 +13,6 @@ using UnityEngine.UI;
 using GameSparks.Core;
 using TMPro;
 using Battleship.Audio;
-using FENLEREN.Utils.UI;
 using Battleship.Facebook;
 
 namespace Battleship.UI.MenuSystem

@@ -1,11 +1,8 @@
 using System;
 using Battleship.Audio;
 using FENLEREN;
-using FENLEREN.Player;
-using FENLEREN.Tree;
 using UnityEngine;
 using UnityEngine.UI;
-using FENLEREN.Player.States;
 using TMPro;
 
 namespace Battleship.UI.MenuSystem

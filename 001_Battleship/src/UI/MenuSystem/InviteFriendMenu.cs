@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
 using FENLEREN.Debugging;
-using Battleship.UI.Popup.Tutorial;
 using UnityEngine.UI;
-using FENLEREN.Tutorial.Menu;
-using FENLEREN.Ads;
 using UnityEngine.SceneManagement;
 using Battleship.GameSparks;
-using FENLEREN.Localization;
 using FENLEREN;
 
 namespace Battleship.UI.MenuSystem

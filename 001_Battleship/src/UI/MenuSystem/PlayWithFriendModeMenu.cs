@@ -2,7 +2,6 @@
 
 using Battleship.Data;
 using Battleship.GameSparks;
-using Battleship.Managers;
 using Facebook.Unity;
 using GameSparks.Api.Requests;
 using GameSparks.Core;

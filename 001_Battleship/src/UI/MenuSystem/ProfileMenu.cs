@@ -5,7 +5,6 @@ using TMPro;
 using Battleship.Data;
 using FENLEREN.Analytics;
 using GameSparks.Api.Responses;
-using Battleship.Localization;
 using Battleship.GameSparks;
 using FENLEREN.Debugging;
 using Battleship.Facebook;

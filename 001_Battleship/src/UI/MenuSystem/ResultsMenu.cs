@@ -4,16 +4,12 @@ using Battleship.Audio;
 using Battleship.Data;
 using Battleship.GameSparks;
 using Battleship.GameSparks.GSMatchmaking;
-using Battleship.Localization;
 using Battleship.UI;
 using FENLEREN.Analytics;
 using TMPro;
 #if UNITY_IOS
-using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.GameCenter;
 #endif
 using FENLEREN.Debugging;
-using FENLEREN.Helpers;
 using UE = UnityEngine;
 
 namespace Battleship.UI.MenuSystem

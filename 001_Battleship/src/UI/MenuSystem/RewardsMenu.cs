@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using FENLEREN.Utils;
-using FENLEREN.Async;
 using FENLEREN.Debugging;
 using FENLEREN.Analytics;
 using Newtonsoft.Json;

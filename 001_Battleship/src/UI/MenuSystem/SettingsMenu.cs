@@ -7,7 +7,6 @@ using FENLEREN.GDPR;
 using FENLEREN.Debugging;
 using UnityEngine;
 using FENLEREN.AssetBundles;
-using FENLEREN.Localization;
 using FENLEREN.Purchasing;
 using FENLEREN.Utils;
 using TMPro;

@@ -1,6 +1,5 @@
 using System;
 using Battleship.Data;
-using Battleship.Managers;
 using FENLEREN;
 using FENLEREN.Analytics;
 using FENLEREN.Purchasing;

@@ -1,10 +1,7 @@
 using Battleship.Data;
 using FENLEREN;
-using FENLEREN.Scenes;
 using UnityEngine;
 using FENLEREN.AssetBundles;
-using FENLEREN.Localization;
-using FENLEREN.Profile;
 using UnityEngine.UI;
 using Logger = FENLEREN.Debugging.M;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Battleship.Data;
 using Battleship.Audio;
 using FENLEREN.Analytics;
-using FENLEREN.DesignPatterns;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Battleship.Data.Action;

@@ -3,7 +3,6 @@ using Battleship.Data;
 using Battleship.Audio;
 using Battleship.Data.Action;
 using FENLEREN.Analytics;
-using FENLEREN.DesignPatterns;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Battleship.View.Grid;

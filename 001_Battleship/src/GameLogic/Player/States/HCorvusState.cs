@@ -4,7 +4,6 @@ using Battleship.Data;
 using Battleship.Data.Action;
 using Battleship.Data.Logic;
 using Battleship.View;
-using Battleship.Modifiers;
 using Battleship.View.Grid;
 
 using Facebook.Unity;

@@ -5,7 +5,6 @@ using Battleship.Data.Action;
 using Battleship.Data.Descriptor;
 using Battleship.Data.Logic;
 using Battleship.View;
-using Battleship.Modifiers;
 using Battleship.View.Grid;
 
 using Analytics = FENLEREN.Analytics;

@@ -4,7 +4,6 @@ using Battleship.Data.Descriptor;
 using Battleship.Data.Logic;
 using Battleship.View;
 using Battleship.View.Deploy;
-using Battleship.Modifiers;
 
 using UnityEngine;
 

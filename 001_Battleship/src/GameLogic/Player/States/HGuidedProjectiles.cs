@@ -5,7 +5,6 @@ using Battleship.Data;
 using Battleship.Data.Action;
 using Battleship.View;
 using Battleship.View.Grid;
-using Battleship.Modifiers;
 
 namespace Battleship.GameLogic.Player.States
 {

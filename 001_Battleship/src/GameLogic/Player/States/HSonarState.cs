@@ -6,7 +6,6 @@ using Battleship.Data.Logic;
 using Battleship.UI;
 using Battleship.View;
 using Battleship.View.Grid;
-using DataReader;
 using FENLEREN;
 using FENLEREN.Analytics;
 using FENLEREN.Debugging;
