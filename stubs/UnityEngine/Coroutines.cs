@@ -118,7 +118,13 @@ namespace UnityEngine
             co.m_Wait = null;
             try
             {
-                if (!co.m_Routine.MoveNext()) { Finish(co); return; }
+                if (!co.m_Routine.MoveNext())
+                {
+                    // a coroutine that yielded this one goes on at once, as in Unity
+                    Finish(co);
+                    foreach (var parent in s_Running.Where(c => c.m_Wait == co).ToList()) Advance(parent);
+                    return;
+                }
             }
             catch (Exception e) { Debug.LogException(e, co.m_Owner); Finish(co); return; }
             var w = co.m_Routine.Current;

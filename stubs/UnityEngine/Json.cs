@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine API: JsonUtility with Unity's field rules, and Instantiate's copy, which
 // follows the same rules (what Unity serializes is what Instantiate copies).
+#pragma warning disable SYSLIB0050 // IsSerializable: Unity's [Serializable] rule, not formatter serialization
 using System;
 using System.Collections;
 using System.Collections.Generic;
