@@ -45,7 +45,7 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return !element && IsSerializableType(t.GetGenericArguments()[0], true);
             if (t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t) || t == typeof(decimal) || t == typeof(object)) return false;
             if (t.Assembly == Engine && (t.IsValueType || typeof(UnityEventBase).IsAssignableFrom(t) || t == typeof(AnimationCurve) || t == typeof(RectOffset))) return true;
-            return t.IsSerializable && !(t.IsGenericType && t.Namespace != null && t.Namespace.StartsWith("System"));
+            return t.IsSerializable && !(t.Namespace != null && t.Namespace.StartsWith("System"));
         }
 
         internal static object DefaultFor(Type t, Type declaring)

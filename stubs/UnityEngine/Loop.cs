@@ -69,7 +69,7 @@ namespace UnityEngine
         }
 
         /// <summary>For tests: destroys every object (with OnDisable/OnDestroy), clears coroutines, pending destroys,
-        /// Time, Input and the engine's static registries. PlayerPrefs are re-read from their file on next use.</summary>
+        /// Time, Input, Screen size and the engine's static registries. PlayerPrefs are re-read from their file on next use.</summary>
         public static void Reset()
         {
             foreach (var go in GameObject.s_All.ToArray()) if (!go.m_Destroyed && go.transform.parent == null) DestroyNow(go);
@@ -78,6 +78,7 @@ namespace UnityEngine
             FrameCount = 0; s_FixedAccumulator = 0; IsQuitting = false;
             Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); AssetBundle.UnloadAllAssetBundles(false);
             EventSystems.EventSystem.current = null;
+            Application.Reset(); Screen.width = 1920; Screen.height = 1080;
         }
 
         static void CallAll(string message)

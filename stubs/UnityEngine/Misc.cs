@@ -106,6 +106,7 @@ namespace UnityEngine
         public static void Quit() { quitRequested = true; EngineLoop.Quit(); }
         public static void Quit(int exitCode) => Quit();
         internal static void RaiseQuitting() => quitting?.Invoke();
+        internal static void Reset() { quitRequested = false; openedURLs.Clear(); isFocused = true; }
         internal static void RaiseLog(string msg, string stack, LogType type)
         {
             logMessageReceived?.Invoke(msg, stack, type);
