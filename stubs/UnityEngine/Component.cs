@@ -55,7 +55,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_Awoken, m_Started, m_OnEnableSent, m_StartPending;
+        internal bool m_Awoken, m_Started, m_OnEnableSent, m_StartPending, m_Registered;
         public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);

@@ -202,7 +202,7 @@ namespace UnityEngine
     /// components copy all their state; runtime UnityEvent listeners are not copied (as in Unity).</summary>
     internal static class Cloner
     {
-        static readonly HashSet<string> s_Plumbing = new HashSet<string> { "m_GameObject", "m_Parent", "m_Children", "m_Awoken", "m_Started", "m_OnEnableSent", "m_StartPending", "m_Destroyed" };
+        static readonly HashSet<string> s_Plumbing = new HashSet<string> { "m_GameObject", "m_Parent", "m_Children", "m_Awoken", "m_Started", "m_OnEnableSent", "m_StartPending", "m_Registered", "m_Destroyed" };
 
         internal static Object Instantiate(Object original, Transform parent, bool worldSpace, (Vector3 pos, Quaternion rot)? pose)
         {

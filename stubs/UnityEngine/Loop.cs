@@ -39,7 +39,8 @@ namespace UnityEngine
                 for (int n = 0; Time.fixedDeltaTime > 0 && s_FixedAccumulator >= Time.fixedDeltaTime && n < 10; n++)
                 {
                     s_FixedAccumulator -= Time.fixedDeltaTime;
-                    CallAll("FixedUpdate");
+                    Time.s_InFixedStep = true;
+                    try { CallAll("FixedUpdate"); } finally { Time.s_InFixedStep = false; }
                 }
                 CallAll("Update");
                 Coroutines.RunInvokes();
@@ -89,7 +90,7 @@ namespace UnityEngine
 
         internal static void Register(MonoBehaviour mb)
         {
-            s_Behaviours.Add(mb);
+            s_Behaviours.Add(mb); mb.m_Registered = true;
             if (mb.gameObject.activeInHierarchy) Activate(mb);
         }
 
@@ -119,7 +120,7 @@ namespace UnityEngine
         {
             foreach (var g in Affected(go).ToList())
                 foreach (var mb in g.m_Components.OfType<MonoBehaviour>().ToArray())
-                    if (!mb.m_Destroyed && s_Behaviours.Contains(mb))
+                    if (!mb.m_Destroyed && mb.m_Registered)
                     {
                         if (nowActive) { if (g.activeInHierarchy) Activate(mb); }
                         else Deactivate(mb, true);
@@ -159,7 +160,7 @@ namespace UnityEngine
                     go.transform.m_Parent = null;
                     foreach (var g in all)
                     {
-                        foreach (var c in g.m_Components) { c.m_Destroyed = true; if (c is MonoBehaviour mb) { s_Behaviours.Remove(mb); Coroutines.StopAll(mb); Coroutines.CancelInvoke(mb, null); } }
+                        foreach (var c in g.m_Components) { c.m_Destroyed = true; if (c is MonoBehaviour mb) { s_Behaviours.Remove(mb); mb.m_Registered = false; Coroutines.StopAll(mb); Coroutines.CancelInvoke(mb, null); } }
                         g.m_Destroyed = true;
                         GameObject.s_All.Remove(g);
                     }
@@ -172,7 +173,7 @@ namespace UnityEngine
                     {
                         Deactivate(m, true);
                         if (m.m_Awoken) Send(m, "OnDestroy");
-                        s_Behaviours.Remove(m); Coroutines.CancelInvoke(m, null);
+                        s_Behaviours.Remove(m); m.m_Registered = false; Coroutines.CancelInvoke(m, null);
                     }
                     c.m_Destroyed = true;
                     c.gameObject?.m_Components.Remove(c);
@@ -222,7 +223,10 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float deltaTime { get; private set; }
+        static float s_DeltaTime;
+        internal static bool s_InFixedStep;
+        /// <summary>The frame's time step (fixedDeltaTime inside FixedUpdate).</summary>
+        public static float deltaTime { get => s_InFixedStep ? fixedDeltaTime : s_DeltaTime; private set => s_DeltaTime = value; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
