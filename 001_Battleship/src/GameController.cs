@@ -88,7 +88,7 @@ namespace Battleship
                     TypeNameHandling = TypeNameHandling.Auto
                 });
 
-                FENLEREN.Debugging.Utils.AppendToFile(DebugSystem.SessionId, "game.json", result, EDebugFileTypes.Plain);
+                FENLEREN.Debugging.Utils.AppendToFile(DebugSystem.SessionId, "game.json", result, EDebugFileTypes.GameData);
             }
         }
 

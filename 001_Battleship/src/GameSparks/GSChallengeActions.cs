@@ -63,7 +63,7 @@ namespace Battleship.GameSparks
             }
             else
             {
-                M.LogWarningF("Callbacks already set up for player {0}", playerId);
+                M.LogWarningF("GS.GSChallengeActions", "Callbacks already set up for player {0}", playerId);
             }
         }
 
