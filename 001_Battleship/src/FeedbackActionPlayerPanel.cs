@@ -12,7 +12,7 @@ namespace Battleship
         {
             Data.GamePlayer player = game.GetPlayerById(action.playerId);
 
-            if(player.logicType == Data.GamePlayer.LogicType.HUMAN)
+            if(player.logicType == Data.GamePlayer.ELogicType.Human)
             {
                 UnityEngine.UI.Image stateIcon =  player.Logic.GetUIPlayerInterface().stateIcon;
                 // 0.35 s up to 1.5× and 0.35 s back down, 0.7 s in all.

@@ -74,7 +74,7 @@ namespace Battleship
 
 			Sprite _GetPlayerCoinSprite(string commanderId)
 			{
-				return ResourceManager.LoadResource<Sprite>(commanderId.ToUpper()+"_Coin" + ".png", "Textures/Coins/", "coin_textures");
+				return ResourceManager.LoadResource<Sprite>(commanderId.ToUpper()+"_Coin" + ".png", "Textures/Coins/", "coin_textures", "ingame");
 			}
 
 			/// <summary>

@@ -44,7 +44,7 @@ namespace Battleship
 			if (game.ClientType != EClientType.LocalMultiplayerClient)
 			{
 
-				GameObject g = ResourceManager.LoadResource<GameObject>(SunkShipString, "Textures/SinkPrefabs/", folderString);
+				GameObject g = ResourceManager.LoadResource<GameObject>(SunkShipString, "Textures/SinkPrefabs/", folderString, "ingame");
                 
                 if (game.ClientType != EClientType.LocalMultiplayerHost)
                 {

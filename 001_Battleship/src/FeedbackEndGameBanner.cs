@@ -64,8 +64,8 @@ namespace Battleship
             m_EndGameBanner.gameObject.SetActive(true);
 
             var audioFileId = m_PlayerWin
-                ? EAudioFile.SoundScreenResultsVictory
-                : EAudioFile.SoundScreenResultsDefeat;
+                ? EAudioFile.SoundWinCelebration
+                : EAudioFile.SoundLoseSadness;
             var audioClip = AudioSystem.Instance.PlayAudioFile(audioFileId, false);
             _EnterBanner(audioClip);
         }

@@ -17,7 +17,7 @@ namespace Battleship
 			// by playerId; otherwise by whether playerId is the local player.
 			if (game.GameModifiers.Variation == EVariation.LocalMultiplayer)
 			{
-				if (game.GetLocalPlayer().logicType == Data.Player.Type.HUMAN)
+				if (game.GetLocalPlayer().logicType == Data.GamePlayer.ELogicType.Human)
 				{
 					label = view.PlayerView.currentPlayerBanner.energyLabel;
 					view.PlayerView.UpdateHiddenBannerEnergy();

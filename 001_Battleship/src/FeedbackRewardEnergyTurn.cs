@@ -70,7 +70,7 @@ namespace Battleship
 			Data.Game game = GameController.Instance.GetGame();
 			View.UIGameView view = game.UIGameView;
 			TMPro.TextMeshProUGUI label = null;
-			if (game.GetLocalPlayer().logicType == Data.Player.Type.HUMAN)
+			if (game.GetLocalPlayer().logicType == Data.GamePlayer.ELogicType.Human)
 			{
 				label = view.PlayerView.currentPlayerBanner.energyLabel;
 				view.PlayerView.UpdateHiddenBannerEnergy();

@@ -39,8 +39,8 @@ namespace Battleship
 				HumanPlayerLogic logic = humanPlayer.Logic as HumanPlayerLogic;
 				if (logic != null)
 				{
-					// Ability buttons stay hidden in dev mode even when the interface is shown.
-					bool showAbilityButtons = m_Show && m_Game.GameModifiers.GameMode != EGameMode.DevMode;
+					// Ability buttons stay hidden in Classic mode even when the interface is shown.
+					bool showAbilityButtons = m_Show && m_Game.GameModifiers.GameMode != EGameMode.Classic;
 
 					logic.SetInterfaceState (showAbilityButtons);
 				}

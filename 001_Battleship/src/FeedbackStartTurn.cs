@@ -88,7 +88,7 @@ namespace Battleship
 
 			// Play FTUE at the start of the turn. 
 			if (game.currentPlayerTurn == game.GetHumanPlayerId () &&
-				game.GameModifiers.Variation == EVariation.Single &&
+				game.GameModifiers.Variation == EVariation.Solo &&
 				m_Game.currentTurn > 0 &&
 				m_Game.GameModifiers.GameMode == EGameMode.Commanders) 
 			{

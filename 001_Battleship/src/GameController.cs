@@ -174,7 +174,7 @@ namespace Battleship
 			FENLEREN.Debugging.M.Log("GameController", "GSUnavailable");
 			_ToggleTimer(true);
 			bool matchmaking = GameSparksService.Instance.gsChallengesHandler.IsMatchmaking();
-			if (m_Game != null && m_Game.GameModifiers.Variation != EVariation.SinglePlayer)
+			if (m_Game != null && m_Game.GameModifiers.Variation != EVariation.Solo)
 			{
 				GameplayMenu.ShowDCPopup();
 			}
@@ -236,7 +236,7 @@ namespace Battleship
 			}
 			// Pending server messages and action callbacks are dropped first so late replies
 			// cannot act on the game being torn down.
-			if (m_Game.GameModifiers.Variation != EVariation.SinglePlayer)
+			if (m_Game.GameModifiers.Variation != EVariation.Solo)
 			{
 				GameSparksService.Instance.ClearMessages();
 				GameSparksService.Instance.gsChallengesHandler.ClearActionRequestCallbacks();
@@ -338,7 +338,7 @@ namespace Battleship
 				AddParameter("Mode", mods.GameMode.ToString()).
 				AddParameter("Arena", game.GetLocalPlayer().ArenaDescId).
 				AddParameter("Commander", game.GetLocalPlayer().commanderId).
-                AddParameter("Difficulty", game.GameModifiers.Variation == EVariation.SinglePlayer ? game.GameModifiers.AIDiff : -1)
+                AddParameter("Difficulty", game.GameModifiers.Variation == EVariation.Solo ? game.GameModifiers.AIDiff : -1)
 			);
 
             FENLEREN.Debugging.M.Log("GameController", "EnterGame args");

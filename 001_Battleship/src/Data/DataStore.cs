@@ -86,7 +86,7 @@ namespace Battleship.Data
 				return arenaDesc;
 			}
 			string path = "Arena/" + arenaDescriptorId;
-			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(arenaDescriptorId + ".bytes", "Arena/", "datastore");
+			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(arenaDescriptorId + ".bytes", "Arena/", "datastore", "");
 			// The key is the SHA-256 of "Arena/<id>.json", so renaming a resource path breaks
 			// decryption.
 			Stream stream = _DecryptionStream(new MemoryStream(textAsset.bytes), path + ".json");
@@ -173,7 +173,7 @@ namespace Battleship.Data
 				return fleetDesc;
 			}
 			string path = "Fleet/" + fleetDescriptorId;
-			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(fleetDescriptorId + ".bytes", "Fleet/", "datastore");
+			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(fleetDescriptorId + ".bytes", "Fleet/", "datastore", "");
 			Stream stream = _DecryptionStream(new MemoryStream(textAsset.bytes), path + ".json");
 			byte[] lengthBytes = new byte[4];
 			stream.Read(lengthBytes, 0, lengthBytes.Length);

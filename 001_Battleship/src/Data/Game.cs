@@ -497,7 +497,7 @@ namespace Battleship.Data
         public EActionErrorCode QueueAction(GameAction action, bool triggerChainedActions = true, bool notifySelf = true)
         {
             EActionErrorCode result = action.CanDo(this);
-            if (result == EActionErrorCode.NONE)
+            if (result == EActionErrorCode.None)
             {
                 m_QueuedActions.Enqueue(new QueuedAction(action, triggerChainedActions, notifySelf));
             }
@@ -512,7 +512,7 @@ namespace Battleship.Data
         public EActionErrorCode ExecuteAction(GameAction action, bool triggerChainedActions = true, bool notifySelf = false)
         {
             EActionErrorCode result = action.CanDo(this);
-            if (result == EActionErrorCode.NONE)
+            if (result == EActionErrorCode.None)
             {
                 action.Do(this, triggerChainedActions);
                 List<GameAction> chain = action.GetActionsList();
@@ -550,7 +550,7 @@ namespace Battleship.Data
         public EActionErrorCode ExecuteConsequence(GameAction action, bool triggerChainedActions = true, bool notifySelf = false)
         {
             EActionErrorCode result = action.CanDo(this);
-            if (result == EActionErrorCode.NONE)
+            if (result == EActionErrorCode.None)
             {
                 action.Do(this, triggerChainedActions);
 
@@ -1157,7 +1157,7 @@ namespace Battleship.Data
             int shipIndex = GameController.s_Random.Next(m_Fleet.Length);
             int smallIndex = GameController.s_Random.Next(m_Fleet[shipIndex].compartmentList.Length);
 
-            while (m_Fleet[shipIndex].compartmentList[smallIndex].state != ShipCompartment.State.OK)
+            while (m_Fleet[shipIndex].compartmentList[smallIndex].state != ShipCompartment.State.INTACT)
             {
                 shipIndex = GameController.s_Random.Next(m_Fleet.Length);
                 smallIndex = GameController.s_Random.Next(m_Fleet[shipIndex].compartmentList.Length);

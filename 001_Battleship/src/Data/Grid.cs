@@ -130,7 +130,7 @@ namespace Battleship.Data
             for (int i = 0; i < cCellListLenght; i++)
             {
                 var state = m_CellList[i].state;
-                if (state == Cell.State.MINE || state == Cell.State.PROBE || state == Cell.State.SHIELD || state == Cell.State.NONE)
+                if (state == Cell.State.MINE || state == Cell.State.PROBE || state == Cell.State.SHIELD || state == Cell.State.UNATTACKED)
                 {
                     unAttacked++;
                 }

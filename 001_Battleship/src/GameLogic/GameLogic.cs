@@ -4,6 +4,7 @@ using Battleship.UI.MenuSystem;
 using Battleship.Data;
 using Battleship.Data.Action;
 using Battleship.GameSparks;
+using FENLEREN.Debugging;
 using Random = System.Random;
 
 namespace Battleship.GameLogic
@@ -105,7 +106,7 @@ namespace Battleship.GameLogic
 
             if (updateAI && !m_Game.m_Ended)
             {
-                if (m_Game.GetCurrentPlayer().Logic.GetType() != typeof(Player.RemotePlayerLogic) || m_Game.GameModifiers.GameMode == GameMode.Local)
+                if (m_Game.GetCurrentPlayer().Logic.GetType() != typeof(Player.RemotePlayerLogic) || m_Game.GameModifiers.GameMode == EGameMode.Classic)
                 {
                     bool broadcast = m_Game.GetLocalPlayer().playerId == m_Game.GetCurrentPlayer().playerId || m_Game.GetLocalPlayer().playerId == "player1";
                     ActionEndTurn e = new ActionEndTurn(m_Game.GetCurrentPlayer().playerId);
@@ -114,7 +115,7 @@ namespace Battleship.GameLogic
             }
 
             // Handle gamesparks
-            if (m_Game.GameModifiers.Variation != Variation.Classic && _ShouldUpdateGS())
+            if (m_Game.GameModifiers.Variation != EVariation.Solo && _ShouldUpdateGS())
             {
                 m_LastGSUpdate = System.DateTime.UtcNow.AddMilliseconds(1000).Ticks;
                 GameSparksService.Instance.gsChallengesHandler.UpdateChallenge(_UpdateChallengeCallback);
@@ -138,7 +139,7 @@ namespace Battleship.GameLogic
                 global::GameSparks.Core.GSData presence = response.ScriptData.GetGSData("status");
                 if(presence != null && !GameSparksService.Instance.gsChallengesHandler.isHost)
                 {
-                    if (presence.GetGSData(m_Game.GetLocalPlayer().playerId).GetString("status") == "online" && m_Game != null && m_Game.GameModifiers.Variation != Variation.Classic)
+                    if (presence.GetGSData(m_Game.GetLocalPlayer().playerId).GetString("status") == "online" && m_Game != null && m_Game.GameModifiers.Variation != EVariation.Solo)
                     {
                         // Hide popup if the person is reconnected
                         GameplayMenu.HideDCPopup();

@@ -679,7 +679,7 @@ namespace Battleship.GameSparks
 
             currentChallengeId = null;
 
-            GSMatchmaking.EOPPTYPE typeArg = isLM ? GSMatchmaking.EOPPTYPE.LM : GSMatchmaking.EOPPTYPE.NONE;
+            GSMatchmaking.EOPPTYPE typeArg = isLM ? GSMatchmaking.EOPPTYPE.LM : GSMatchmaking.EOPPTYPE.CODE;
 
             m_Matchmaking.HostGameCode(gameMode, arenaId, callback, typeArg, true, "none");
         }
@@ -828,8 +828,8 @@ namespace Battleship.GameSparks
 
         public bool IsMatchmaking()
         {
-            // Any phase other than Idle counts as matchmaking.
-            return m_Matchmaking.phase != GSMatchmaking.EMATCHMAKING.Idle;
+            // Any phase other than None counts as matchmaking.
+            return m_Matchmaking.phase != GSMatchmaking.EMATCHMAKING.None;
         }
 
         public bool IsOnChallenge()

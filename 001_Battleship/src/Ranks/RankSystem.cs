@@ -29,7 +29,7 @@ namespace Battleship.Ranks
             string filename = "ranks";
             filename += ".txt";
             M.Log ("RankSystem", "Load ranks file: " + filename);
-            TextAsset rankFile = ResourceManager.LoadResource<TextAsset>( filename, "Ranks/", "ranks_metadata");
+            TextAsset rankFile = ResourceManager.LoadResource<TextAsset>( filename, "Ranks/", "ranks_metadata", "");
             if (rankFile != null) 
             {
                 try { 
@@ -98,7 +98,7 @@ namespace Battleship.Ranks
             }
 
             int remainder = stars - count; // after every rank has been reached
-            if (remainder > 0)
+            if (remainder >= 0)
             {
                 int rankUps = (remainder / ENDGAME_LVLUP_STARS);
                 rank = num + rankUps;

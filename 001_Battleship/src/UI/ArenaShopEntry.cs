@@ -33,7 +33,7 @@ namespace Battleship.UI
 			m_ArenaNameLabel.text = Utils.GetTranslation($"General/Arena/{m_ArenaId}");
 			
 			// The thumbnail key is "BgThumb" plus the arena id.
-			m_Arena.sprite = ResourceManager.LoadArenaTexture($"BgThumb{m_ArenaId}", m_ArenaId);
+			m_Arena.sprite = ResourceManager.LoadArenaTexture($"BgThumb{m_ArenaId}", m_ArenaId, "frontend");
 
 			Refresh();
 		}

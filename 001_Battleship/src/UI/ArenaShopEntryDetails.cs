@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Battleship.UI.Elements;
+using Battleship.Data;
 using Battleship.Data.Descriptor;
 
 namespace Battleship.UI
@@ -32,7 +33,7 @@ namespace Battleship.UI
 
 			m_ArenaDescription.text = $"Arena";
 
-			m_ArenaBg.sprite = ResourceManager.LoadArenaBackgroundTexture(entry.ArenaId, entry.ArenaId);
+			m_ArenaBg.sprite = ResourceManager.LoadArenaBackgroundTexture(entry.ArenaId, entry.ArenaId, "frontend");
 			
 			ArenaDesc arenaDesc = DataStore.LoadArenaDesc(entry.ArenaId);
 

@@ -77,7 +77,7 @@ namespace Battleship.UI
 			// Classic mode loads a separate fleet whose id is the commander id plus "_CLA", e.g.
 			// "ENG" becomes "ENG_CLA".
 			string targetFleetId = m_CurrentCommander;
-			if (m_GameMode == EGameMode.EMode_Classic)
+			if (m_GameMode == EGameMode.Classic)
 			{
 				targetFleetId += "_CLA";
 			}
@@ -85,8 +85,8 @@ namespace Battleship.UI
 			m_FleetDesc = DataStore.LoadFleetDesc(targetFleetId);
 
 			// Abilities exist only outside Classic mode, so the icon and label are hidden there.
-			m_SpecialAbilityIcon.gameObject.SetActive(m_GameMode != EGameMode.EMode_Classic);
-			m_SpecialAbilityLabel.gameObject.SetActive(m_GameMode != EGameMode.EMode_Classic);
+			m_SpecialAbilityIcon.gameObject.SetActive(m_GameMode != EGameMode.Classic);
+			m_SpecialAbilityLabel.gameObject.SetActive(m_GameMode != EGameMode.Classic);
 
 			// A null commander still updates the mode and fleet fields but leaves every label and
 			// sprite as it was.
@@ -125,7 +125,7 @@ namespace Battleship.UI
 				}
 				m_SpecialAbilityIcon.sprite = ResourceManager.LoadAbilityTexture(string.Format("Icon{0}{1}", m_IsLocalPlayer ? "Player" : "Opponent", ability.id), ability.id, "frontend");
 			}
-			else if(m_GameMode != EGameMode.EMode_Classic)
+			else if(m_GameMode != EGameMode.Classic)
 			{
 				FENLEREN.Debugging.M.LogWarningF("UI.CommanderDetails", "Error loading special ability details for fleet {0}", m_FleetDesc.id);
 			}

@@ -75,7 +75,7 @@ namespace Battleship.UI
 
                 // Difficulty is logged only for AI matches or disguised multiplayer matches;
                 // otherwise -1 is cast to the difficulty enum.
-                var aiDiff = (m_Game.GameModifiers.Variation == EVariation.AIMatch || (m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch)) ? (int) m_Game.GameModifiers.AIDiff : -1;
+                var aiDiff = (m_Game.GameModifiers.Variation == EVariation.Solo || (m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch)) ? (int) m_Game.GameModifiers.AIDiff : -1;
                 var gameOutcomeString = m_Game.winnerId == m_Game.GetLocalPlayer().playerId ? "Won" : "Lost";
 
                 AnalyticsSystem.Instance.LogEvent(new AnalyticsEvent("GameCompleted")
@@ -261,7 +261,7 @@ namespace Battleship.UI
             {
                 stats.Increment(localPlayer.commanderId, UserStats.EUserStat.GamesPlayed);
 
-                if (m_Game.GameModifiers.Variation == EVariation.AIMatch)
+                if (m_Game.GameModifiers.Variation == EVariation.Solo)
                 {
                     stats.Increment(localPlayer.commanderId, UserStats.EUserStat.LocalGamesPlayed);
                 }
@@ -284,7 +284,7 @@ namespace Battleship.UI
                     // Achievement check - Blockade
                     stats.SetIfLower(localPlayer.commanderId, UserStats.EUserStat.FastestGame, m_Game.currentTurn / 2);
 
-                    if (m_Game.GameModifiers.Variation == EVariation.AIMatch)
+                    if (m_Game.GameModifiers.Variation == EVariation.Solo)
                     {
                         stats.Increment(localPlayer.commanderId, UserStats.EUserStat.LocalGamesWon);
 

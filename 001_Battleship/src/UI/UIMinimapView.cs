@@ -66,7 +66,7 @@ namespace Battleship.UI
 
         private void _SwitchGridEvent(string defId, bool mineTriggered)
         {
-            GamePlayer.EState playerState = GamePlayer.EState.Waiting;
+            GamePlayer.EState playerState = GamePlayer.EState.NumStates;
             Game game = GameController.Instance.GetGame();
             // The minimap button shows only on a human single-shot turn with no mine triggered.
             if (game.GetCurrentPlayer() == game.GetHumanPlayer() 
@@ -86,7 +86,7 @@ namespace Battleship.UI
                 // The own grid opens only on the local player's turn while they are waiting, and
                 // not while it is already showing.
                 if (game.GetCurrentPlayer() == game.GetLocalPlayer()
-                    && game.GetCurrentPlayer().state == GamePlayer.EState.Waiting)
+                    && game.GetCurrentPlayer().state == GamePlayer.EState.SingleShot)
                 {
                     M.Log(this.GetType().Name, "show player grid");
                     StartCoroutine("ShowMapCoroutine");
@@ -125,7 +125,7 @@ namespace Battleship.UI
             GamePlayer player = game.GetLocalPlayer();
             // Skips only when it is not the local turn and the player is not waiting; either
             // condition alone lets it go through.
-            if (game.GetCurrentPlayer() != player && player.state != GamePlayer.EState.Waiting)
+            if (game.GetCurrentPlayer() != player && player.state != GamePlayer.EState.SingleShot)
                 return;
             UIPlayerInterface uiPlayerInterface = (player.Logic as HumanPlayerLogic).GetUIPlayerInterface();
             string playerId = game.GetLocalPlayer().playerId;
@@ -136,8 +136,8 @@ namespace Battleship.UI
 
             m_ShowingMap = false;
             m_ClickShield.SetActive(false);
-            // Ability buttons come back on in every mode except Global.
-            uiPlayerInterface.SetAbilityButtonsState(game.GameModifiers.GameMode != Game.EGameMode.Global);
+            // Ability buttons come back on in every mode except Classic.
+            uiPlayerInterface.SetAbilityButtonsState(game.GameModifiers.GameMode != EGameMode.Classic);
             uiPlayerInterface.actionPanelCanvasGroup.alpha = 1.0f;
         }
     }

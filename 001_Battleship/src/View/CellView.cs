@@ -57,7 +57,7 @@ namespace Battleship.View
                 {
                     // Always true inside the shot-state branch, so the else path is never taken
                     // from here.
-                    if (data.state != Cell.State.EMPTY && data.state != Cell.State.MINE && data.state != Cell.State.SHIELD)
+                    if (data.state != Cell.State.UNATTACKED && data.state != Cell.State.MINE && data.state != Cell.State.SHIELD)
                     {
                         m_Animating = true;
                         // Animate projectile

@@ -146,7 +146,7 @@ namespace Battleship.View
                 {
                     m_PlayerName = m_Player.playerdisplayName;
                 }
-                else if (m_Game.GameModifiers.Variation != EVariation.StackAndBlast)
+                else if (m_Game.GameModifiers.Variation != EVariation.Solo)
                 {
                     m_PlayerName = Utils.StandardizeFBDisplayName(m_Player.playerdisplayName);
                 }
@@ -164,7 +164,7 @@ namespace Battleship.View
             m_PlayerEnergy = m_Player.Energy;
             // The cached life counts intact compartments, while the bar's size comes from the
             // total compartment count.
-            m_PlayerLife = m_Player.GetNumIntactCompartments();
+            m_PlayerLife = m_Player.GetNumIntactCompartments(true);
 
             if (m_EnergyBg != null)
             {
@@ -217,7 +217,7 @@ namespace Battleship.View
         public void Refresh(bool instant)
         {
             m_PlayerEnergy = m_Player.Energy;
-            m_PlayerLife = m_Player.GetNumIntactCompartments();
+            m_PlayerLife = m_Player.GetNumIntactCompartments(true);
 
             _UpdateView();
         }
@@ -228,7 +228,7 @@ namespace Battleship.View
         /// </summary>
         public bool IsReady()
         {
-            return m_Player.GetNumIntactCompartments() == m_PlayerLife && m_PlayerEnergy == m_Player.Energy;
+            return m_Player.GetNumIntactCompartments(true) == m_PlayerLife && m_PlayerEnergy == m_Player.Energy;
         }
 
         public void SetShipDestroyed(Ship ship)

@@ -131,9 +131,9 @@ namespace Battleship.View
                 
                 if (m_ClientType == EClientType.LocalMultiplayerClient)
                 {
-                    if (defensivePlayer.logicType == EPlayerLogic.Human)
+                    if (defensivePlayer.logicType == GamePlayer.ELogicType.Human)
                     {
-                        if (localPlayer.logicType == EPlayerLogic.Human)
+                        if (localPlayer.logicType == GamePlayer.ELogicType.Human)
                         {
                             // In hot-seat play with both players human, the defense grid goes to
                             // the centre and the offense grid's canvas is disabled, so neither
@@ -162,7 +162,7 @@ namespace Battleship.View
 
                 // Only a human local player has a player interface whose action and feedback
                 // panels follow the active grid.
-                if (localPlayer.logicType == EPlayerLogic.Human)
+                if (localPlayer.logicType == GamePlayer.ELogicType.Human)
                 {
                     localPlayer.Logic.GetUIPlayerInterface().SetActionPanelPosition((localPlayer == defensivePlayer) ? defenseGridHolder.transform.position : offenseGridHolder.transform.position);
                     localPlayer.Logic.GetUIPlayerFeedback().SetFeedbackPanelPosition((localPlayer == defensivePlayer) ? defenseGridHolder.transform.position : offenseGridHolder.transform.position, 0f);
@@ -175,7 +175,7 @@ namespace Battleship.View
 
                 // When the local player is not human, its defense grid view shows the opponent's
                 // ships instead.
-                if (localPlayer.logicType != EPlayerLogic.Human) //When LocalMultiplayerHost this is host's opponent.
+                if (localPlayer.logicType != GamePlayer.ELogicType.Human) //When LocalMultiplayerHost this is host's opponent.
                 {
                     offGrid = m_DefenseGrid;
                     offHolder = defenseGridTranform.GetChild(2);

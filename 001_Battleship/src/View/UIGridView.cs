@@ -201,7 +201,7 @@ namespace Battleship.View
 			Game g = GameController.Instance.GetGame();
 			// In small grid view the whole canvas is hidden. For a local multiplayer client it
 			// stays visible when the human player is the current one.
-			if (m_ClientType != EClientType.Server && g != null && g.GetCurrentPlayer() != null)
+			if (m_ClientType != EClientType.LocalMultiplayerHost && g != null && g.GetCurrentPlayer() != null)
 			{
 				if (m_ClientType == EClientType.LocalMultiplayerClient)
 				{
@@ -795,9 +795,9 @@ namespace Battleship.View
 					{
 						if (m_Cells[i].data != null)
 						{
-							// Returns the first cell in row-major order whose state is None, or
+							// Returns the first cell in row-major order whose state is UNATTACKED, or
 							// null if there is none.
-							if (m_Cells[i].data.state == ECellState.None)
+							if (m_Cells[i].data.state == Cell.State.UNATTACKED)
 							{
 								return m_Cells[i];
 							}

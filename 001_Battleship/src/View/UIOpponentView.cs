@@ -54,10 +54,10 @@ namespace Battleship.View {
             m_ClientType = game.ClientType;
 
             //  Multiple local player on the same device, so only one banner.
-            bool isSingleBanner = (game.GameModifiers.GameMode == EGameMode.OPEN) || 
-                (game.ClientType == EClientType.LocalMultiplayerHost && opponent.logicType != ELogicType.HUMAN);
+            bool isSingleBanner = (game.GameModifiers.GameMode == EGameMode.Classic) || 
+                (game.ClientType == EClientType.LocalMultiplayerHost && opponent.logicType != GamePlayer.ELogicType.Human);
 
-            if (opponent.logicType == ELogicType.HUMAN) {
+            if (opponent.logicType == GamePlayer.ELogicType.Human) {
                 m_ActiveOpponentBanner.gameObject.SetActive( false );
                 m_ActiveOpponentBanner = m_ActiveOpponentBannerHuman;
                 m_InactiveOpponentBanner.gameObject.SetActive( false );
@@ -77,7 +77,7 @@ namespace Battleship.View {
         }
 
         public void ShowBanner( bool active ) {
-            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Opponent.logicType != ELogicType.HUMAN) {
+            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Opponent.logicType != GamePlayer.ELogicType.Human) {
                 m_ActiveOpponentBanner.gameObject.SetActive( false );
                 m_InactiveOpponentBanner.gameObject.SetActive( false );
                 return;
@@ -111,7 +111,7 @@ namespace Battleship.View {
 
             m_CurrentOpponentBanner = (m_Game.currentPlayerTurn == m_Opponent.playerId) ? m_ActiveOpponentBanner : m_InactiveOpponentBanner;
 
-            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Opponent.logicType != ELogicType.HUMAN) {
+            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Opponent.logicType != GamePlayer.ELogicType.Human) {
                 m_ActiveOpponentBanner.gameObject.SetActive( false );
                 m_InactiveOpponentBanner.gameObject.SetActive( false );
                 return;

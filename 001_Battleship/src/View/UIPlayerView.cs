@@ -58,8 +58,8 @@ namespace Battleship.View
 
             // Energy bars show on a single device, or on a local multiplayer host for a player
             // whose logic is not human.
-            bool showBars = m_Game.GameModifiers.GameMode == GameMode.SingleDevice
-                || game.ClientType == EClientType.LocalMultiplayerHost && player.logicType != Battleship.Data.Logic.PlayerLogic.EType.HUMAN; // -- last one is for cpu opponents.
+            bool showBars = m_Game.GameModifiers.GameMode == EGameMode.Classic
+                || game.ClientType == EClientType.LocalMultiplayerHost && player.logicType != GamePlayer.ELogicType.Human; // -- last one is for cpu opponents.
 
             m_ActivePlayerBanner.Init(m_Game, m_Player, true, !isLocal, showBars, m_ClientType != EClientType.LocalMultiplayerHost);
             m_InactivePlayerBanner.Init(m_Game, m_Player, false, !isLocal, showBars, m_ClientType != EClientType.LocalMultiplayerHost);
@@ -89,7 +89,7 @@ namespace Battleship.View
         public void ShowBanner(bool active)
         {
             // Hide banner in local multiplayer for remote players.
-            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Player.logicType != Battleship.Data.Logic.PlayerLogic.EType.HUMAN)
+            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Player.logicType != GamePlayer.ELogicType.Human)
             {
                 m_ActivePlayerBanner.gameObject.SetActive(false);
                 m_InactivePlayerBanner.gameObject.SetActive(false);
@@ -123,7 +123,7 @@ namespace Battleship.View
             m_CurrentPlayerBanner = (m_Game.currentPlayerTurn == m_Player.playerId) ? m_ActivePlayerBanner : m_InactivePlayerBanner;
 
             // Hide banner in local multiplayer for remote players.
-            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Player.logicType != Battleship.Data.Logic.PlayerLogic.EType.HUMAN)
+            if (m_ClientType == EClientType.LocalMultiplayerClient && m_Player.logicType != GamePlayer.ELogicType.Human)
             {
                 m_ActivePlayerBanner.gameObject.SetActive(false);
                 m_InactivePlayerBanner.gameObject.SetActive(false);

@@ -137,8 +137,8 @@ namespace Battleship.View
             }
             m_FleetLabel.text = turnOfLocalPlayer && !showOwnGrid ? Utils.GetTranslation("Battle/Text/YourFleet") : Utils.GetTranslation("Battle/Text/EnemyFleet");
 
-            // Native clients keep whatever header visibility they already had.
-            if(m_Game.ClientType != EClientType.Native)
+            // Standalone clients keep whatever header visibility they already had.
+            if(m_Game.ClientType != EClientType.Standalone)
             {
                 // The defense header shows only off the local multiplayer host, on the human's
                 // turn, and while the human is not in the Mine state.

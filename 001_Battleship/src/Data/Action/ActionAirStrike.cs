@@ -114,7 +114,7 @@ namespace Battleship.Data.Action
             // Coordinates are built before CanDo, but nothing changes until the rules pass.
             EActionErrorCode result = CanDo(game);
 
-            if (result == EActionErrorCode.NoError)
+            if (result == EActionErrorCode.None)
             {
                 int prevPlayerEnergy = player.Energy;
                 int prevOpponentEnergy = opponent.Energy;

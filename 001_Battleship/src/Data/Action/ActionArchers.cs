@@ -121,7 +121,7 @@ namespace Battleship.Data.Action
             List<Cell.State> prevStates = new List<Cell.State>();
             Grid opponentGrid = game.GetOpponentForPlayer(playerId).grid;
 
-            if (result == EActionErrorCode.NoError)
+            if (result == EActionErrorCode.None)
             {
                 GamePlayer player = game.GetPlayerById(playerId);
                 GamePlayer opponent = game.GetOpponentForPlayer(playerId);

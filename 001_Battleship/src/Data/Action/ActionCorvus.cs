@@ -76,7 +76,7 @@ namespace Battleship.Data.Action
         public override void Do(Game game, bool triggerChainedActions)
         {
             EActionErrorCode result = CanDo(game);
-            if (result == EActionErrorCode.NoError)
+            if (result == EActionErrorCode.None)
             {
                 GamePlayer player = game.GetPlayerById(playerId);
                 // Unlike the other attacks, no previous states or feedback are recorded here. Undo

@@ -121,7 +121,7 @@ namespace Battleship.Data.Action
 		{
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				Ship shipToBeMoved = game.GetPlayerById(playerId).fleet[m_FleetIndex];
 

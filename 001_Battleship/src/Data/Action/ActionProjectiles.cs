@@ -118,7 +118,7 @@ namespace Battleship.Data.Action
 			List<Cell.State> previousCellStates = new List<Cell.State>();
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				GamePlayer gamePlayer = game.GetPlayerById(playerId);
 				GamePlayer gameOpponent = game.GetOpponentForPlayer(playerId);

@@ -89,7 +89,7 @@ namespace Battleship.Data.Action
 		{
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				GamePlayer gamePlayer = game.GetPlayerById(playerId);
 				gamePlayer.Energy -= gamePlayer.GetCostForAbility(m_Ability);

@@ -70,7 +70,7 @@ namespace Battleship.Data.Action
 			// player's intact compartments. For example, accuracy 3 with 1 intact compartment
 			// requires exactly 1 target.
 			int availableNumOfSurvivingShips = m_Ability.accuracy;
-			int numShipCompartments = game.GetPlayerById(playerId).GetNumIntactCompartments();
+			int numShipCompartments = game.GetPlayerById(playerId).GetNumIntactCompartments(false);
 			if (availableNumOfSurvivingShips > numShipCompartments)
 				availableNumOfSurvivingShips = numShipCompartments;
 			Grid grid = game.GetPlayerById(playerId).grid;
@@ -98,7 +98,7 @@ namespace Battleship.Data.Action
 		{
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				GamePlayer gamePlayer = game.GetPlayerById(playerId);
 				gamePlayer.Energy -= gamePlayer.GetCostForAbility(m_Ability);

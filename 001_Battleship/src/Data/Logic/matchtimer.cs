@@ -46,7 +46,7 @@ namespace Battleship.Data.Logic {
             m_GameVariation = game.GameModifiers.Variation;
 
             switch (m_GameVariation) {
-            case EVariation.Singleplayer:
+            case EVariation.Solo:
                 // Fake multiplayer matches in single-player run the multiplayer countdown.
                 if (m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch) {
                     m_UpdateMethod = _UpdateTimerMP;
@@ -96,8 +96,8 @@ namespace Battleship.Data.Logic {
                 return false;
             }
 
-            // Only the CLIENT_SERVER side counts down.
-            if (m_Game.ClientType != GameClient.ClientType.CLIENT_SERVER) {
+            // Only the Standalone side counts down.
+            if (m_Game.ClientType != EClientType.Standalone) {
                 return false;
             }
 

@@ -81,7 +81,7 @@ namespace Battleship.GameLogic.Player
 				GamePlayer.EState action = GamePlayer.EState.SingleShot;
 				// Fallback: force a single shot once if it is still unused and available,
 				// otherwise end the turn.
-				if (!m_UsedStates.Contains (m_States [(int)action])&& IsStateAvailable (action) == PlayerState.EStateAvailabilityResult.Available) {
+				if (!m_UsedStates.Contains (m_States [(int)action])&& IsStateAvailable (action) == Rules.EStateTransitionErrorCode.None) {
 					M.LogWarning ("AI.AIPlayerLogic", "FORCE SINGLESHOT. State is malfunctioning: " + m_State.GetType ().ToString ());
 					m_State = m_States [(int)action];
 					_ExecuteAction ();
@@ -139,7 +139,7 @@ namespace Battleship.GameLogic.Player
 				// listed.
 				if(m_Actions[i] != GamePlayer.EState.SingleShot
 					&&m_Actions[i] != GamePlayer.EState.DeployFleet
-					&&IsStateAvailable(m_Actions[i])== PlayerState.EStateAvailabilityResult.Available)
+					&&IsStateAvailable(m_Actions[i])== Rules.EStateTransitionErrorCode.None)
 				{
 					M.Log ("AI.AIPlayerLogic", "action available: " + m_Actions[i]);
 					available.Add (m_Actions [i]);
@@ -243,7 +243,7 @@ namespace Battleship.GameLogic.Player
 			M.Log ("AI.AIPlayerLogic", "chosen action: " + chosenAction);
 			// NumStates is the "no action" result from reasoning.
 			if (chosenAction != GamePlayer.EState.NumStates) {
-				if (IsStateAvailable (chosenAction) == PlayerState.EStateAvailabilityResult.Available)
+				if (IsStateAvailable (chosenAction) == Rules.EStateTransitionErrorCode.None)
 				{
 					M.Log ("AI.AIPlayerLogic", "AI will do " + chosenAction);
 					return m_States [(int)chosenAction];

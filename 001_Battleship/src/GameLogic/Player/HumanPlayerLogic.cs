@@ -65,7 +65,7 @@ namespace Battleship.GameLogic.Player
 			m_States[(int)GamePlayer.EState.Shield]=new HShieldState(m_Game, m_Player);
 			m_States[(int)GamePlayer.EState.Corvus]=new HCorvusState(m_Game, m_Player);
 			m_States[(int)GamePlayer.EState.Jammer]=new HJammerState(m_Game, m_Player);
-			m_States[(int)GamePlayer.EState.GuidedProjectile]=new HGuidedProjectiles(m_Game, m_Player);
+			m_States[(int)GamePlayer.EState.GuidedProjectiles]=new HGuidedProjectiles(m_Game, m_Player);
 			m_States[(int)GamePlayer.EState.DeployFleet] = new HDeployFleetState(m_Game, m_Player);
             m_States[(int)GamePlayer.EState.NearMissDetector] = new HNearMissDetectorState(m_Game, m_Player);
 			m_States[(int)GamePlayer.EState.Decoy] = new HDecoyState(m_Game, m_Player);
@@ -120,7 +120,7 @@ namespace Battleship.GameLogic.Player
 			{
 				// Single shot is always allowed as a fallback, even if its rules report it as
 				// unavailable.
-				if (IsStateAvailable(state)==PlayerState.EStateAvailabilityResult.Available||(state==GamePlayer.EState.SingleShot))
+				if (IsStateAvailable(state)==Rules.EStateTransitionErrorCode.None||(state==GamePlayer.EState.SingleShot))
 				{
 					// The old state exits before the new one enters, so only one state is active
 					// at a time.

@@ -84,7 +84,7 @@ namespace Battleship.GameLogic.Player {
         public virtual bool Update() {
             bool sucess = m_TurnPlayed;
 
-			if (m_Game.GameModifiers.GameMode == EGameMode.Standard) {
+			if (m_Game.GameModifiers.GameMode == EGameMode.Classic) {
 				// if no abilities left update as well
 				sucess = sucess || AllStatesUnavailable();
 			}
@@ -132,9 +132,9 @@ namespace Battleship.GameLogic.Player {
                     SimpleMenu<PauseMenu>.Hide();
                 }
 
-                FeedbackController.Instance.Append(new FeedbackStartTurn(m_Game, m_Player));
+                FeedbackController.Instance.Append(new FeedbackStartTurn(m_Game, m_Player, true));
             }
-            else if (m_Player.logicType == GamePlayer.ELogicType.Local && m_Game.IsFirstPlayer(m_Player.playerId) && m_Game.GameModifiers.Variation == EGameVariation.Classic) {
+            else if (m_Player.logicType == GamePlayer.ELogicType.Human && m_Game.IsFirstPlayer(m_Player.playerId) && m_Game.GameModifiers.Variation == EVariation.Solo) {
                 FeedbackController.Instance.Append(new FeedbackFTUELesson(EFTUEIds.VictoryCondition));
                 FeedbackController.Instance.Append(new FeedbackFTUELesson(EFTUEIds.SingleShot));
             }

@@ -462,7 +462,7 @@ namespace Battleship.GameLogic.Rules
                 return false;
             }
 
-            return Data.Logic.GridLogic.CanDetachShip(game.GetPlayerById(action.playerId).grid, s) == Data.Logic.GridLogic.AttachmentErrors.NONE;
+            return Data.Logic.GridLogic.CanDetachShip(game.GetPlayerById(action.playerId).grid, s) == (int)Data.Logic.GridLogic.ErrorCode.NONE;
         }
 
         public EActionErrorCode GetCode()
@@ -533,13 +533,13 @@ namespace Battleship.GameLogic.Rules
 			ship.location = (Coord)args[1];
             ship.rotation = (Coord.Rotation)(args[2]);
 
-            Data.Logic.GridLogic.AttachmentErrors ok = Data.Logic.GridLogic.CanAttachShip(game.GetPlayerById(action.playerId).grid, ship);
+            int ok = Data.Logic.GridLogic.CanAttachShip(game.GetPlayerById(action.playerId).grid, ship);
 
 			// Restore original parameters
 			ship.location = backupLocation;
             ship.rotation = backupRotation;
 
-            return ok == Data.Logic.GridLogic.AttachmentErrors.NONE;
+            return ok == (int)Data.Logic.GridLogic.ErrorCode.NONE;
         }
 
         public EActionErrorCode GetCode()

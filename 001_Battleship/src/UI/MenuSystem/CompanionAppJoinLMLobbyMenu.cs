@@ -160,7 +160,7 @@ namespace Battleship.UI.MenuSystem
                 m_User = AppController.Instance.User;
             }
 
-            m_PlayerBadge.Init(m_User);
+            m_PlayerBadge.Init(m_User, false);
 
             GameSparksService gs = GameSparksService.Instance;
 
@@ -352,7 +352,7 @@ namespace Battleship.UI.MenuSystem
 				{
 					// Any mode string other than "Classic", including unknown values, maps to
 					// Salvo.
-					m_GameMode = (sGameMode.Equals("Classic")) ? EGameMode.Classic : EGameMode.Salvo;
+					m_GameMode = (sGameMode.Equals("Classic")) ? EGameMode.Classic : EGameMode.Commanders;
 				}
 				else
 				{
@@ -749,7 +749,7 @@ namespace Battleship.UI.MenuSystem
                 if (m_LobbyCreated)
                 {
                     GameSparksService.Instance.gsChallengesHandler.SetCurrentLobby(null);
-                    GameSparksService.Instance.gsChallengesHandler.ExitLobby();
+                    GameSparksService.Instance.gsChallengesHandler.ExitLobby(null);
                 }
                 else
                 {

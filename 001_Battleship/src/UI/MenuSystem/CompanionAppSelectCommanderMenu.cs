@@ -190,7 +190,7 @@ namespace Battleship.UI.MenuSystem
             string selectedCommanderId = m_SelectedCommander.GetItemId();
             // Strategic mode adds the "_CLA" suffix to the deck id, so for a commander id "X" the
             // result is "X_CLA"; other modes use the bare commander id.
-            string gameModeForDecks = selectedCommanderId + (m_MenuArgs.SelectedGameMode == EGameMode.Strategic ? "_CLA" : "");
+            string gameModeForDecks = selectedCommanderId + (m_MenuArgs.SelectedGameMode == EGameMode.Classic ? "_CLA" : "");
             string arenaId = m_MenuArgs.SelectedArenaId;
             m_WaitingLabel.text = String.Format("Waiting for {0}...", m_MenuArgs.OpponentInfo.DisplayName);
             
@@ -235,9 +235,9 @@ namespace Battleship.UI.MenuSystem
                                              m_MenuArgs.OpponentInfo.DisplayName, m_MenuArgs.OpponentInfo.Stars,
                                              m_MenuArgs.OpponentInfo.IsFakeMPMatch, m_MenuArgs.OpponentInfo.DataAvatar, m_MenuArgs.OpponentInfo.PlayerIndex);
                                              
-            // The local player's slot is LocalHuman and the other slot is NetworkHuman, so the
+            // The local player's slot is Human and the other slot is Remote, so the
             // array order follows LMPlayerIndex.
-            Game game = new Game(new EPlayerType[2] {playerIndex == 0 ? EPlayerType.LocalHuman : EPlayerType.NetworkHuman,playerIndex == 1 ? EPlayerType.LocalHuman : EPlayerType.NetworkHuman}, gameModifiers,
+            Game game = new Game(new EPlayerType[2] {playerIndex == 0 ? EPlayerType.Human : EPlayerType.Remote,playerIndex == 1 ? EPlayerType.Human : EPlayerType.Remote}, gameModifiers,
                 arenaId, m_MenuArgs.SelectedCommanderId, m_MenuArgs.SelectedOpponentCommanderId, opponentInfo);
             
             game.UIGameView = new Battleship.View.UIGameView(game, m_MenuArgs.ClientType);
@@ -348,7 +348,7 @@ namespace Battleship.UI.MenuSystem
         {
             if (GameSparksService.Instance.gsChallengesHandler != null)
             {
-                GameSparksService.Instance.gsChallengesHandler.ExitLobby();
+                GameSparksService.Instance.gsChallengesHandler.ExitLobby(null);
             }
             
             MenuManager.Instance.ResetToMainMenu();

@@ -171,7 +171,7 @@ namespace Battleship.UI.MenuSystem
 				m_GamePlayerIndex = m_Game.GetHumanPlayerIndex();
 				M.LogF("DeployMenu", "m_Player: {0} {1}", m_Player.playerdisplayName, m_Player.commanderId);
 
-				if (m_Game.GameModifiers.Variation != EVariation.Standard)
+				if (m_Game.GameModifiers.Variation != EVariation.Solo)
 				{
 					GameSparksService.Instance.SetGamePlayer(m_Player);
 					M.LogF("DeployMenu", "gameplayer was set");
@@ -274,7 +274,7 @@ namespace Battleship.UI.MenuSystem
 				}
 				M.LogF("DeployMenu", "m_Player: {0} {1}", m_Player.playerdisplayName, m_Player.commanderId);
 
-				if (m_Game.GameModifiers.Variation != EVariation.Standard)
+				if (m_Game.GameModifiers.Variation != EVariation.Solo)
 				{
 					GameSparksService.Instance.SetGamePlayer(m_Player);
 					M.LogF("DeployMenu", "gameplayer was set");
@@ -292,7 +292,7 @@ namespace Battleship.UI.MenuSystem
 					bool bIsFakeMPMatch = m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch;
 					// Non-standard variations and simulated matches show the opponent's display
 					// name. Real matches show only the commander's translated name.
-					bool bPractice = m_Game.GameModifiers.Variation != EVariation.Standard || bIsFakeMPMatch;
+					bool bPractice = m_Game.GameModifiers.Variation != EVariation.Solo || bIsFakeMPMatch;
 					var opponentCommander = Utils.GetTranslation("General/Commander/" + opponentPlayer.commanderId.ToUpper());
 					m_OpponentNameLabel.text = bPractice ? Utils.StandardizeFBDisplayName(m_Game.OpponentInfo.DisplayName) : opponentCommander;
 
@@ -317,8 +317,8 @@ namespace Battleship.UI.MenuSystem
 					m_GridHeader.GetChild(2).gameObject.SetActive(false);
 
 					m_LMWaitingContainer.gameObject.SetActive(false);
-					m_AbilitiesCostPanel.gameObject.SetActive(m_MenuArgs.SelectedGameMode != EGameMode.Authoring);
-					m_PlayerDeployView.Init(m_Game.players[m_GamePlayerIndex], m_MenuArgs.SelectedGameMode != EGameMode.Authoring ? m_AbilitiesCostPanel : null, classicRearrange, m_Game.GameModifiers.DynamicAbilityCosts);
+					m_AbilitiesCostPanel.gameObject.SetActive(m_MenuArgs.SelectedGameMode != EGameMode.Classic);
+					m_PlayerDeployView.Init(m_Game.players[m_GamePlayerIndex], m_MenuArgs.SelectedGameMode != EGameMode.Classic ? m_AbilitiesCostPanel : null, classicRearrange, m_Game.GameModifiers.DynamicAbilityCosts);
 
 					m_Game.UIGameView.DeployGridView = m_GridView;
 					m_Game.UIGameView.DeploySlotsView = m_PlayerDeployView;
@@ -686,7 +686,7 @@ namespace Battleship.UI.MenuSystem
 			// report readiness to the match service, and play starts from _OnChallengeStarted.
 			switch (m_MenuArgs.SelectedVariation)
 			{
-				case EVariation.Standard:
+				case EVariation.Solo:
 				{
 					_GotoGameplay();
 					break;
@@ -728,7 +728,7 @@ namespace Battleship.UI.MenuSystem
 
 			switch (m_MenuArgs.SelectedVariation)
 			{
-				case EVariation.Standard:
+				case EVariation.Solo:
 				{
 					_ClearPlayerFleet();
 					break;

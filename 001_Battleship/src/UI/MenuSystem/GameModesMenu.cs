@@ -73,7 +73,7 @@ namespace Battleship.UI.MenuSystem
             m_MenuArgs.SelectedGameMode = Data.EGameMode.Classic;
 
             // play vs computer
-            if (m_MenuArgs.SelectedVariation == Data.EVariation.AI)
+            if (m_MenuArgs.SelectedVariation == Data.EVariation.Solo)
             {
                 ArenaSelectionMenu.Show(m_MenuArgs);
 
@@ -127,7 +127,7 @@ namespace Battleship.UI.MenuSystem
             m_MenuArgs.SelectedGameMode = Data.EGameMode.Commanders;
 
             // play vs computer
-            if (m_MenuArgs.SelectedVariation == Data.EVariation.AI)
+            if (m_MenuArgs.SelectedVariation == Data.EVariation.Solo)
             {
                 ArenaSelectionMenu.Show(m_MenuArgs);
 

@@ -735,7 +735,7 @@ namespace Battleship.UI.MenuSystem
         private void _FakeOppCommanderChoice(int t)
         {
             // this happens if we pause on the game while opp is changing commander.
-            if (MenuManager.Instance.GetTopMenu() != this)
+            if (MenuManager.Instance.GetTopMenu(true) != this)
             {
                 M.Log("HeadToHead", "No longer in h2h");
                 return;
@@ -939,7 +939,7 @@ namespace Battleship.UI.MenuSystem
         private void _GoToDeployMenu(int retCode, GSData data)
         {
             // Count down has been skipped for some reason
-            if (MenuManager.Instance.GetTopMenu() != Menu<FleetDeploymentMenu>.Instance)
+            if (MenuManager.Instance.GetTopMenu(true) != Menu<FleetDeploymentMenu>.Instance)
             {
                 Menu topMenu = MenuManager.Instance.GetTopMenu(false);
                 // A prompt left open, such as the leave confirmation, is closed without animation
@@ -994,7 +994,7 @@ namespace Battleship.UI.MenuSystem
         public void SetLobbyReady(int playerIndex, bool ready)
         {
             // Lobby updates that arrive when this is not the top menu are dropped.
-            if (MenuManager.Instance.GetTopMenu() == this)
+            if (MenuManager.Instance.GetTopMenu(true) == this)
             {
                 m_PlayersReady[playerIndex] = ready;
                 m_PlayerCommanderDetails[playerIndex].ShowDetails(m_CurrentPlayerCommanderIds[playerIndex],
@@ -1072,7 +1072,7 @@ namespace Battleship.UI.MenuSystem
 
         public void ChangeCommander(int playerIndex, string commander)
         {
-            if (MenuManager.Instance.GetTopMenu() == this)
+            if (MenuManager.Instance.GetTopMenu(true) == this)
             {
                 m_CurrentPlayerCommanderIds[playerIndex] = commander;
                 // Slot 0 is shown as the local player's details.
@@ -1464,7 +1464,7 @@ namespace Battleship.UI.MenuSystem
             _Cleanup();
             if (GameSparksService.Instance.gsChallengesHandler != null)
             {
-                GameSparksService.Instance.gsChallengesHandler.ExitLobby();
+                GameSparksService.Instance.gsChallengesHandler.ExitLobby(null);
             }
 
             if (m_MenuArgs.SelectedVariation == EVariation.Solo)
@@ -1629,7 +1629,7 @@ namespace Battleship.UI.MenuSystem
                 opponentAvatar.Id = avataaarData.GetString("id");
                 opponentAvatar.Url = avataaarData.GetString("url");
 
-                m_MenuArgs.OpponentInfo = new OpponentInfo(opponentId, "", opponentName, opponentStars, false, opponentAvatar);
+                m_MenuArgs.OpponentInfo = new OpponentInfo(opponentId, "", opponentName, opponentStars, false, opponentAvatar, -1);
                 // Whatever variation was active, the screen switches to invite-friend mode with
                 // this opponent.
                 m_MenuArgs.SelectedVariation = EVariation.InviteFriend;
@@ -1654,7 +1654,7 @@ namespace Battleship.UI.MenuSystem
             }
             GameController.Instance.SetArenaBackground(arenaId, true, false);
 
-            if (MenuManager.Instance.GetTopMenu() != this) // If h2h is visible, we are already in the screen
+            if (MenuManager.Instance.GetTopMenu(true) != this) // If h2h is visible, we are already in the screen
             {
                 MenuManager.Instance.ResetToMenu<HeadToHeadMenu>();
             }

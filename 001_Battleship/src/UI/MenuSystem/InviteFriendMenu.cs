@@ -7,6 +7,7 @@ using FENLEREN.Debugging;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Battleship.GameSparks;
+using Battleship.Data;
 using FENLEREN;
 
 namespace Battleship.UI.MenuSystem
@@ -194,7 +195,7 @@ namespace Battleship.UI.MenuSystem
 			{
 				// The local player is Host only when its id matches hostId; an empty hostId leaves
 				// the client Standalone.
-				m_MenuArgs.ClientType = m_MenuArgs.HostId == GameSparksService.Instance.playerId ? EClientType.Host : EClientType.Client;
+				m_MenuArgs.ClientType = m_MenuArgs.HostId == GameSparksService.Instance.playerId ? EClientType.LocalMultiplayerHost : EClientType.LocalMultiplayerClient;
 			}
 
 
@@ -287,7 +288,7 @@ namespace Battleship.UI.MenuSystem
 					m_MenuArgs.ClientType = EClientType.Standalone;
 					if (!string.IsNullOrEmpty(m_MenuArgs.HostId))
 					{
-						m_MenuArgs.ClientType = m_MenuArgs.HostId == GameSparksService.Instance.playerId ? EClientType.Host : EClientType.Client;
+						m_MenuArgs.ClientType = m_MenuArgs.HostId == GameSparksService.Instance.playerId ? EClientType.LocalMultiplayerHost : EClientType.LocalMultiplayerClient;
 					}
 
 

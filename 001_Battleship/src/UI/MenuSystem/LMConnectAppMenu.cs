@@ -203,7 +203,7 @@ namespace Battleship.UI.MenuSystem
 
                 int rank = !reset && m_ConnectedPlayers[i] != null ? m_ConnectedPlayers[i].Rank : 0;
                 m_PlayerBadges[i].SetLabel(rank);
-                m_PlayerBadges[i].SetBadge(rank, false, (reset ? PlayerBadge.CompanionAppBadge.Default : (i == 0 ? PlayerBadge.CompanionAppBadge.Host : PlayerBadge.CompanionAppBadge.Client)));
+                m_PlayerBadges[i].SetBadge(rank, false, (reset ? PlayerBadge.CompanionAppBadge.Neutral : (i == 0 ? PlayerBadge.CompanionAppBadge.Player1 : PlayerBadge.CompanionAppBadge.Player2)));
                 m_PlayerBadges[i].SetAvatar(avatar);
                 m_PlayerNameLabels[i].text = displayName;
             }
@@ -306,7 +306,7 @@ namespace Battleship.UI.MenuSystem
             // exists, the lobby is exited.
             if (m_LobbyCreated)
             {
-                GameSparksService.Instance.gsChallengesHandler.ExitLobby();
+                GameSparksService.Instance.gsChallengesHandler.ExitLobby(null);
             }
             else
             {

@@ -156,7 +156,7 @@ namespace Battleship.UI.MenuSystem
             // The name label is set only when a user name exists; otherwise it falls back to
             // "Player", and Update keeps polling for the name.
             string name = GameSparksService.Instance != null && GameSparksService.Instance .gsAuth != null ? GameSparksService.Instance.playerUserName : null;
-            m_PlayerNameLabel.text = !string.IsNullOrEmpty(name) ? GameSparksService.Instance.playerDisplayName.StandardizeFBDisplayName() : "Player";
+            m_PlayerNameLabel.text = !string.IsNullOrEmpty(name) ? Utils.StandardizeFBDisplayName(GameSparksService.Instance.playerDisplayName) : "Player";
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace Battleship.UI.MenuSystem
                         checkName = string.IsNullOrEmpty(name);
                         if (checkName == false)
                         {
-                            m_PlayerNameLabel.text = name.StandardizeFBDisplayName();
+                            m_PlayerNameLabel.text = Utils.StandardizeFBDisplayName(name);
                             if(m_LoadingIcon != null)
                                 Destroy(m_LoadingIcon.gameObject);
                             m_PlayerNameLabel.enabled = true;

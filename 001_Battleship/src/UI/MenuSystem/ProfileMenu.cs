@@ -156,7 +156,7 @@ namespace Battleship.UI.MenuSystem
                 string strKey = string.IsNullOrEmpty(commander) ? "ENG" : commander;
 
                 Sprite spriteTensionLevel = ResourceManager
-                    .LoadResource<Sprite>(string.Format("{0}_THUMB", strKey) + ".png", "Textures/Commanders/", "commanders_thumbs");
+                    .LoadResource<Sprite>(string.Format("{0}_THUMB", strKey) + ".png", "Textures/Commanders/", "commanders_thumbs", "frontend");
 
                 m_GamesWonTable.AddEntry ( false,
                     spriteTensionLevel,

@@ -76,7 +76,7 @@ namespace Battleship.UI.MenuSystem
             this.m_ResultsArgs = this.m_BaseArgs as ResultsArgs;
             String bgFileName = "BgSettingsMenu";
             bgFileName += ".png";
-            m_Background.sprite = ResourceManager.LoadResource<UE.Sprite>(bgFileName, "Textures/Backgrounds/", "frontend_backgrounds");
+            m_Background.sprite = ResourceManager.LoadResource<UE.Sprite>(bgFileName, "Textures/Backgrounds/", "frontend_backgrounds", "frontend");
             m_CurrentWait = 0;
             m_CurrentLobby = null;
             m_CheckRematchCalled = false;
@@ -245,7 +245,7 @@ namespace Battleship.UI.MenuSystem
                 else
                 {
                     GameSparksService.Instance.gsChallengesHandler.CancelMatchmaking();
-                    GameSparksService.Instance.gsChallengesHandler.ForceExitLobby();
+                    GameSparksService.Instance.gsChallengesHandler.ForceExitLobby(null);
 					_Cleanup();
 					MenuManager.Instance.ResetToMainMenu();
 				}

@@ -775,7 +775,7 @@ namespace Battleship.UI.MenuSystem
             // A fake multiplayer match counts as single player and blocks the single player
             // rematch.
             bool singlePlayer = m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch;
-            bool rematchAllowed = m_Game.GameModifiers.Variation == EVariation.SinglePlayer && !singlePlayer;
+            bool rematchAllowed = m_Game.GameModifiers.Variation == EVariation.Solo && !singlePlayer;
             bool multiplayerRematch = false;
             m_CurrentLobby = GameSparksService.Instance.gsChallengesHandler.GetCurrentLobby();
             // A local multiplayer rematch needs a lobby that is still running.
@@ -828,7 +828,7 @@ namespace Battleship.UI.MenuSystem
             else if (m_CurrentLobby.LobbyState == Lobby.State.Rematch)
             {
                 // start rematch
-                GameSparksService.Instance.gsChallengesHandler.ResetForLMRematch();
+                GameSparksService.Instance.gsChallengesHandler.ResetForLMRematch(false);
                 MenuManager.Instance.ResetForLMRematch();
             }
         }
@@ -910,7 +910,7 @@ namespace Battleship.UI.MenuSystem
         public void OppAcceptedRematch()
         {
             _Cleanup();
-            if (m_Game.GameModifiers.Variation != EVariation.SinglePlayer)
+            if (m_Game.GameModifiers.Variation != EVariation.Solo)
             {
                 GameSparksService.Instance.gsChallengesHandler.ClearActionRequestCallbacks();
             }
@@ -950,7 +950,7 @@ namespace Battleship.UI.MenuSystem
                 GameSparksService.Instance.gsChallengesHandler.CancelMatchmaking();
                 if (m_Game.ClientType == EClientType.LocalMultiplayerClient)
                 {
-                    GameSparksService.Instance.gsChallengesHandler.ForceExitLobby();
+                    GameSparksService.Instance.gsChallengesHandler.ForceExitLobby(null);
                 }
             }
 
@@ -960,7 +960,7 @@ namespace Battleship.UI.MenuSystem
 
         public void OnRematchClicked()
         {
-            if (m_Game.GameModifiers.Variation == EVariation.SinglePlayer)
+            if (m_Game.GameModifiers.Variation == EVariation.Solo)
             {
                 _Cleanup();
                 _GotoHeadToHeadMenu();
@@ -1030,7 +1030,7 @@ namespace Battleship.UI.MenuSystem
 
         void _GotoHeadToHeadMenu()
         {
-            if (m_Game.GameModifiers.Variation != EVariation.SinglePlayer)
+            if (m_Game.GameModifiers.Variation != EVariation.Solo)
             {
                 GameSparksService.Instance.gsChallengesHandler.ClearActionRequestCallbacks();
             }

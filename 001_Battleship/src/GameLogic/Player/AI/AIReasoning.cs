@@ -266,7 +266,7 @@ namespace Battleship.GameLogic.Player.AI
         {
             FENLEREN.Debugging.M.Log("AI.AIReasoning", "DeliberateAction");
             // The map is rebuilt before every choice so both personas read the current board.
-            m_Map.BuildProbabilityMap();
+            m_Map.BuildProbabilityMap(null);
 
             // enemyCells is filtered in GetTargetCell, not here. Cells of a ship sunk since the
             // last filter still put the AI in Target mode for this choice.

@@ -58,7 +58,7 @@ namespace Battleship.GameLogic.Player.AI
 			float forceMiss = Random.Range(0f, 1f);
 			// A miss is only forced in Classic mode and only when the picked neighbour holds a
 			// ship.
-			if (m_Reasoning.game.GameModifiers.GameMode == Game.EGameMode.Classic && neighbour != null && neighbour.ship != null && forceMiss < forceMissPercentage)
+			if (m_Reasoning.game.GameModifiers.GameMode == EGameMode.Classic && neighbour != null && neighbour.ship != null && forceMiss < forceMissPercentage)
 			{
 				// then force a miss
 				// neighbour has to have a ship included to make force miss... we don't waste water

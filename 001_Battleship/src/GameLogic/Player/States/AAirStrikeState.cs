@@ -177,7 +177,7 @@ namespace Battleship.GameLogic.Player.States {
         public override void Accept() {
             Ability ability = m_Player.FindAbility(ActionAirStrike.TYPE_ID);
             ActionAirStrike action = new ActionAirStrike(m_Player.playerId, ability, m_CurrentCoord, m_Horizontal);
-            if (m_Game.ExecuteAction(action, true, false) == Prototyping.ActionExecutingFeedback.EResult.OK) {
+            if (m_Game.ExecuteAction(action, true, false) == EActionErrorCode.None) {
                 Exit();
             }
         }

@@ -51,15 +51,15 @@ namespace Battleship.GameLogic.Player.States {
     }
 
     /// <summary>
-    /// At most one cell is returned, and duplicates are skipped.
+    /// The opponent's valid hit cells, at most m_NumAttacks of them; duplicates are skipped.
     /// </summary>
     private Cell[] _GetCorvusCells() {
       List<Cell> selectedCells = new List<Cell>();
       
-      Cell c = null;
-
-      if(_IsValidCell(c) && !selectedCells.Contains(c)) {
-        selectedCells.Add(c);
+      foreach (Cell c in m_Game.GetOpponentForPlayer(m_Player.playerId).grid.cellList) {
+        if(selectedCells.Count < m_NumAttacks && _IsValidCell(c) && !selectedCells.Contains(c)) {
+          selectedCells.Add(c);
+        }
       }
 
       return selectedCells.ToArray();
@@ -79,7 +79,7 @@ namespace Battleship.GameLogic.Player.States {
       ActionCorvus corvus = new ActionCorvus(m_Player.playerId, corvusAbility, cells);
       // Exit runs only on OK. On any other result m_Exit stays false, so Update runs again the
       // next tick.
-      if (m_Game.ExecuteAction(corvus) == Action.Result.OK) {
+      if (m_Game.ExecuteAction(corvus) == EActionErrorCode.None) {
         Exit();
       }
 

@@ -30,7 +30,7 @@ namespace Battleship.GameLogic.Player.States {
       Ability a = m_Player.FindAbility(ActionJammer.TYPE_ID);
       ActionJammer jammer = new ActionJammer(m_Player.playerId, a);
       // If the result is not OK the state does not exit, and Update keeps returning false.
-      if (m_Game.ExecuteAction(jammer) == Action.Result.OK) {
+      if (m_Game.ExecuteAction(jammer) == EActionErrorCode.None) {
         Exit();
       }
     }

@@ -25,10 +25,10 @@ namespace Battleship.GameLogic.Player.States {
     }
 
     /// <summary>
-    /// Only OPEN cells with no ship can take a mine.
+    /// Only UNATTACKED cells with no ship can take a mine.
     /// </summary>
     private static bool _IsValidCell(Cell cell) {
-      return cell.state == Cell.State.OPEN
+      return cell.state == Cell.State.UNATTACKED
         && cell.ship == null;
     }
 
@@ -112,7 +112,7 @@ namespace Battleship.GameLogic.Player.States {
       M.Log("AI.AMineState", "Executing mine");
       Ability a = m_Player.FindAbility(ActionMine.TYPE_ID);
       ActionMine mine = new ActionMine(m_Player.playerId, a, m_SelectedCell.id);
-      if (m_Game.ExecuteAction(mine) == Action.Result.OK) {
+      if (m_Game.ExecuteAction(mine) == EActionErrorCode.None) {
         M.Log("AI.AMineState", "exiting mine state");
         Exit();
       }

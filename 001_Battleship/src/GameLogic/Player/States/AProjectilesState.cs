@@ -4,7 +4,6 @@ using Battleship.Data.Logic;
 using FENLEREN.Debugging;
 using BS = Battleship.Data;
 using Battleship.Data.Action;
-using Action = Battleship.Data.Logic.BattleshipGameLogic.Action;
 using System;
 
 namespace Battleship.GameLogic.Player.States
@@ -57,10 +56,10 @@ namespace Battleship.GameLogic.Player.States
             // cells.
             doc.GenerateProjectiles(m_Game);
 
-            Data.Logic.BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+            EActionErrorCode result = m_Game.ExecuteAction(doc);
 
             // Only an accepted action ends the state; any other result leaves m_Exit false.
-            if (result == Data.Logic.BattleshipGameLogic.ActionResult.Ok)
+            if (result == EActionErrorCode.None)
                 Exit();
         }
 

@@ -6,7 +6,6 @@ using BS = Battleship.Data;
 using BL = Battleship.Data.Logic;
 using System.Collections.Generic;
 using Battleship.Data.Action;
-using Action = Battleship.Data.Logic.BattleshipGameLogic.Action;
 
 namespace Battleship.GameLogic.Player.States
 {
@@ -29,12 +28,12 @@ namespace Battleship.GameLogic.Player.States
             base.Enter();
             m_Exit = false;
 
-            AIPlayerLogic logic     = (AIPlayerLogic) m_Game.GetOpponentForPlayer(m_Player.playerId).Logic;
-            AIPlayerLogic.AI_Diff diff  = logic.aiDiff;
+            AIPlayerLogic logic     = (AIPlayerLogic) m_Player.Logic;
+            AIPlayerLogic.EAIDifficulty diff  = logic.aiDiff;
 
             // On any difficulty but Easy, the AI already knows where an enemy cell is, so the
             // radar would add nothing and the state leaves at once.
-            if ( diff!=AIPlayerLogic.AI_Diff.Easy &&
+            if ( diff!=AIPlayerLogic.EAIDifficulty.Easy &&
                  logic.reasoning.enemyCells.Count > 0)
             {
                 Exit();
@@ -99,9 +98,9 @@ namespace Battleship.GameLogic.Player.States
                 m_SelectedCell.id
             );
 
-            Data.Logic.BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+            EActionErrorCode result = m_Game.ExecuteAction(doc);
 
-            if (result == Data.Logic.BattleshipGameLogic.ActionResult.Ok)
+            if (result == EActionErrorCode.None)
                 Exit();
         }
 

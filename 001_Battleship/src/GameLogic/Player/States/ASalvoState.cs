@@ -81,9 +81,9 @@ namespace Battleship.GameLogic.Player.States
                 coords
             );
 
-            Data.Logic.BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+            EActionErrorCode result = m_Game.ExecuteAction(doc);
 
-            if (result == Data.Logic.BattleshipGameLogic.ActionResult.Ok)
+            if (result == EActionErrorCode.None)
                 Exit();
         }
 

@@ -38,8 +38,8 @@ namespace Battleship.GameLogic.Player.States
             m_NumShields            = m_Ability.accuracy;
             // The shield count is capped at the number of intact compartments, so it never asks
             // for more shields than there are cells to cover.
-            if (m_NumShields > m_Player.GetNumIntactCompartments())
-                m_NumShields = m_Player.GetNumIntactCompartments();
+            if (m_NumShields > m_Player.GetNumIntactCompartments(false))
+                m_NumShields = m_Player.GetNumIntactCompartments(false);
 
             // If the player has no intact compartments, the array is empty.
             m_SelectedCells         = new Cell[ m_NumShields];
@@ -150,9 +150,9 @@ namespace Battleship.GameLogic.Player.States
                 coords
             );
 
-            Data.Logic.BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+            EActionErrorCode result = m_Game.ExecuteAction(doc);
 
-            if (result == Data.Logic.BattleshipGameLogic.ActionResult.Ok)
+            if (result == EActionErrorCode.None)
                 Exit();
         }
 

@@ -95,7 +95,7 @@ namespace Battleship.GameLogic.Player.States
             {
                 if (c.IsHit())
                 {
-                    int  id = c.id;
+                    Coord id = c.id;
                     Coord coord = c.GetGridCoord() + distance;
                     Cell c2 = m_AttackGrid[ coord];
                     if (c2!=null && c2.IsAttackable(false,true))

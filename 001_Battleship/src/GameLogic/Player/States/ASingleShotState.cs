@@ -63,9 +63,9 @@ namespace Battleship.GameLogic.Player.States
                 m_Player.playerId,
                 cell);
 
-            BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+            EActionErrorCode result = m_Game.ExecuteAction(doc);
 
-            if (result == BattleshipGameLogic.ActionResult.Ok)
+            if (result == EActionErrorCode.None)
             {
                 M.Log("AI.SingleShotState", "AI firing at " + doc.ToString());
                 m_HasFired = true;

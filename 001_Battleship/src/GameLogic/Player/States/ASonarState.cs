@@ -180,9 +180,9 @@ namespace Battleship.GameLogic.Player.States
                         ability,
                         ccoord);
 
-                    BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+                    EActionErrorCode result = m_Game.ExecuteAction(doc);
 
-                    if (result == BattleshipGameLogic.ActionResult.Ok)
+                    if (result == EActionErrorCode.None)
                     {
                         return true;
                     }

@@ -42,7 +42,7 @@ namespace Battleship.GameLogic.Player.States
             m_SelectedCell  = GridLogic.GetRandomShootableCell( enemyGrid, true);
 
             AIPlayerLogic logic = (AIPlayerLogic)m_Player.Logic;
-            AIPlayerLogic.AI_Diff diff = logic.aiDiff;
+            AIPlayerLogic.EAIDifficulty diff = logic.aiDiff;
             int  count;
             Cell cell = logic.reasoning.GetHighestProbCell(out count);
 
@@ -82,9 +82,9 @@ namespace Battleship.GameLogic.Player.States
                 m_SelectedCell.id
             );
 
-            Data.Logic.BattleshipGameLogic.ActionResult result = m_Game.ExecuteAction(doc);
+            EActionErrorCode result = m_Game.ExecuteAction(doc);
 
-            if (result == Data.Logic.BattleshipGameLogic.ActionResult.Ok)
+            if (result == EActionErrorCode.None)
                 Exit();
         }
 

@@ -233,9 +233,9 @@ namespace Battleship.GameLogic.Player.States
             // The strike is sent as the current coordinate plus orientation; the server resolves
             // which cells are hit.
             ActionAirStrike action = new ActionAirStrike(m_Player.playerId, ability, m_CurrentCoord, m_Horizontal);
-            Action.ConsumptionErrorCodes errorCode = m_Game.ExecuteAction(action, sendToServer: true, isFromServer: false);
+            EActionErrorCode errorCode = m_Game.ExecuteAction(action, triggerChainedActions: true, notifySelf: false);
             // The state stays open and no analytics are logged if the action is rejected.
-            if (errorCode == Action.ConsumptionErrorCodes.Ok)
+            if (errorCode == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<AnalyticsSystem>.Instance
                     .LogEvent(new AnalyticsEvent("AbilityUsed")

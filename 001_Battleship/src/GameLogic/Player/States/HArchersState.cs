@@ -141,8 +141,8 @@ namespace Battleship.GameLogic.Player.States
             Coord location = m_CurrentLocation + _CenterShiftCoord();
             // The random cells are chosen here on the client before the action is sent.
             action.GetRandomCellsFromLocation(m_Game, location, m_Rotation);
-            Action.ConsumptionErrorCodes errorCode = m_Game.ExecuteAction(action, sendToServer: true, isFromServer: false);
-            if (errorCode == Action.ConsumptionErrorCodes.Ok)
+            EActionErrorCode errorCode = m_Game.ExecuteAction(action, triggerChainedActions: true, notifySelf: false);
+            if (errorCode == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<AnalyticsSystem>.Instance
                     .LogEvent(new AnalyticsEvent("AbilityUsed")

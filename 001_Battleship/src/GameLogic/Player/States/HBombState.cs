@@ -110,8 +110,8 @@ namespace Battleship.GameLogic.Player.States
         {
             // Only the location is sent; the pattern comes from the ability.
             ActionBomb action = new ActionBomb(m_Player.playerId, m_Ability, m_CurrentLocation);
-            Action.ConsumptionErrorCodes errorCode = m_Game.ExecuteAction(action, sendToServer: true, isFromServer: false);
-            if (errorCode == Action.ConsumptionErrorCodes.Ok)
+            EActionErrorCode errorCode = m_Game.ExecuteAction(action, triggerChainedActions: true, notifySelf: false);
+            if (errorCode == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<AnalyticsSystem>.Instance
                     .LogEvent(new AnalyticsEvent("AbilityUsed")

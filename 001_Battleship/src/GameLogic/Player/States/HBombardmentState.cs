@@ -144,8 +144,8 @@ namespace Battleship.GameLogic.Player.States
             ActionBombardment action = new ActionBombardment(m_Player.playerId, m_Ability);
             // The random cells are picked on the client around the stored location before sending.
             action.GetRandomCellsFromLocation(m_Game, m_CurrentLocation, m_Rotation);
-            Action.ConsumptionErrorCodes errorCode = m_Game.ExecuteAction(action, sendToServer: true, isFromServer: false);
-            if (errorCode == Action.ConsumptionErrorCodes.Ok)
+            EActionErrorCode errorCode = m_Game.ExecuteAction(action, triggerChainedActions: true, notifySelf: false);
+            if (errorCode == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<AnalyticsSystem>.Instance
                     .LogEvent(new AnalyticsEvent("AbilityUsed")

@@ -115,7 +115,7 @@ namespace Battleship.GameLogic.Player.States
             }
 
             var action = new ActionDecoy(m_Player.playerId, m_Ability, coords);
-            int result = m_Game.ExecuteAction(action, true);
+            EActionErrorCode result = m_Game.ExecuteAction(action, true);
             // A result of 0 means the action was accepted. Only then is the use logged and the
             // state left.
             if (result == 0)

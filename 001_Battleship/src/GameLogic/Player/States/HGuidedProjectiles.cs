@@ -147,7 +147,7 @@ namespace Battleship.GameLogic.Player.States
         {
             ActionGuidedProjectiles action = new ActionGuidedProjectiles(m_Player.playerId, m_Ability, _GetAttackCoordsFromPattern());
 
-            int responseId = m_Game.ExecuteAction(action, true);
+            EActionErrorCode responseId = m_Game.ExecuteAction(action, true);
             // A response of 0 means the action was accepted. Only then is the use logged and the
             // state left.
             if (responseId == 0)

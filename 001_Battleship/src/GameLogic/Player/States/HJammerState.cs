@@ -32,7 +32,7 @@ namespace Battleship.GameLogic.Player.States
             Ability ability = m_Player.FindAbility(ActionJammer.TYPE_ID);
 
             var action = new ActionJammer(m_Player.playerId, ability);
-            int result = m_Game.ExecuteAction(action, true);
+            EActionErrorCode result = m_Game.ExecuteAction(action, true);
             // A result of 0 means the action was accepted. Only then is the use logged and the
             // state left; otherwise the state stays open so the player can retry or cancel.
             if (result == 0)

@@ -78,7 +78,7 @@ namespace Battleship.GameLogic.Player.States
 
         private bool _IsValidCell(Cell cell)
         {
-            return cell.state == Cell.State.EMPTY && cell.ship == null;
+            return cell.state == Cell.State.UNATTACKED && cell.ship == null;
         }
 
         public override bool Update()
@@ -138,7 +138,7 @@ namespace Battleship.GameLogic.Player.States
 
             // Analytics are logged and the state is left only on success. On failure the player
             // stays in the state and can retry or cancel.
-            if (m_Game.ExecuteAction(action) == Game.Error.NONE)
+            if (m_Game.ExecuteAction(action) == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<FENLEREN.Analytics.AnalyticsSystem>.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")
                     .AddParameter("Type", "Mine")

@@ -103,7 +103,7 @@ namespace Battleship.GameLogic.Player.States
                 temp.Init(ships[i]);
                 temp.Detach ();
                 // Ships that the grid logic refuses to detach stay visible but ignore input.
-                temp.EnableInput(GridLogic.CanDetachShip(m_Player.grid, ships[i].ship) == Battleship.Data.Game.Error.NONE);
+                temp.EnableInput(GridLogic.CanDetachShip(m_Player.grid, ships[i].ship) == (int)GridLogic.ErrorCode.NONE);
                 ships[i].EnableRender(false);
 
                 m_Ships.Add(temp);
@@ -129,7 +129,7 @@ namespace Battleship.GameLogic.Player.States
             {
                 // Ships that cannot be detached are not validated, which keeps their stored
                 // placement from blocking Accept.
-                if(GridLogic.CanDetachShip(m_Player.grid, m_Player.fleet[ships[i].fleetIndex]) != Battleship.Data.Game.Error.NONE)
+                if(GridLogic.CanDetachShip(m_Player.grid, m_Player.fleet[ships[i].fleetIndex]) != (int)GridLogic.ErrorCode.NONE)
                 {
                     continue;
                 }
@@ -192,8 +192,8 @@ namespace Battleship.GameLogic.Player.States
                 for (int i = 0; i < m_Ships.Count; ++i)
                 {
 
-                    m_Ships[i].SetLocked(GridLogic.CanDetachShip(m_Player.grid, m_Ships[i].ship) != Battleship.Data.Game.Error.NONE);
-                    m_Ships[i].EnableInput(GridLogic.CanDetachShip(m_Player.grid, m_Ships[i].ship) == Battleship.Data.Game.Error.NONE);
+                    m_Ships[i].SetLocked(GridLogic.CanDetachShip(m_Player.grid, m_Ships[i].ship) != (int)GridLogic.ErrorCode.NONE);
+                    m_Ships[i].EnableInput(GridLogic.CanDetachShip(m_Player.grid, m_Ships[i].ship) == (int)GridLogic.ErrorCode.NONE);
                 }
             }
         }
@@ -317,7 +317,7 @@ namespace Battleship.GameLogic.Player.States
                 Ship        ship    = m_Player.fleet[m_MovedShip.index];
 
                 ActionMoveShip action = new ActionMoveShip(m_Player.playerId, ability, ship.location, ship.rotation, m_MovedShip.location, m_MovedShip.rotation, ship.fleetIndex);
-                if (m_Game.ExecuteAction(action) == Battleship.Data.Game.Error.NONE)
+                if (m_Game.ExecuteAction(action) == EActionErrorCode.None)
                 {
 
                     FENLEREN.Singleton<FENLEREN.Analytics.AnalyticsSystem>.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")

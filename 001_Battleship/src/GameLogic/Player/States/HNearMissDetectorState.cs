@@ -122,7 +122,7 @@ namespace Battleship.GameLogic.Player.States
             }
 
             ActionNearMissDetector action = new ActionNearMissDetector(m_Player.playerId, m_Ability, coords);
-            if (m_Game.ExecuteAction(action) == Battleship.Data.Game.Error.NONE)
+            if (m_Game.ExecuteAction(action) == EActionErrorCode.None)
             {
 
                 FENLEREN.Singleton<FENLEREN.Analytics.AnalyticsSystem>.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")

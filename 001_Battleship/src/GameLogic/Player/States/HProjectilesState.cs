@@ -56,7 +56,7 @@ namespace Battleship.GameLogic.Player.States
             // Projectiles are generated before execution, so each Accept attempt rolls new
             // targets.
             action.GenerateProjectiles(m_Game);
-            if (m_Game.ExecuteAction(action) == Battleship.Data.Game.Error.NONE)
+            if (m_Game.ExecuteAction(action) == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<FENLEREN.Analytics.AnalyticsSystem>.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")
                     .AddParameter("Type", "Projectiles")

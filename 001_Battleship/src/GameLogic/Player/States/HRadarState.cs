@@ -51,7 +51,7 @@ namespace Battleship.GameLogic.Player.States
             // this depends on what GetRandomIntactCompartment returns.
             ShipCompartment target  = m_Game.GetOpponentForPlayer(m_Player.playerId).GetRandomIntactCompartment();
             ActionRadar     action  = new ActionRadar(m_Player.playerId, ability, target.GetGridCoord());
-            if (m_Game.ExecuteAction(action) == Battleship.Data.Game.Error.NONE)
+            if (m_Game.ExecuteAction(action) == EActionErrorCode.None)
             {
 
                 FENLEREN.Singleton<FENLEREN.Analytics.AnalyticsSystem>.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")

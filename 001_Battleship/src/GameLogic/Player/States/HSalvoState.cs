@@ -121,7 +121,7 @@ namespace Battleship.GameLogic.Player.States
             }
 
             ActionSalvo action = new ActionSalvo(m_Player.playerId, m_Ability, coords);
-            if (m_Game.ExecuteAction(action) == Battleship.Data.Game.Error.NONE)
+            if (m_Game.ExecuteAction(action) == EActionErrorCode.None)
             {
                 FENLEREN.Singleton<FENLEREN.Analytics.AnalyticsSystem>.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")
                     .AddParameter("Type", "Salvo")

@@ -123,7 +123,7 @@ namespace Battleship.GameLogic.Player.States
 			}
 			
 			ActionShield action = new ActionShield (m_Player.playerId, m_Ability, coords);
-			if (m_Game.ExecuteAction (action, true) == ExecuteResult.SUCCESS) {
+			if (m_Game.ExecuteAction (action, true) == EActionErrorCode.None) {
 				Singleton<AnalyticsSystem>.Instance.LogEvent (new AnalyticsEvent ("AbilityUsed").AddParameter ("Type", "Shield").AddParameter ("Commander", m_Player.commanderId));
 				Exit ();
 			}

@@ -83,7 +83,7 @@ namespace Battleship.GameLogic.Player.States
 					ActionSingleShot action = new ActionSingleShot (m_Player.playerId, coord);
 					// m_CanFire is refreshed only after a successful shot, including the
 					// end-of-game check.
-					if (m_Game.ExecuteAction (action, true) == ExecuteResult.SUCCESS) {
+					if (m_Game.ExecuteAction (action, true) == EActionErrorCode.None) {
 						_CheckCanFire ();
 						complete = true;
 					}

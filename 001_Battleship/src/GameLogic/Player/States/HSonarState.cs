@@ -119,7 +119,7 @@ namespace Battleship.GameLogic.Player.States
 			Ability ability = m_Player.FindAbility (ActionSonar.TYPE_ID);
 			
 			ActionSonar action = new ActionSonar (m_Player.playerId, ability, m_SelectedCell.id);
-			if (m_Game.ExecuteAction (action, true) == ExecuteResult.SUCCESS) {
+			if (m_Game.ExecuteAction (action, true) == EActionErrorCode.None) {
 				Singleton<AnalyticsSystem>.Instance.LogEvent (new AnalyticsEvent ("AbilityUsed").AddParameter ("Type", "Sonar").AddParameter ("Commander", m_Player.commanderId));
 				Exit ();
 			}

@@ -112,7 +112,7 @@ namespace Battleship.GameLogic.Player.States
 			Ability ability = m_Player.FindAbility (ActionSurgicalStrike.TYPE_ID);
 			
 			ActionSurgicalStrike action = new ActionSurgicalStrike (m_Player.playerId, ability, m_SelectedCell.id);
-			if (m_Game.ExecuteAction (action, true) == ExecuteResult.SUCCESS) {
+			if (m_Game.ExecuteAction (action, true) == EActionErrorCode.None) {
 				Singleton<AnalyticsSystem>.Instance.LogEvent (new AnalyticsEvent ("AbilityUsed").AddParameter ("Type", "SurgicalStrike").AddParameter ("Commander", m_Player.commanderId));
 				Exit ();
 			}

@@ -245,7 +245,7 @@ namespace Battleship.GameLogic.Player.States
 			Coord dir = m_SelectedCellDirections [m_SelectedDirection];
 			
 			ActionTorpedo action = new ActionTorpedo (m_Player.playerId, ability, m_SelectedCell.id, dir);
-			if (m_Game.ExecuteAction (action, true) == ExecuteResult.SUCCESS) {
+			if (m_Game.ExecuteAction (action, true) == EActionErrorCode.None) {
 				Singleton<AnalyticsSystem>.Instance.LogEvent (new AnalyticsEvent ("AbilityUsed").AddParameter ("Type", "Torpedo").AddParameter ("Commander", m_Player.commanderId));
 				Exit ();
 			}

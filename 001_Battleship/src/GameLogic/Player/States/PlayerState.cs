@@ -27,7 +27,7 @@ namespace Battleship.GameLogic.Player.States
 			}
 			else {
 				// Switch feedback grids if in campaign or CO-OP modes
-				FeedbackController.Instance.Append (new FeedbackSwitchGrid (m_Game, m_Game.GetOpponentForPlayer (m_Player.playerId).playerId, false, m_Game.GameModifiers.GameMode != Data.Logic.GameLogic.EGameMode.STANDARD, false));
+				FeedbackController.Instance.Append (new FeedbackSwitchGrid (m_Game, m_Game.GetOpponentForPlayer (m_Player.playerId).playerId, false, m_Game.GameModifiers.GameMode != EGameMode.Classic, false));
 			}
 		}
 
