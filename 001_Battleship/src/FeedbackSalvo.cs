@@ -10,7 +10,7 @@ namespace Battleship
     /// Salvo playback: spends the energy, then plays every shot of the salvo in random order with
     /// staggered delays, then removes hit points once for all hits.
     /// </summary>
-    public class FeedbackSalvo : Feedback.FeedbackList
+    public class FeedbackSalvo : FeedbackList
     {
         private Data.Game m_Game;
         private Data.Action.ActionSalvo m_Action;
@@ -30,7 +30,7 @@ namespace Battleship
             // touching the action's arrays.
             int[] order = Utils.RandomisedIndexArray(m_Action.m_TargetCoords.Length);
 
-            Feedback.FeedbackList attachDelayList = new Feedback.FeedbackList();
+            FeedbackList attachDelayList = new FeedbackList();
 
             int numHits = 0;
             Data.GamePlayer player = m_Game.GetOpponentForPlayer(m_Action.playerId);
@@ -51,9 +51,9 @@ namespace Battleship
                     numHits++;
                 }
 
-                Feedback.FeedbackQueue queue = new Feedback.FeedbackQueue();
+                FeedbackQueue queue = new FeedbackQueue();
                 // Shot i starts 0.5 s × i later; with four shots the last starts after 1.5 s.
-                queue.Add(new Feedback.FeedbackWait(delayPerAttack * i));
+                queue.Add(new FeedbackWait(delayPerAttack * i));
                 // Only the last shot carries the reaction and banner, since only then is the hit
                 // count final.
                 if (i == order.Length - 1)
@@ -64,7 +64,7 @@ namespace Battleship
                     queue.Add(new FeedbackShotBanner(m_Game, numHits > 0, 0.15f * i));
                 }
 
-                Feedback.FeedbackQueue subQueue = new Feedback.FeedbackQueue();
+                FeedbackQueue subQueue = new FeedbackQueue();
                 subQueue.Add(new FeedbackSalvoDrop(m_Game, m_Action, index));
                 subQueue.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_TargetCoords[index], m_Action.m_PreviousCellStates[index], energy));
                 queue.Add(subQueue);
@@ -91,7 +91,7 @@ namespace Battleship
         /// One salvo projectile: spawns the salvo animation on the target cell and waits for it to
         /// play out.
         /// </summary>
-        private class FeedbackSalvoDrop : Feedback.FeedbackQueue
+        private class FeedbackSalvoDrop : FeedbackQueue
         {
             private Data.Game m_Game;
             private Data.Action.ActionSalvo m_Action;

@@ -9,7 +9,7 @@ namespace Battleship
     /// Single-shot playback; the local multiplayer client has its own shorter sequence with no
     /// reaction, banner, hit-point loss or lesson.
     /// </summary>
-    public class FeedbackSingleShot : Feedback.FeedbackList
+    public class FeedbackSingleShot : FeedbackList
     {
         private Data.Game m_Game;
         private ActionSingleShot m_Action;
@@ -25,10 +25,10 @@ namespace Battleship
 
             if (game.ClientType == Data.EClientType.LocalMultiplayerClient)
             {
-                Feedback.FeedbackQueue queue = new Feedback.FeedbackQueue();
+                FeedbackQueue queue = new FeedbackQueue();
                 Add(new FeedbackPlaceTarget(game, action.playerId, action.m_TargetCoord, local));
                 // In local multiplayer the cell result waits 3 s after the target is placed.
-                queue.Add(new Feedback.FeedbackWait(3.0f));
+                queue.Add(new FeedbackWait(3.0f));
                 queue.Add(new FeedbackCellAttacked(game, action.playerId, action.m_TargetCoord, action.m_PreviousCellState, energy));
                 Add(queue);
             }
@@ -44,7 +44,7 @@ namespace Battleship
                     energy++;
                 }
 
-                Feedback.FeedbackQueue feedback = new Feedback.FeedbackQueue();
+                FeedbackQueue feedback = new FeedbackQueue();
                 Add(new FeedbackPlaceTarget(game, action.playerId, action.m_TargetCoord, local));
                 Add(new FeedbackActionPlayerPanel(game, action));
                 // The reaction and banner wait 1.15 s so they line up with the cell result, which
@@ -52,7 +52,7 @@ namespace Battleship
                 Add(new FeedbackReaction(game, hit, 1.15f));
                 Add(new FeedbackShotBanner(m_Game, hit, 1.15f));
                 Add(feedback);
-                feedback.Add(new Feedback.FeedbackWait(0.8f));
+                feedback.Add(new FeedbackWait(0.8f));
                 feedback.Add(new FeedbackCellAttacked(game, action.playerId, action.m_TargetCoord, action.m_PreviousCellState, energy));
                 if (hit)
                 {

@@ -12,7 +12,7 @@ namespace Battleship
     /// Sonar playback: a tinted sonar animation sized to the cell, a peg sound and the energy
     /// spend, then the sonar peg replaces the miss pegs on that cell.
     /// </summary>
-    public class FeedbackSonarPlaced : Feedback.FeedbackQueue
+    public class FeedbackSonarPlaced : FeedbackQueue
     {
         private Data.Game m_Game;
         private ActionSonar m_Action;

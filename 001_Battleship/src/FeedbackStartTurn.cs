@@ -96,7 +96,7 @@ namespace Battleship
 				Add(new FeedbackFTUELesson(EFTUEIds.Abilities));
 				// fleet[4] must exist and have at least one ability in this mode, or this throws.
 				Add(new FeedbackFTUELesson(EFTUEIds.Energy));
-				GameAbility ability = player.fleet[4].abilities[0]; 
+				Ability ability = player.fleet[4].abilities[0]; 
 				if (player.Energy >= player.GetCostForAbility (ability))
 					Add (new FeedbackFTUELesson (EFTUEIds.UniqueAbility));
 			}

@@ -51,7 +51,7 @@ namespace Battleship
 
 			// Animations and Animators are disabled on the prefab itself so that nothing plays
 			// before OnStart; instances copy that state.
-			var animatios = prefab.GetComponentsInChildren<Animation>();
+			var animatios = prefab.GetComponentsInChildren<UnityEngine.Animation>();
 
 			foreach (var a in animatios)
 			{

@@ -117,7 +117,7 @@ namespace Battleship.Data
 			set { m_GameSettings = value; }
 		}
 
-		public event Action OnSettingsChanged;
+		public event System.Action OnSettingsChanged;
 
 
 		//Connected only

@@ -8,6 +8,16 @@ namespace Battleship.Missions
     [Serializable]
     public class Mission
     {
+        /// <summary>
+        /// Values of m_Pool: the reward pools a mission is drawn from.
+        /// </summary>
+        public enum EPool
+        {
+            Bronze,
+            Silver,
+            Gold
+        }
+
         [SerializeField] protected EMission m_Key;
         [SerializeField] protected int m_Pool;
         [SerializeField] protected int m_CurrentValue;

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine.UI;
 using Battleship.Data;
 using Battleship.GameLogic.Player;
+using Battleship.Prototyping;
 using Battleship.GameSparks;
 using FENLEREN.Analytics;
 
@@ -209,7 +210,7 @@ namespace Battleship.UI
             int sum = 0;
 
             // * IMPORTANT * change range length if stat counts change
-            for (int i = 0; i < (int)EScoreStat.Max; i++)
+            for (int i = 0; i < (int)EScoreStat.NumStats; i++)
             {
                 int statScore = _CalculateScoreForStat(player, (EScoreStat)i);
                 FENLEREN.Debugging.M.LogF("EndGameStats", "player {0}: score for stat {1} is {2}", new object[] { player.playerId, ((EScoreStat)i).ToString(), statScore });

@@ -6,7 +6,7 @@ using TMPro;
 namespace Battleship.UI
 {
     // generic object for displaying a table on the UI
-    public class Table<T> : MonoBehaviour where T : TableEntry
+    public partial class Table<T> : MonoBehaviour where T : TableEntry
     {
         [SerializeField]
         public Transform m_TableBody = null;
@@ -41,7 +41,9 @@ namespace Battleship.UI
         }
         public virtual void _AddEntry(T entry, bool isHeader = false)
         {
-            entry.transform.SetParent(m_TableBody);
+            // Header rows go under the header when the table has one. Resetting scale after
+            // reparenting keeps a row at its own size whatever the parent's scale.
+            entry.transform.SetParent(isHeader && m_TableHeader != null ? m_TableHeader : m_TableBody);
             entry.transform.localScale = Vector3.one;
             entry.transform.position = m_TableBody.position;
             m_Entries.Add(entry);

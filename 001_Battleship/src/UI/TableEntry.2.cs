@@ -5,27 +5,18 @@ using UnityEngine.UI;
 namespace Battleship.UI
 {
 	/// <summary>
-	/// Row base class; labels and background are read from the hierarchy in Awake, so subclasses
-	/// must call base.Awake.
+	/// Row base class; labels and background not set on the prefab are read from the hierarchy in
+	/// Awake, so subclasses must call base.Awake.
 	/// </summary>
-	public abstract class TableEntry : MonoBehaviour
+	public abstract partial class TableEntry : MonoBehaviour
 	{
-		[SerializeField] protected Color m_HeaderTextColor;
-		[SerializeField] protected Color m_BodyTextColor;
-		[SerializeField] protected Color m_OddBgColor;
-		[SerializeField] protected Color m_EvenBgColor;
-
-		protected TextMeshProUGUI[] m_EntryLabels;
-		protected Image m_BgImage;
-		
-		public abstract void Init(params string[] data);
-		public abstract void SetEntryStyle(int index, bool isHeaderEntry);
-
 		protected virtual void Awake()
 		{
-			// Cache
-			m_EntryLabels = GetComponentsInChildren<TextMeshProUGUI>();
-			m_BgImage = GetComponent<Image>();
+			// Cache; labels set on the prefab keep their order
+			if (m_EntryLabels == null || m_EntryLabels.Length == 0)
+				m_EntryLabels = GetComponentsInChildren<TextMeshProUGUI>();
+			if (m_BgImage == null)
+				m_BgImage = GetComponent<Image>();
 		}
 	}
 }

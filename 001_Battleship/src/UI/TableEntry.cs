@@ -12,7 +12,7 @@ using FENLEREN.Analytics;
 namespace Battleship.UI
 {
     // generic object for displaying a table row on the UI
-    public abstract class TableEntry : MonoBehaviour
+    public abstract partial class TableEntry : MonoBehaviour
     {
         [SerializeField]
         protected  Color m_EvenBgColor;

@@ -31,7 +31,7 @@ namespace Battleship.View
 		private bool m_Defence = false;
 		private EClientType     m_ClientType;
 		private UIGameView      m_GameView;
-		private Grid            m_GridData;
+		private Data.Grid       m_GridData;
 		private float m_GridRulersThickness = 22;
 		private float m_GridOutlineThickness = 5;
 		private float m_GridOutlineSpacing = 10;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Battleship;
 using Battleship.UI;
-using Battleship.GameLogic.AI;
+using Battleship.GameLogic.Player.AI;
 using Battleship.GameLogic.Rules;
 using FENLEREN.Debugging;
 

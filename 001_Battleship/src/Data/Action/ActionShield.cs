@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Battleship;
-using Battleship.GameLogic.AI;
+using Battleship.GameLogic.Player.AI;
 using Battleship.UI;
 using Battleship.Data.Logic;
 using Battleship.GameLogic.Rules;

@@ -1,0 +1,9 @@
+namespace Battleship.UI
+{
+    /// <summary>
+    /// Marks an entry of a shop panel.
+    /// </summary>
+    public interface IShopItem
+    {
+    }
+}
