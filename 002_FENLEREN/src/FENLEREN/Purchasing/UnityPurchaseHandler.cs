@@ -31,7 +31,7 @@ namespace FENLEREN.Purchasing
             for (var i = 0; i < m_Products.Length; i++)
             {
                 M.Log("IAP.UnityPurchaseHandler", "Adding product "+m_Products[i].GetProductID());
-                builder.AddProduct(m_Products[i].GetProductID(), m_Products[i].GetProductType());
+                builder.AddProduct(m_Products[i].GetProductID(), (UnityEngine.Purchasing.ProductType)m_Products[i].GetProductType());
             }
             
             UnityPurchasing.Initialize(this, builder);
