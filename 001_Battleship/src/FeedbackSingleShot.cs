@@ -60,7 +60,7 @@ namespace Battleship
                 }
 
                 // The chain-shot lesson is queued only when the human hits in the
-                // BattleUp_Standard variation.
+                // Solo variation.
                 if (m_Game.GetHumanPlayerId() == m_Action.playerId && game.GameModifiers.Variation == Data.EVariation.Solo && attackState == Data.Cell.State.HIT)
                 {
                     feedback.Add(new FeedbackFTUELesson(EFTUEIds.ChainShot));

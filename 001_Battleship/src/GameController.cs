@@ -209,7 +209,7 @@ namespace Battleship
 			{
 				Game game = Singleton<GameController>.Instance.GetGame();
 				FENLEREN.Debugging.M.Log("GameController", "Giving 1 energy to human player (cheat)");
-				ActionUtils.GiveEnergy(game, game.GetHumanPlayer().playerId, amount, ActionGiveEnergy.EReason.Cheat);
+				ActionUtils.GiveEnergy(game, game.GetHumanPlayer().playerId, amount, ActionGiveEnergy.EReason.Cheat, true);
 			}
 			else
 			{

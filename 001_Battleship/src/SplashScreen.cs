@@ -221,7 +221,7 @@ namespace Battleship
             }
             else
             {
-                GDPRPopupController.Instance.SetDone(true);
+                GDPRPopupController.Instance.SetDone(true, false);
             }
         }
 

@@ -238,7 +238,7 @@ namespace Battleship
         public static bool IsAvailable(string productId)
         {
             var product = IAPController.Instance.GetProductMetadata(productId);
-            return product == null || IAPController.Instance.IsOwned(product);
+            return product == null || IAPController.Instance.IsOwned(product, false);
 		}
 
         public static string[] GetAvailableArenas()
@@ -488,7 +488,7 @@ namespace Battleship
                 return false;
             }
 
-            owned = IAPController.Instance.IsOwned(product);
+            owned = IAPController.Instance.IsOwned(product, false);
             if (!owned)
             {
                 var enumerator = m_ShopBundleItems.Keys.GetEnumerator();
@@ -499,7 +499,7 @@ namespace Battleship
                     // dereferenced.
                     if (bundle.product_id == "season_pass")
                     {
-                        if (IAPController.Instance.IsOwned(bundle))
+                        if (IAPController.Instance.IsOwned(bundle, false))
                             owned = true;
                     }
                     else
@@ -510,7 +510,7 @@ namespace Battleship
                         {
                             for (int i = 0, l = items.Length; i < l; ++i)
                             {
-                                if (items[i].ToLower() == product.product_id && IAPController.Instance.IsOwned(bundle))
+                                if (items[i].ToLower() == product.product_id && IAPController.Instance.IsOwned(bundle, false))
                                 {
                                     owned = true;
                                     break;
@@ -533,10 +533,10 @@ namespace Battleship
             var bundle = IAPController.Instance.GetProductMetadata(bundleId);
             if (bundle != null)
             {
-                var bundleOwned = IAPController.Instance.IsOwned(bundle);
+                var bundleOwned = IAPController.Instance.IsOwned(bundle, false);
 
                 var seasonPass = IAPController.Instance.GetProductMetadata("season_pass");
-                bool seasonPassOwns = seasonPass != null && IAPController.Instance.IsOwned(seasonPass);
+                bool seasonPassOwns = seasonPass != null && IAPController.Instance.IsOwned(seasonPass, false);
                 if (seasonPassOwns || bundleOwned)
                 {
                     return true;

@@ -394,7 +394,7 @@ namespace Battleship.GameSparks
 						AuthenticateFacebook(f.Token, _OnFBLogin);
 					}
 					else {
-						AppController.Instance.facebook.Login();
+						AppController.Instance.facebook.Login(null, null);
 					}
 				}
 			}
@@ -404,7 +404,7 @@ namespace Battleship.GameSparks
 		{
 			var fb = AppController.Instance.facebook;
 			fb.LoadUserPicture();
-			fb.LoadFBFriends();
+			fb.LoadFBFriends(null, null);
 		}
 		
 		void _SteamAuthCallback (int arg1, object[] arg2)

@@ -187,7 +187,7 @@ namespace Battleship.Missions
                     FENLEREN.Purchasing.ProductMetadata metadata = FENLEREN.Singleton<FENLEREN.Purchasing.IAPController>.Instance.GetProductMetadata(id);
 
                     // Commanders that have no store product are treated as free and available.
-                    if (metadata == null || FENLEREN.Singleton<FENLEREN.Purchasing.IAPController>.Instance.IsOwned(metadata))
+                    if (metadata == null || FENLEREN.Singleton<FENLEREN.Purchasing.IAPController>.Instance.IsOwned(metadata, false))
                     {
                         availableCommanders.Add(commander);
                     }

@@ -42,7 +42,7 @@ namespace Battleship.Missions
 
 					// An arena with no store product counts as unlocked. One with a product counts
 					// only once it is owned.
-					if (meta == null || IAPController.Instance.IsOwned(meta))
+					if (meta == null || IAPController.Instance.IsOwned(meta, false))
 					unlockedArenas.Add (arena);
 				}
 

@@ -41,7 +41,7 @@ namespace Battleship.UI
 		/// </summary>
 		private void _OnEntryClicked(ArenaShopEntry entry)
 		{
-			SelectEntry(entry);
+			SelectEntry(entry, false);
 			
 			if (m_OnShopEntryPressedCallback != null)
 				m_OnShopEntryPressedCallback(entry);

@@ -108,7 +108,7 @@ namespace Battleship.UI
 
 		private void _OnEntryClicked(BestDealsShopEntry obj)
 		{
-			SelectEntry(obj);
+			SelectEntry(obj, false);
 
 			if (m_OnShopEntryPressedCallback != null)
 				m_OnShopEntryPressedCallback(obj);

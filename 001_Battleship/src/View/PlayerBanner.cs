@@ -100,7 +100,7 @@ namespace Battleship.View
             m_PlayerName = Utils.StandardizeFBDisplayName(m_Player.playerdisplayName);
 
             int compartments = 0;
-            Descriptor.FleetDesc fleetDesc = m_Player.GetFleetDescriptor();
+            Data.Descriptor.FleetDesc fleetDesc = m_Player.GetFleetDescriptor();
             if (fleetDesc != null)
             {
                 for (int i = 0; i < fleetDesc.ships.Length; i++)
@@ -137,7 +137,7 @@ namespace Battleship.View
                 }
             }
 
-            // Names are shown raw in local multiplayer, cut to at most two words in StackAndBlast,
+            // Names are shown raw in local multiplayer, cut to at most two words in Solo,
             // and otherwise passed through StandardizeFBDisplayName. The cut to two words applies
             // only to opponents.
             if (isOpponent)

@@ -122,7 +122,7 @@ namespace Battleship.View {
                 float outlineThickness = m_Grid.layout.cellCrosshairThickness;
                 // Reuses the outline cached by CreateModel, rescaled to the current cell size and
                 // spacing.
-                m_Outline.Points = m_CachedOutline.Offset( Vector2.zero, m_Grid.cellSize, m_Grid.cellSpacing );
+                m_Outline.Points = m_CachedOutline.Offset( Vector2.zero, m_Grid.cellSize, m_Grid.cellSpacing, 0f );
                 m_Outline.LineThickness = outlineThickness;
             }
         }
@@ -215,7 +215,7 @@ namespace Battleship.View {
                 }
                 // Only the first outline from the normalised set is drawn and cached.
                 LineUtils.Outline[] offsets = LineUtils.CreateNormalisedOutline( shipCompartmentCoords );
-                m_Outline.Points = offsets[0].Offset( Vector2.zero, m_Grid.cellSize, m_Grid.cellSpacing );
+                m_Outline.Points = offsets[0].Offset( Vector2.zero, m_Grid.cellSize, m_Grid.cellSpacing, 0f );
                 m_Outline.color = m_Style.m_ShipOutlineColour; 
                 m_Outline.LineThickness = outlineThickness;
                 m_Outline.LineCaps = true;

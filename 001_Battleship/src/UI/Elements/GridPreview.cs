@@ -178,7 +178,7 @@ namespace Battleship.UI.Elements
 
         private void _CreateFill()
         {
-            Vector2 center      = m_ArenaDesc.bounds;
+            Vector2 center      = new Vector2(m_ArenaDesc.bounds.w, m_ArenaDesc.bounds.h);
             for (int i = 0; i < m_ArenaDesc.cells.Length; i++) { _CreateCell(m_ArenaDesc.cells[i].id); }
         }
 

@@ -14,7 +14,7 @@ using Battleship.Ranks;
 using Battleship.Data;
 using Battleship.UI;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 
 using GameSparks.Core;
 
@@ -276,7 +276,7 @@ namespace Battleship.UI.MenuSystem
 
 		public void OnSettingsButtonPressed()
 		{
-			CompanionAppPauseMenu.Show();
+			CompanionAppPauseMenu.Show(m_MenuArgs);
 		}
 
         public void OnReadyPressed(bool claimHost)

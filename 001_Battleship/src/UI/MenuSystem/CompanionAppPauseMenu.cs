@@ -36,7 +36,7 @@ namespace Battleship.UI.MenuSystem
         /// </summary>
         public static void Show(Args args, MenuAnimator.EAnimation a = MenuAnimator.EAnimation.NoOverride)
         {
-            Open(args, closePrevious: false);
+            Open(args);
         }
 
         public static void Hide(MenuAnimator.EAnimation a = MenuAnimator.EAnimation.NoOverride)
@@ -162,8 +162,8 @@ namespace Battleship.UI.MenuSystem
         public void OnQuitPressed()
         {
             var prompt = Popup<Prompt>.Show(new PopupArgs(
-                titleText: Utils.GetTranslation("Pause/Button/Forfeit"),
-                messageText: Utils.GetTranslation("PopUp/Text/Forfeit")
+                h: Utils.GetTranslation("Pause/Button/Forfeit"),
+                b: Utils.GetTranslation("PopUp/Text/Forfeit")
                 ), MenuAnimator.EAnimation.None) as Prompt;
             // Both answers clear m_ShowingPrompt; only yes forfeits the game.
             prompt.onYesCallback = _OnQuitConfirm;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 using Battleship.Data;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 
 namespace Battleship.UI.MenuSystem
 {
@@ -17,7 +17,7 @@ namespace Battleship.UI.MenuSystem
 
         public static void Show(ResultsArgs args)
         {
-            Open(args, closePrevious: false);
+            Open(args);
         }
 
         public static void Hide()
@@ -97,8 +97,8 @@ namespace Battleship.UI.MenuSystem
                 if (!m_IsOwner)
                 {
                     InfoPopup.ShowPopup(
-                               title: "",
-                               message: Utils.GetTranslation("PopUp/Text/OpponentLeftTheGame"),
+                               header: "",
+                               body: Utils.GetTranslation("PopUp/Text/OpponentLeftTheGame"),
                                () =>
                                {
                                    Popup<InfoPopup>.Hide();
@@ -244,7 +244,7 @@ namespace Battleship.UI.MenuSystem
                     // The local lobby copy is set to Results before the server update so it
                     // matches the sent phase.
                     m_CurrentLobby.LMSyncState = EMatchmakingSyncLM.Results;
-                    GameSparksService.Instance.gsChallengesHandler.UpdateLMLobbyPhase(m_CurrentLobby.Id, LMSyncState: EMatchmakingSyncLM.Results, allPlayersReady: true, callback: _OnUpdateLMLobbyPhaseCallback);
+                    GameSparksService.Instance.gsChallengesHandler.UpdateLMLobbyPhase(m_CurrentLobby.Id, phase: EMatchmakingSyncLM.Results, includeHost: true, callback: _OnUpdateLMLobbyPhaseCallback);
                 }
             }
         }

@@ -1,7 +1,7 @@
 using FENLEREN.Debugging;
 using Battleship.Data;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 using UnityEngine;
 
 using UnityEngine.UI;
@@ -55,7 +55,7 @@ namespace Battleship.UI.MenuSystem
 
         public static void Show(MenuArgs args)
         {
-            Open(args, closePrevious: false);
+            Open(args);
         }
 
         public static void Hide()
@@ -168,7 +168,7 @@ namespace Battleship.UI.MenuSystem
             if (!m_ArenaScrollView.IsLoaded())
             {
                 m_ArenaScrollView.OnItemClicked += _OnArenaItemPressed;
-                m_ArenaScrollView.Init(m_ArenaScrollItemPrefab, m_Arenas, startIndex, skipFocusedItem: true);
+                m_ArenaScrollView.Init(m_ArenaScrollItemPrefab, m_Arenas, startIndex, isLmSelection: true);
             }
             else
             {
@@ -371,7 +371,7 @@ namespace Battleship.UI.MenuSystem
             {
                 case State.ArenaSelect:
                     {
-                        Prompt prompt = Popup<Prompt>.Show(new PopupArgs(titleText: "", messageText: Utils.GetTranslation("PopUp/Text/Leave"))) as Prompt;
+                        Prompt prompt = Popup<Prompt>.Show(new PopupArgs(h: "", b: Utils.GetTranslation("PopUp/Text/Leave"))) as Prompt;
                         prompt.onYesCallback = _OnExitConfirm;
                     } break;
                 case State.GridSelect:

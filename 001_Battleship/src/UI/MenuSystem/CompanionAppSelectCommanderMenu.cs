@@ -3,7 +3,7 @@
 using System;
 using Battleship.Data;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 using GameSparks.Core;
 using TMPro;
 using UnityEngine;

@@ -13,7 +13,7 @@ using Battleship.Data.Logic;
 using Battleship.View.Deploy;
 using Battleship.View.Grid;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 using Battleship.UI.Elements;
 using GameSparks.Core;
 using UnityEngine.UI;
@@ -85,7 +85,7 @@ namespace Battleship.UI.MenuSystem
 
 		new public static void Show(MenuArgs args)
 		{
-			Open(args, bAdditive: false);
+			Open(args);
 		}
 
 		new public static void Hide()
@@ -627,7 +627,7 @@ namespace Battleship.UI.MenuSystem
 		{
 			if (m_MenuArgs.SelectedVariation == EVariation.LocalMultiplayer)
 			{
-				CompanionAppPauseMenu.Show();
+				CompanionAppPauseMenu.Show(m_MenuArgs);
 			}
 			else
 			{

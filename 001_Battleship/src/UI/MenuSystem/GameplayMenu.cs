@@ -137,7 +137,7 @@ namespace Battleship.UI.MenuSystem
 
                 // player components
                 ownerView.Init(m_Game, m_Game.GetLocalPlayer(), offensePlayerGridView, true);
-                opponentView.Init(m_Game, m_Game.GetOpponentForPlayer(m_Game.GetLocalPlayer().playerId), defensePlayerGridView);
+                opponentView.Init(m_Game, m_Game.GetOpponentForPlayer(m_Game.GetLocalPlayer().playerId), defensePlayerGridView, false);
 
                 m_Game.UIGameView.PlayerView = ownerView;
                 m_Game.UIGameView.OpponentView = opponentView;
@@ -218,7 +218,7 @@ namespace Battleship.UI.MenuSystem
             // standard one.
             if (m_MenuArgs.SelectedVariation == EVariation.LocalMultiplayer)
             {
-                CompanionAppPauseMenu.Show();
+                CompanionAppPauseMenu.Show(m_MenuArgs);
             }
             else
             {

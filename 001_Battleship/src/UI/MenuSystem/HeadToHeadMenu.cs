@@ -1,6 +1,6 @@
 using Battleship.Data;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 using Battleship.UI.Elements;
 using FENLEREN.Analytics;
 using FENLEREN.Debugging;

@@ -8,7 +8,7 @@ namespace Battleship.UI.MenuSystem
 {
 	public class LocalMultiplayerInfoPopup : Popup<LocalMultiplayerInfoPopup>
 	{
-		[SerializeField] private Toggle m_DontShowAgainToggle;
+		[SerializeField] private UnityEngine.UI.Toggle m_DontShowAgainToggle;
 		[SerializeField] private Image m_Logo;
 
 		private Sprite m_Checkmark;

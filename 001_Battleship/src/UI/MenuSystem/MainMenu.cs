@@ -415,7 +415,7 @@ namespace Battleship.UI.MenuSystem
                                 m_FacebookButton.Button.interactable = true;
                             }
 
-                            fb.LoadFBFriends();
+                            fb.LoadFBFriends(null, null);
                         },
                         delegate ()
                         {

@@ -11,7 +11,7 @@ using FENLEREN.Debugging;
 using Battleship.Data;
 using Battleship.Audio;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 using FENLEREN.AssetBundles;
 using Battleship.FTUE;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Battleship.Audio;
 using Battleship.Data;
 using Battleship.GameSparks;
-using Battleship.GameSparks.GSMatchmaking;
+using static Battleship.GameSparks.GSMatchmaking;
 using Battleship.UI;
 using FENLEREN.Analytics;
 using TMPro;

@@ -115,13 +115,13 @@ namespace Battleship.UI.MenuSystem
                     m_CommanderShopPanel.SetEvents(true);
                     m_CommanderShopPanel.CommanderShopEntryContainer.RefreshEntries();
                     // Commanders and arenas start with their first entry selected.
-                    m_CommanderShopPanel.CommanderShopEntryContainer.SelectEntry(0);
+                    m_CommanderShopPanel.CommanderShopEntryContainer.SelectEntry(0, true);
                     break;
 
                 case ShopTabControlEntry.Type.Arenas:
                     m_ArenaShopPanel.SetEvents(true);
                     m_ArenaShopPanel.ArenaShopEntryContainer.RefreshEntries();
-                    m_ArenaShopPanel.ArenaShopEntryContainer.SelectEntry(0);
+                    m_ArenaShopPanel.ArenaShopEntryContainer.SelectEntry(0, true);
                     break;
             }
         }
