@@ -114,6 +114,21 @@ namespace GameSparks.StandIn
             }
         }
 
+        /// <summary>For tests (GSServer.Reset): disconnected, signed out, no subscribers, nothing waiting; other clients are forgotten.</summary>
+        internal static void ResetAll()
+        {
+            lock (s_All) { s_All.Clear(); s_All.Add(Default); }
+            var d = Default;
+            d.Available = false;
+            d.PlayerId = null;
+            d.GameSparksAvailable = null;
+            d.GameSparksAuthenticated = null;
+            d.MessageReceived = null;
+            d.Messages.Clear();
+            d.m_WaitingForConnection.Clear();
+            lock (d.m_Inbox) d.m_Inbox.Clear();
+        }
+
         public static void PumpAll()
         {
             GSClient[] all;

@@ -38,6 +38,17 @@ namespace GameSparks.StandIn
         static readonly HashSet<string> s_Transactions = new HashSet<string>();
         static long s_MessageCount;
 
+        /// <summary>For tests: forgets every player, purchase, lobby, code and challenge, and resets the clients (GSClient.ResetAll).</summary>
+        public static void Reset()
+        {
+            lock (s_Players)
+            {
+                s_Players.Clear(); s_Transactions.Clear(); s_Waiting.Clear(); s_Codes.Clear();
+                s_LobbyIds.Clear(); s_LobbyOf.Clear(); s_Challenges.Clear();
+                GSClient.ResetAll();
+            }
+        }
+
         static string NewId() => Guid.NewGuid().ToString("N").Substring(0, 24);
 
         internal static GSData Handle(GSClient client, GSData req)
