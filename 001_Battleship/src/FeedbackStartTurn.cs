@@ -88,7 +88,7 @@ namespace Battleship
 
 			// Play FTUE at the start of the turn. 
 			if (game.currentPlayerTurn == game.GetHumanPlayerId () &&
-				game.GameModifiers.Variation == EVariation.Single &&
+				game.GameModifiers.Variation == EVariation.Solo &&
 				m_Game.currentTurn > 0 &&
 				m_Game.GameModifiers.GameMode == EGameMode.Commanders) 
 			{
@@ -96,7 +96,7 @@ namespace Battleship
 				Add(new FeedbackFTUELesson(EFTUEIds.Abilities));
 				// fleet[4] must exist and have at least one ability in this mode, or this throws.
 				Add(new FeedbackFTUELesson(EFTUEIds.Energy));
-				GameAbility ability = player.fleet[4].abilities[0]; 
+				Ability ability = player.fleet[4].abilities[0]; 
 				if (player.Energy >= player.GetCostForAbility (ability))
 					Add (new FeedbackFTUELesson (EFTUEIds.UniqueAbility));
 			}

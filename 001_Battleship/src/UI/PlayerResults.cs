@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine.UI;
 using Battleship.Data;
 using Battleship.GameLogic.Player;
+using Battleship.Prototyping;
 using Battleship.GameSparks;
 using FENLEREN.Analytics;
 
@@ -75,7 +76,7 @@ namespace Battleship.UI
 
                 // Difficulty is logged only for AI matches or disguised multiplayer matches;
                 // otherwise -1 is cast to the difficulty enum.
-                var aiDiff = (m_Game.GameModifiers.Variation == EVariation.AIMatch || (m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch)) ? (int) m_Game.GameModifiers.AIDiff : -1;
+                var aiDiff = (m_Game.GameModifiers.Variation == EVariation.Solo || (m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch)) ? (int) m_Game.GameModifiers.AIDiff : -1;
                 var gameOutcomeString = m_Game.winnerId == m_Game.GetLocalPlayer().playerId ? "Won" : "Lost";
 
                 AnalyticsSystem.Instance.LogEvent(new AnalyticsEvent("GameCompleted")
@@ -209,7 +210,7 @@ namespace Battleship.UI
             int sum = 0;
 
             // * IMPORTANT * change range length if stat counts change
-            for (int i = 0; i < (int)EScoreStat.Max; i++)
+            for (int i = 0; i < (int)EScoreStat.NumStats; i++)
             {
                 int statScore = _CalculateScoreForStat(player, (EScoreStat)i);
                 FENLEREN.Debugging.M.LogF("EndGameStats", "player {0}: score for stat {1} is {2}", new object[] { player.playerId, ((EScoreStat)i).ToString(), statScore });
@@ -261,7 +262,7 @@ namespace Battleship.UI
             {
                 stats.Increment(localPlayer.commanderId, UserStats.EUserStat.GamesPlayed);
 
-                if (m_Game.GameModifiers.Variation == EVariation.AIMatch)
+                if (m_Game.GameModifiers.Variation == EVariation.Solo)
                 {
                     stats.Increment(localPlayer.commanderId, UserStats.EUserStat.LocalGamesPlayed);
                 }
@@ -284,7 +285,7 @@ namespace Battleship.UI
                     // Achievement check - Blockade
                     stats.SetIfLower(localPlayer.commanderId, UserStats.EUserStat.FastestGame, m_Game.currentTurn / 2);
 
-                    if (m_Game.GameModifiers.Variation == EVariation.AIMatch)
+                    if (m_Game.GameModifiers.Variation == EVariation.Solo)
                     {
                         stats.Increment(localPlayer.commanderId, UserStats.EUserStat.LocalGamesWon);
 
