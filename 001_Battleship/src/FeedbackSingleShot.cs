@@ -60,8 +60,8 @@ namespace Battleship
                 }
 
                 // The chain-shot lesson is queued only when the human hits in the
-                // BattleUp_Standard variation.
-                if (m_Game.GetHumanPlayerId() == m_Action.playerId && game.GameModifiers.Variation == Data.EVariation.BattleUp_Standard && attackState == Data.Cell.State.HIT)
+                // Solo variation.
+                if (m_Game.GetHumanPlayerId() == m_Action.playerId && game.GameModifiers.Variation == Data.EVariation.Solo && attackState == Data.Cell.State.HIT)
                 {
                     feedback.Add(new FeedbackFTUELesson(EFTUEIds.ChainShot));
                 }
