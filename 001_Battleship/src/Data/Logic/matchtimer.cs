@@ -4,7 +4,7 @@ namespace Battleship.Data.Logic {
     using UnityEngine;
     using FENLEREN;
     using FENLEREN.Debugging;
-    using GameSparks.Api.Messages;
+    using global::GameSparks.Api.Messages;
     using Battleship.Audio;
 
     //*********************************

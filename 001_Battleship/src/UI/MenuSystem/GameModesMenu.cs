@@ -9,7 +9,6 @@ using GameSparks.Core;
 using FENLEREN.Analytics;
 using FENLEREN.Utils;
 
-using Decision = Battleship.Logic.Behaviour.Decision;
 using HumanPlayerLogic = Battleship.GameLogic.Player.HumanPlayerLogic;
 using M = FENLEREN.Debugging.M;
 

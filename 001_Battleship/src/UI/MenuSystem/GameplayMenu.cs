@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 
-using GridView = Battleship.View.Game.GridView;
 
 using M = FENLEREN.Debugging.M;
 using InterfaceAction = Battleship.View.EInterfaceAction;

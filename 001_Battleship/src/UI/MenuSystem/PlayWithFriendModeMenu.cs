@@ -10,7 +10,6 @@ using FENLEREN.Debugging;
 using FENLEREN.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using Invitation = Battleship.Data.Invitation;
 
 #endregion
 
