@@ -3,6 +3,7 @@ using Battleship.Data.Action;
 using Battleship.GameLogic.Rules;
 using Battleship.UI;
 using Battleship.View;
+using Battleship.View.Grid;
 using FENLEREN;
 using FENLEREN.Debugging;
 using UnityEngine;
