@@ -45,7 +45,7 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return !element && IsSerializableType(t.GetGenericArguments()[0], true);
             if (t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t) || t == typeof(decimal) || t == typeof(object)) return false;
             if (t.Assembly == Engine && (t.IsValueType || typeof(UnityEventBase).IsAssignableFrom(t) || t == typeof(AnimationCurve) || t == typeof(RectOffset))) return true;
-            return t.IsSerializable && !(t.IsGenericType && t.Namespace != null && t.Namespace.StartsWith("System"));
+            return t.IsSerializable && !(t.Namespace != null && t.Namespace.StartsWith("System"));
         }
 
         internal static object DefaultFor(Type t, Type declaring)
@@ -202,7 +202,7 @@ namespace UnityEngine
     /// components copy all their state; runtime UnityEvent listeners are not copied (as in Unity).</summary>
     internal static class Cloner
     {
-        static readonly HashSet<string> s_Plumbing = new HashSet<string> { "m_GameObject", "m_Parent", "m_Children", "m_Awoken", "m_Started", "m_OnEnableSent", "m_StartPending", "m_Destroyed" };
+        static readonly HashSet<string> s_Plumbing = new HashSet<string> { "m_GameObject", "m_Parent", "m_Children", "m_Awoken", "m_Started", "m_OnEnableSent", "m_StartPending", "m_Registered", "m_Destroyed" };
 
         internal static Object Instantiate(Object original, Transform parent, bool worldSpace, (Vector3 pos, Quaternion rot)? pose)
         {
