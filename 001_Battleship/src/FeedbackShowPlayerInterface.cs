@@ -55,7 +55,7 @@ namespace Battleship
 					if (m_Show == false) {
 						// The duration of 0 is passed on as given; this class never clears the
 						// message itself, and it only goes when the interface is shown again.
-						humanPlayer.Logic.GetUIPlayerFeedback().PushMessage(waitMessage, 0f);
+						humanPlayer.Logic.GetUIPlayerFeedback().PushMessage(waitMessage, 0f, true);
 					} else {
 						humanPlayer.Logic.GetUIPlayerFeedback().ClearMessages();
 					}

@@ -5,6 +5,7 @@ namespace Battleship
 	using Battleship.Data.Action;
 	using Battleship.FTUE;
 	using Battleship.GameLogic.Player;
+	using Battleship.Feedback;
 	using Battleship.UI;
 	using Battleship.View;
 	using FENLEREN;

@@ -363,7 +363,7 @@ namespace Battleship.Data
 
                     if (ClientType == EClientType.LocalMultiplayerClient)
                     {
-                        humanPlayer.Logic.GetUIPlayerFeedback().PushMessage(turnText, 0f);
+                        humanPlayer.Logic.GetUIPlayerFeedback().PushMessage(turnText, 0f, true);
                     }
                 }
             }
