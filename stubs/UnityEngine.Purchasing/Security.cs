@@ -40,13 +40,15 @@ namespace UnityEngine.Purchasing.Security
     public class CrossPlatformValidator
     {
         readonly byte[] m_GooglePublicKey;
+        readonly string m_AppBundleId;
 
         public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId)
         {
             m_GooglePublicKey = googlePublicKey;
+            m_AppBundleId = appBundleId;
         }
 
-        /// <summary>Checks the receipt's signature with the Google Play key; throws IAPSecurityException if it fails.</summary>
+        /// <summary>Checks the receipt's signature with the Google Play key and its app id; throws IAPSecurityException if it fails.</summary>
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
             var (store, json, signature) = StandInStore.Parse(unityIAPReceipt);
@@ -59,6 +61,7 @@ namespace UnityEngine.Purchasing.Security
                     if (rsa.VerifyData(Encoding.UTF8.GetBytes(json), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
                     {
                         var purchase = JObject.Parse(json);
+                        if ((string)purchase["packageName"] != m_AppBundleId) throw new IAPSecurityException("Receipt is for another app");
                         return new IPurchaseReceipt[] { new GooglePlayReceipt((string)purchase["productId"], (string)purchase["orderId"]) };
                     }
                 }

@@ -62,7 +62,7 @@ namespace UnityEngine.Purchasing
             string token = Guid.NewGuid().ToString("N");
             string json = JsonConvert.SerializeObject(new
             {
-                orderId = "GPA." + token.Substring(0, 20), productId, purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                orderId = "GPA." + token.Substring(0, 20), packageName = Application.identifier, productId, purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
                 purchaseState = 0, purchaseToken = token
             });
             string signature = Convert.ToBase64String(s_Key.SignData(Encoding.UTF8.GetBytes(json), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
