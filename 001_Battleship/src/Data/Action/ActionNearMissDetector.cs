@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Battleship;
-using Battleship.GameLogic.AI;
+using Battleship.GameLogic.Player.AI;
 using Battleship.UI;
 using Battleship.Data.Logic;
 using Battleship.GameLogic.Rules;
@@ -98,7 +98,7 @@ namespace Battleship.Data.Action
 		{
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				GamePlayer gamePlayer = game.GetPlayerById(playerId);
 				gamePlayer.Energy -= gamePlayer.GetCostForAbility(m_Ability);

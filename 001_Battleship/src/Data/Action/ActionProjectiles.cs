@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Battleship;
 using Battleship.UI;
-using Battleship.GameLogic.AI;
+using Battleship.GameLogic.Player.AI;
 using Battleship.Data.Logic;
 using Battleship.GameLogic.Rules;
 using FENLEREN.Debugging;
@@ -118,7 +118,7 @@ namespace Battleship.Data.Action
 			List<Cell.State> previousCellStates = new List<Cell.State>();
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				GamePlayer gamePlayer = game.GetPlayerById(playerId);
 				GamePlayer gameOpponent = game.GetOpponentForPlayer(playerId);

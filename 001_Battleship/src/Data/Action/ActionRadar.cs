@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Battleship;
 using Battleship.UI;
-using Battleship.GameLogic.AI;
+using Battleship.GameLogic.Player.AI;
 using Battleship.GameLogic.Rules;
 using FENLEREN.Debugging;
 
@@ -89,7 +89,7 @@ namespace Battleship.Data.Action
 		{
 			EActionErrorCode error = CanDo(game);
 
-			if (error == EActionErrorCode.NONE)
+			if (error == EActionErrorCode.None)
 			{
 				GamePlayer gamePlayer = game.GetPlayerById(playerId);
 				gamePlayer.Energy -= gamePlayer.GetCostForAbility(m_Ability);

@@ -9,7 +9,6 @@ using GameSparks.Core;
 using FENLEREN.Analytics;
 using FENLEREN.Utils;
 
-using Decision = Battleship.Logic.Behaviour.Decision;
 using HumanPlayerLogic = Battleship.GameLogic.Player.HumanPlayerLogic;
 using M = FENLEREN.Debugging.M;
 
@@ -73,7 +72,7 @@ namespace Battleship.UI.MenuSystem
             m_MenuArgs.SelectedGameMode = Data.EGameMode.Classic;
 
             // play vs computer
-            if (m_MenuArgs.SelectedVariation == Data.EVariation.AI)
+            if (m_MenuArgs.SelectedVariation == Data.EVariation.Solo)
             {
                 ArenaSelectionMenu.Show(m_MenuArgs);
 
@@ -127,7 +126,7 @@ namespace Battleship.UI.MenuSystem
             m_MenuArgs.SelectedGameMode = Data.EGameMode.Commanders;
 
             // play vs computer
-            if (m_MenuArgs.SelectedVariation == Data.EVariation.AI)
+            if (m_MenuArgs.SelectedVariation == Data.EVariation.Solo)
             {
                 ArenaSelectionMenu.Show(m_MenuArgs);
 

@@ -3,6 +3,7 @@ using Battleship.Data.Action;
 using Battleship.GameLogic.Rules;
 using Battleship.UI;
 using Battleship.View;
+using Battleship.View.Grid;
 using FENLEREN;
 using FENLEREN.Debugging;
 using UnityEngine;
@@ -83,7 +84,7 @@ namespace Battleship.GameLogic.Player.States
 					ActionSingleShot action = new ActionSingleShot (m_Player.playerId, coord);
 					// m_CanFire is refreshed only after a successful shot, including the
 					// end-of-game check.
-					if (m_Game.ExecuteAction (action, true) == ExecuteResult.SUCCESS) {
+					if (m_Game.ExecuteAction (action, true) == EActionErrorCode.None) {
 						_CheckCanFire ();
 						complete = true;
 					}
