@@ -6,6 +6,7 @@ namespace Battleship
 	using Battleship.Feedback;
 	using Battleship.FTUE;
 	using Battleship.GameLogic.Player;
+	using Battleship.Feedback;
 	using Battleship.UI;
 	using Battleship.View;
 	using FENLEREN;
