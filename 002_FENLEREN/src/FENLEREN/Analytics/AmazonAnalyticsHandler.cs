@@ -5,7 +5,6 @@ using Amazon.CognitoIdentity;
 using Amazon.MobileAnalytics;
 using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using Amazon.Runtime;
-using Amazon.Util;
 using FENLEREN.Debugging;
 using UnityEngine;
 
