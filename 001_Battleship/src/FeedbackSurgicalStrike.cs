@@ -3,7 +3,6 @@ namespace Battleship
 	using Battleship.Audio;
 	using Battleship.Data;
 	using Battleship.Data.Action;
-	using Battleship.Feedback;
 	using Battleship.FTUE;
 	using Battleship.GameLogic.Player;
 	using Battleship.Feedback;
