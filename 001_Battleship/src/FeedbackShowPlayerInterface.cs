@@ -39,8 +39,8 @@ namespace Battleship
 				HumanPlayerLogic logic = humanPlayer.Logic as HumanPlayerLogic;
 				if (logic != null)
 				{
-					// Ability buttons stay hidden in dev mode even when the interface is shown.
-					bool showAbilityButtons = m_Show && m_Game.GameModifiers.GameMode != EGameMode.DevMode;
+					// Ability buttons stay hidden in Classic mode even when the interface is shown.
+					bool showAbilityButtons = m_Show && m_Game.GameModifiers.GameMode != EGameMode.Classic;
 
 					logic.SetInterfaceState (showAbilityButtons);
 				}
@@ -55,7 +55,7 @@ namespace Battleship
 					if (m_Show == false) {
 						// The duration of 0 is passed on as given; this class never clears the
 						// message itself, and it only goes when the interface is shown again.
-						humanPlayer.Logic.GetUIPlayerFeedback().PushMessage(waitMessage, 0f);
+						humanPlayer.Logic.GetUIPlayerFeedback().PushMessage(waitMessage, 0f, true);
 					} else {
 						humanPlayer.Logic.GetUIPlayerFeedback().ClearMessages();
 					}
