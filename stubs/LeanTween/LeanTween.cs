@@ -126,4 +126,10 @@ internal class LeanTweenRunner : MonoBehaviour
 	{
 		LeanTween.Step(Time.deltaTime);
 	}
+
+	/// <summary>The runner goes only when the engine's objects are cleared; its tweens go with it.</summary>
+	void OnDestroy()
+	{
+		LeanTween.cancelAll();
+	}
 }
