@@ -28,6 +28,8 @@ namespace GameSparks.StandIn
         internal class Player
         {
             public string Id, DisplayName, GuestName, DeviceId, UserName, Password, FacebookId;
+            /// <summary>The game credential (GameSparksSettings.Credential) it signed up under: each is a separate game.</summary>
+            public string Credential;
             public string Save = "";
             public GSClient Client;
             public readonly Dictionary<string, long> Goods = new Dictionary<string, long>();
@@ -62,7 +64,7 @@ namespace GameSparks.StandIn
                 switch (cls)
                 {
                     case ".DeviceAuthenticationRequest":
-                        var byDevice = s_Players.Values.FirstOrDefault(x => x.DeviceId == client.DeviceId);
+                        var byDevice = s_Players.Values.FirstOrDefault(x => x.DeviceId == client.DeviceId && x.Credential == GameSparksSettings.Credential);
                         return SignIn(client, byDevice ?? NewPlayer(x => x.DeviceId = client.DeviceId), byDevice == null, r);
                     case ".AuthenticationRequest":
                         var byName = s_Players.Values.FirstOrDefault(x => x.UserName != null
@@ -125,7 +127,7 @@ namespace GameSparks.StandIn
 
         static Player NewPlayer(Action<Player> init)
         {
-            var p = new Player { Id = NewId() };
+            var p = new Player { Id = NewId(), Credential = GameSparksSettings.Credential };
             p.DisplayName = p.GuestName = "Guest" + Random.Next(10000, 100000);
             init(p);
             s_Players[p.Id] = p;
