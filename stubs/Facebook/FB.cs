@@ -50,7 +50,6 @@ namespace Facebook.Unity
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
         /// <summary>The app's client token (from the app settings in the real SDK).</summary>
-        public static string ClientToken { get; set; } = Guid.NewGuid().ToString("N");
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {

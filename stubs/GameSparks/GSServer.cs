@@ -12,16 +12,17 @@ namespace GameSparks.StandIn
     public static partial class GSServer
     {
         /// <summary>
-        /// Checks a store receipt (payload, signature or null) before goods are granted. Refuses all
-        /// until wired to the store stand-in that issues receipts.
+        /// Checks a store receipt (payload, signature or null) before goods are granted: only receipts
+        /// that the store stand-in issued pass.
         /// </summary>
-        public static Func<string, string, bool> ReceiptValidator = (payload, signature) => false;
+        public static Func<string, string, bool> ReceiptValidator = (payload, signature) => signature != null && UnityEngine.Purchasing.StandInStore.Issued(payload, signature);
 
         /// <summary>
         /// Resolves a Facebook access token to the user's (id, name), or null if the token is not one
-        /// the Facebook stand-in issued. Refuses all until wired.
+        /// the Facebook stand-in issued.
         /// </summary>
-        public static Func<string, (string Id, string Name)?> FacebookUser = token => null;
+        public static Func<string, (string Id, string Name)?> FacebookUser = token =>
+            Facebook.Unity.StandInFacebook.UserIdForToken(token) is string id ? (id, Facebook.Unity.StandInFacebook.UserName) : null;
 
         public static Random Random = new Random();
 

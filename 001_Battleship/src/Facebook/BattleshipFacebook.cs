@@ -30,7 +30,7 @@ namespace Battleship.Facebook
 		/// PlayerPrefs.
 		/// </summary>
 		public bool IsLoggedIn => FB.IsLoggedIn && PlayerPrefs.GetInt("use_facebook", 0) == 1;
-		public string Token => FB.ClientToken;
+		public string Token => AccessToken.CurrentAccessToken != null ? AccessToken.CurrentAccessToken.TokenString : null;
 		private const int kFacebookPictureWidth = 200;
 		private const int kFacebookPictureHeight = 200;
 		private const string FB_ANDROID_LINK = "https://fb.me/YOUR_APP_LINK_ID";
