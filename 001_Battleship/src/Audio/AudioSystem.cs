@@ -374,10 +374,9 @@ namespace Battleship.Audio
         private IEnumerator _FadeToVolumeRoutine(AudioSource source, float targetVolume, 
                                                  float duration, System.Action cb = null)
         {
-            // When the volume is already at the target, or the duration is 0, the routine exits
-            // early and the callback is never invoked.
             if (source.volume == targetVolume)
             {
+                if (cb != null) cb();
                 yield break;
             }
             else
@@ -385,6 +384,7 @@ namespace Battleship.Audio
                 if (duration == 0)
                 {
                     source.volume = targetVolume;
+                    if (cb != null) cb();
                     yield break;
                 }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 using FENLEREN.Debugging;
@@ -63,7 +64,7 @@ namespace Battleship.Data
 		public void SetStat( string commanderId, EUserStat stat, int value )
 		{
 			if (!m_Stats.ContainsKey(commanderId)) {
-				m_Stats.Add(commanderId, new int[(int)EUserStat.NumUserStats]);
+				m_Stats.Add(commanderId, Enumerable.Repeat(-1, (int)EUserStat.NumUserStats).ToArray());
 			}
 
 			if ((int)stat >= m_Stats[commanderId].Length) {
@@ -137,7 +138,7 @@ namespace Battleship.Data
             foreach (var modeStats in m_Stats.Values)
             {
                 modeStatVal = modeStats[statVal];
-                if (modeStatVal < lowest || lowest == -1)
+                if (modeStatVal != -1 && (modeStatVal < lowest || lowest == -1))
                 {
                     lowest = modeStatVal;
                 }

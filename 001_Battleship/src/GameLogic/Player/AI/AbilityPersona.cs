@@ -186,7 +186,7 @@ namespace Battleship.GameLogic.Player.AI
                     options.Add(state);
                 }
             }
-            if (options.Count > 1)
+            if (options.Count > 0)
             {
                 float hunter = UnityEngine.Random.Range(0f, 1f);
 

@@ -266,7 +266,7 @@ namespace Battleship.GameLogic.Player.AI
 					int c = horizontal ? j : i;
 					r = reverse ? i1 - r - 1 : r;
 					c = reverse ? i2 - c - 1 : c;
-					Cell cell = gridOpponent[i, j];
+					Cell cell = horizontal ? gridOpponent[i, j] : gridOpponent[j, i];
 
 					int value = horizontal ? m_ProbMap[i, j] : m_ProbMap[j, i];
 					if (value >= 0)
@@ -341,9 +341,7 @@ namespace Battleship.GameLogic.Player.AI
 				if (!currentShipCompartment.IsHit())
 				{
 					bool allValid = true;
-					// The origin is taken with the ship's own rotation while the cells are laid
-					// out with r.
-					Coord testShipOrigin = c.id - s.rotation * currentShipCompartment.id;
+					Coord testShipOrigin = c.id - r * currentShipCompartment.id;
 					for (int j = 0; j < n; ++j)
 					{
 						ShipCompartment scompToCheck = compartmentList[j];

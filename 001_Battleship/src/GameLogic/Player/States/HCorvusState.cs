@@ -35,7 +35,7 @@ namespace Battleship.GameLogic.Player.States
             base.Enter();
             m_Exit = false;
             Grid grid = m_Game.GetOpponentForPlayer(m_Player.playerId).grid;
-            m_GridView = (TestGridView)m_Game.GetOpponentForPlayer(m_Player.playerId).View.GridView;
+            m_GridView = m_Game.GetOpponentForPlayer(m_Player.playerId).UIGridView;
            
             // The number of picks is the ability's accuracy, capped at the opponent's count of hit
             // compartments so the player is never asked for more targets than can exist. With

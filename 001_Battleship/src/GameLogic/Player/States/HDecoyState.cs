@@ -37,7 +37,7 @@ namespace Battleship.GameLogic.Player.States
             m_Ability = m_Player.FindAbility(ActionDecoy.TYPE_ID);
 
             m_Exit = false;
-            m_GridView = (TestGridView)m_Player.View.GridView;
+            m_GridView = m_Player.UIGridView;
             // The number of decoys is the ability's accuracy, capped at the player's count of
             // unattacked cells. With accuracy 4 and three unattacked cells, only three picks are
             // needed.
