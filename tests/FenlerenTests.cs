@@ -6,8 +6,11 @@ using FENLEREN;
 using FENLEREN.AssetBundles;
 using FENLEREN.Core;
 using FENLEREN.Debugging;
+using FENLEREN.GDPR;
 using FENLEREN.Utils;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
@@ -158,5 +161,103 @@ public class FenlerenTests : IDisposable
         string session = Path.Combine(m_Dir, "DebugFiles", DebugSystem.SessionId);
         Assert.Equal("{}", File.ReadAllText(Path.Combine(session, "GameData", "game.json")));
         Assert.EndsWith(" Starting game\n", File.ReadAllText(Path.Combine(session, "TrackFile", "track.txt")));
+    }
+
+    [Fact]
+    public void ResourceManagerLoadsThroughTheBundleManager()
+    {
+        string name = "fenleren_test_" + Guid.NewGuid().ToString("N");
+        string folder = Path.Combine(Application.streamingAssetsPath, name);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "Classic.bytes"), "arena");
+        try
+        {
+            TextAsset arena = Battleship.UI.ResourceManager.LoadResource<TextAsset>("Classic.bytes", "Arena/", name, "ingame");
+            Assert.Equal("arena", arena.text);
+            Assert.True(AssetBundleManager.Instance.LoadBundle(name).Contains("Assets/Battleship/Resources/Arena/Classic.bytes"));
+            Assert.Null(Battleship.UI.ResourceManager.LoadResource<Sprite>("X.png", "Textures/", name + "_absent", "ingame"));
+            AssetBundleManager.Instance.UnloadBundlesWithTag("ingame");
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void GDPRControllerKeepsConsentInTheLaunchKeys()
+    {
+        // The same credentials as the GS/BattleshipGamesparksSettings resource.
+        Battleship.GameSparks.BattleshipGamesparksSettings.Instance.AddCredentials(new Battleship.GameSparks.BattleshipGamesparksSettings.SGSCredentials("consent", "consent-api-secret"));
+        Battleship.GameSparks.BattleshipGamesparksSettings.Instance.AddCredentials(new Battleship.GameSparks.BattleshipGamesparksSettings.SGSCredentials("no_consent", "no-consent-api-secret"));
+        var changes = new List<bool>();
+        GDPRController.Instance.UpdateUserConsentEvent += changes.Add;
+
+        GDPRController.Instance.SetUserConsent(true);
+        GDPRController.Instance.SetUserConsent(true);
+        Assert.Equal(1, PlayerPrefs.GetInt("user_consent", 0));
+        Assert.True(GDPRController.Instance.userConsent);
+        Assert.Equal("consent", GDPRController.Instance.credentialsName);
+        Assert.Equal("consent-api-secret", GDPRController.Instance.credentialsSecret);
+
+        GDPRController.Instance.SetUserConsent(false);
+        Assert.Equal(0, PlayerPrefs.GetInt("user_consent", 1));
+        Assert.Equal("no_consent", GDPRController.Instance.credentialsName);
+        Assert.Equal(new[] { true, false }, changes.ToArray());
+
+        Assert.False(GDPRController.Instance.needParentConsent);
+        GDPRController.Instance.SetParentNeed(true);
+        Assert.Equal(1, PlayerPrefs.GetInt("user_underage", 0));
+        Assert.True(GDPRController.Instance.needParentConsent);
+    }
+
+    [Fact]
+    public void ParentChallengeQuestionFillsTheLabels()
+    {
+        TextMeshProUGUI correct = new GameObject("Correct").AddComponent<TextMeshProUGUI>();
+        TextMeshProUGUI incorrect = new GameObject("Incorrect").AddComponent<TextMeshProUGUI>();
+        TextMeshProUGUI challenge = new GameObject("Challenge").AddComponent<TextMeshProUGUI>();
+        for (int i = 0; i < 50; i++)
+        {
+            new GDPRController.QuestionsAndAnswer(ref correct, ref incorrect, ref challenge);
+            string[] parts = challenge.text.Split(' ');
+            Assert.Equal((int.Parse(parts[0]) * int.Parse(parts[2])).ToString(), correct.text);
+            Assert.NotEqual(correct.text, incorrect.text);
+        }
+    }
+
+    [Fact]
+    public void KeypadBuildsTheValueAndClearsOnMinusOne()
+    {
+        Keypad keypad = new GameObject("Keypad").AddComponent<Keypad>();
+        var keys = new List<string>();
+        keypad.OnKeyPressed = keys.Add;
+        keypad.PressKey("1");
+        keypad.PressKey("7");
+        Assert.Equal("17", keypad.InputValue);
+        keypad.PressKey("-1");
+        Assert.Equal("", keypad.InputValue);
+        Assert.Equal(new[] { "1", "7", "-1" }, keys.ToArray());
+    }
+
+    [Fact]
+    public void SplashScreenSkipsConsentWhenItIsStored()
+    {
+        PlayerPrefs.SetInt("user_consent", 1);
+        GDPRPopupController gdpr = new GameObject("GDPR").AddComponent<GDPRPopupController>();
+        Assert.True(gdpr.UserConsent);
+
+        var splash = new GameObject("Splash");
+        splash.SetActive(false);
+        Battleship.SplashScreen screen = splash.AddComponent<Battleship.SplashScreen>();
+        typeof(Battleship.SplashScreen).GetField("m_LoadingScreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(screen, new GameObject("Loading").AddComponent<Image>());
+        typeof(Battleship.SplashScreen).GetField("m_LoadingScreenName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(screen, "Loading");
+        typeof(Battleship.SplashScreen).GetMethod("_AfterAllSplashes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(screen, null);
+
+        Assert.True(GDPRPopupController.Instance.Done);
+        Assert.Equal(1, PlayerPrefs.GetInt("user_consent", 0));
     }
 }
