@@ -260,4 +260,18 @@ public class FenlerenTests : IDisposable
         Assert.True(GDPRPopupController.Instance.Done);
         Assert.Equal(1, PlayerPrefs.GetInt("user_consent", 0));
     }
+
+    [Fact]
+    public void DebugFunctionsAreListedAndRunByName()
+    {
+        Assert.Contains(DebugSystem.GetDebugFunctions(), m => m.Name == "SaveUser");
+        Assert.Contains(DebugSystem.GetDebugFunctions(), m => m.Name == "GiveEnergyCheat");
+
+        var flag = typeof(Battleship.GameLogic.Player.States.HSingleShotState).GetField("s_RequireMouseOverCell", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        bool before = (bool)flag.GetValue(null);
+        DebugSystem.ExecuteDebugFunction("ToogleSingleShotMouseOverCellRequired");
+        Assert.Equal(!before, (bool)flag.GetValue(null));
+        DebugSystem.ExecuteDebugFunction("ToogleSingleShotMouseOverCellRequired");
+        Assert.Equal(before, (bool)flag.GetValue(null));
+    }
 }

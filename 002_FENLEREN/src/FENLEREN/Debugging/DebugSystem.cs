@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using FENLEREN.Remote;
 
 namespace FENLEREN.Debugging
 {
     /// <summary>
-    /// Holds the session's id, under which the debug files of this run are written, and the
-    /// event tracking.
+    /// Holds the session's id, under which the debug files of this run are written, the event
+    /// tracking, and the debug functions (static methods marked [DebugFunction]).
     /// </summary>
     public class DebugSystem : Singleton<DebugSystem>
     {
@@ -28,6 +31,47 @@ namespace FENLEREN.Debugging
                 OnPreSendBugReport();
 
             M.LogF("Debug.DebugSystem", "Bug report for session {0} written", SessionId);
+        }
+
+        /// <summary>
+        /// The static methods of the game code marked [DebugFunction] (or [RemoteCommand]), for a
+        /// debug menu to list.
+        /// </summary>
+        public static List<MethodInfo> GetDebugFunctions()
+        {
+            List<MethodInfo> functions = new List<MethodInfo>();
+            foreach (Type type in typeof(DebugSystem).Assembly.GetTypes())
+            {
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly))
+                {
+                    if (method.IsDefined(typeof(DebugFunctionAttribute), false))
+                        functions.Add(method);
+                }
+            }
+            return functions;
+        }
+
+        /// <summary>
+        /// Runs the debug function with that method name, its parameters converted from text.
+        /// </summary>
+        public static void ExecuteDebugFunction(string name, params string[] parameters)
+        {
+            foreach (MethodInfo method in GetDebugFunctions())
+            {
+                if (method.Name != name)
+                    continue;
+
+                ParameterInfo[] infos = method.GetParameters();
+                object[] args = new object[infos.Length];
+                for (int i = 0; i < infos.Length; i++)
+                {
+                    args[i] = RemoteCommandSystem.ConvertObjectToType(parameters[i], infos[i].ParameterType);
+                }
+                method.Invoke(null, args);
+                return;
+            }
+
+            M.LogWarningF("Debug.DebugSystem", "No debug function '{0}'", name);
         }
     }
 }
