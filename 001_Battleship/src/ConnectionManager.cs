@@ -28,6 +28,9 @@ namespace Battleship {
 		}
 
 		[SerializeField]
+		private string						m_PingTarget = "8.8.8.8";
+
+		[SerializeField]
 		private bool						m_SendAllChecks;
 
 		[SerializeField]
@@ -65,7 +68,7 @@ namespace Battleship {
 		public void ManualConnectionCheck() {
 			FENLEREN.Utils.Web.CheckConnection((status) => {
 				_OnConnectionCheck(status);
-			}, "8.8.8.8", 2f);
+			}, m_PingTarget, 2f);
 			m_Cooldown = m_CheckInterval;
 		}
 
@@ -83,7 +86,7 @@ namespace Battleship {
 			if ((m_Cooldown < 0 && !m_OnDoubleCheck) || force) {
 				FENLEREN.Utils.Web.CheckConnection((status) => {
 					_OnConnectionCheck(status);
-				}, "8.8.8.8", 2f);
+				}, m_PingTarget, 2f);
 				m_Cooldown = m_CheckInterval;
 			} else {
 				// The countdown only runs on ticks without a check, so a check fires every

@@ -79,7 +79,7 @@ namespace UnityEngine
         {
             if (m_Done) return;
             m_Done = true; s_Pending.Remove(this);
-            try { m_Completed?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
+            try { m_Completed?.Invoke(this); } catch (Exception e) { Debug.LogUncaught(e); }
         }
         internal static void PollAll()
         {
@@ -126,7 +126,7 @@ namespace UnityEngine
                     return;
                 }
             }
-            catch (Exception e) { Debug.LogException(e, co.m_Owner); Finish(co); return; }
+            catch (Exception e) { Debug.LogUncaught(e); Finish(co); return; }
             var w = co.m_Routine.Current;
             if (w is IEnumerator ie && !(w is CustomYieldInstruction)) w = Start(co.m_Owner, ie, null);
             if (w is WaitForSeconds ws) co.m_ResumeAt = Time.time + ws.m_Seconds;

@@ -211,7 +211,7 @@ namespace UnityEngine
                 var r = m.Invoke(target, arg != null ? new[] { arg } : null);
                 if (r is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e);
             }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target as Object); }
+            catch (TargetInvocationException e) { Debug.LogUncaught(e.InnerException ?? e); }
         }
 
         /// <summary>Sends a message taking a bool (OnApplicationFocus/OnApplicationPause) to every live script.</summary>

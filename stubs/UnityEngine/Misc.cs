@@ -28,9 +28,9 @@ namespace UnityEngine
         public static ILogger unityLogger { get; } = new Logger();
         public static bool isDebugBuild => true;
 
-        static void Write(LogType type, string msg, string stack)
+        static void Write(LogType type, string msg, string stack, bool uncaught = false)
         {
-            if (!unityLogger.logEnabled) return;
+            if (!unityLogger.logEnabled && !uncaught) return;
             msg = msg ?? "Null";
             string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : type == LogType.Exception ? "[Exception] " : "[Error] ";
             Console.WriteLine(prefix + msg);
@@ -50,6 +50,9 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception?.ToString(), exception?.StackTrace);
         public static void LogException(Exception exception, Object context) => LogException(exception);
+        /// <summary>An exception a script let escape from a call of the engine's (message, coroutine, callback):
+        /// the engine logs it itself, so unityLogger.logEnabled doesn't silence it.</summary>
+        internal static void LogUncaught(Exception exception) => Write(LogType.Exception, exception?.ToString(), exception?.StackTrace, true);
         public static void LogAssertion(object message) => Write(LogType.Assert, message?.ToString(), null);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message?.ToString(), null); }
@@ -290,8 +293,11 @@ namespace UnityEngine
     public sealed class Ping
     {
         volatile bool m_Done; volatile int m_Time = -1;
+        /// <summary>Only the own machine (a loopback address) is really pinged; nothing goes out on the network, so
+        /// any other address gets no answer and isDone stays false.</summary>
         public Ping(string address)
         {
+            if (!System.Net.IPAddress.TryParse(address, out var ip) || !System.Net.IPAddress.IsLoopback(ip)) return;
             System.Threading.Tasks.Task.Run(() =>
             {
                 try { using (var p = new System.Net.NetworkInformation.Ping()) { var r = p.Send(address, 2000); if (r.Status == IPStatus.Success) m_Time = (int)r.RoundtripTime; } }
