@@ -238,7 +238,7 @@ namespace Battleship
         public static bool IsAvailable(string productId)
         {
             var product = IAPController.Instance.GetProductMetadata(productId);
-            return product == null || IAPController.Instance.IsOwned(product, false);
+            return product == null || CheckIapOwned(productId);
 		}
 
         public static string[] GetAvailableArenas()
@@ -491,7 +491,7 @@ namespace Battleship
             owned = IAPController.Instance.IsOwned(product, false);
             if (!owned)
             {
-                var enumerator = m_ShopBundleItems.Keys.GetEnumerator();
+                var enumerator = new List<string>(m_ShopBundleItems.Keys) { "season_pass" }.GetEnumerator();
                 while (!owned && enumerator.MoveNext())
                 {
                     var bundle = IAPController.Instance.GetProductMetadata(enumerator.Current);

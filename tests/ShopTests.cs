@@ -1,0 +1,116 @@
+// Issue 12, jobs "ownership of bundles", "restore" and "consumables": the game's IAPController, Utils
+// ownership checks and GameSparks consumable handler, joined as AppController.Awake joins them, over the
+// store and service stand-ins. A product is paid for only through StandInStore.MarkPaid.
+using System;
+using System.IO;
+using System.Reflection;
+using Battleship;
+using Battleship.Data;
+using FENLEREN.Purchasing;
+using GameSparks.StandIn;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+[Collection("Engine")]
+public class ShopTests : IDisposable
+{
+	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N"));
+
+	public ShopTests()
+	{
+		StandInStore.Reset();
+		Start();
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		GSServer.Reset();
+		StandInStore.Reset();
+		Debug.unityLogger.logEnabled = true;
+		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
+	}
+
+	/// <summary>A fresh install: the main scene's service and AppController (as host/Program.cs builds
+	/// them), woken and run until signed in; the store keeps what the account bought.</summary>
+	void Start()
+	{
+		EngineLoop.Reset();
+		GSServer.Reset();
+		Application.persistentDataPath = Path.Combine(m_Dir, Guid.NewGuid().ToString("N"));
+		var gs = new GameObject("GameSparks");
+		gs.SetActive(false);
+		gs.AddComponent<GameSparksUnity>().enabled = false;
+		var service = gs.AddComponent<Battleship.GameSparks.GameSparksService>();
+		var app = new GameObject("AppController");
+		app.SetActive(false);
+		typeof(AppController).GetField("m_GSService", BindingFlags.Instance | BindingFlags.NonPublic)
+			.SetValue(app.AddComponent<AppController>(), service);
+		gs.SetActive(true);
+		app.SetActive(true);
+		EngineLoop.Run(1f);
+		Assert.True(GameSparks.Core.GS.Authenticated);
+	}
+
+	static void Buy(string productId, bool paid = true)
+	{
+		if (paid) StandInStore.MarkPaid(productId);
+		IAPController.Instance.Purchase(productId);
+		EngineLoop.Run(0.5f);
+	}
+
+	[Fact]
+	public void BundleAndSeasonPassOwnTheirItemsAndMakeThemAvailable()
+	{
+		Buy("bundle_vik", paid: false);
+		Assert.False(Utils.CheckIapOwned("bundle_vik"));
+
+		Buy("bundle_vik");
+		Assert.True(Utils.CheckIapOwned("commander_vik"));
+		Assert.True(Utils.CheckIapOwned("arena_balticsea"));
+		Assert.False(Utils.CheckIapOwned("commander_npl"));
+		// pack_queens also holds AAF and ColossusBay.
+		Assert.False(Utils.CheckIapOwned("pack_queens"));
+		Assert.Equal(new[] { "ENG", "IGN", "VIK" }, Utils.GetAvailableCommanders());
+		Assert.Contains("BalticSea", Utils.GetAvailableArenas());
+
+		Buy("season_pass");
+		Assert.True(Utils.CheckIapOwned("commander_npl"));
+		Assert.True(Utils.CheckIapOwned("pack_sails"));
+		Assert.Equal(DataStore.ListPossibleCommanders(), Utils.GetAvailableCommanders());
+		Assert.Equal(DataStore.ListPossibleArenas(), Utils.GetAvailableArenas());
+	}
+
+	[Fact]
+	public void AReinstallFindsWhatTheAccountBought()
+	{
+		Buy("commander_ryn");
+		Assert.True(Utils.CheckIapOwned("commander_ryn"));
+
+		Start();
+		Assert.True(Utils.CheckIapOwned("commander_ryn"));
+		Assert.False(Utils.CheckIapOwned("commander_vik"));
+		Assert.Contains("RYN", Utils.GetAvailableCommanders());
+	}
+
+	[Fact]
+	public void ConsumablesAreTheGoodsTheServiceHolds()
+	{
+		var iap = IAPController.Instance;
+		Buy("commander_aaf");
+		iap.ForceConsumableReload();
+		EngineLoop.Run(0.2f);
+		Assert.Equal(1, iap.GetNumConsumables("commander_aaf"));
+
+		bool? used = null;
+		iap.UseConsumable("commander_aaf", 1, ok => used = ok);
+		EngineLoop.Run(0.2f);
+		Assert.True(used);
+		Assert.Equal(0, iap.GetNumConsumables("commander_aaf"));
+
+		iap.UseConsumable("commander_aaf", 1, ok => used = ok);
+		EngineLoop.Run(0.2f);
+		Assert.False(used);
+	}
+}
