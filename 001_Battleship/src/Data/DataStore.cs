@@ -95,7 +95,7 @@ namespace Battleship.Data
 			stream.Read(lengthBytes, 0, lengthBytes.Length);
 			int length = BitConverter.ToInt32(lengthBytes, 0);
 			byte[] jsonBytes = new byte[length];
-			stream.Read(jsonBytes, 0, jsonBytes.Length);
+			jsonBytes = new BinaryReader(stream).ReadBytes(length);
 			stream.Close();
 			string json = Encoding.UTF8.GetString(jsonBytes);
 			try
@@ -179,7 +179,7 @@ namespace Battleship.Data
 			stream.Read(lengthBytes, 0, lengthBytes.Length);
 			int length = BitConverter.ToInt32(lengthBytes, 0);
 			byte[] jsonBytes = new byte[length];
-			stream.Read(jsonBytes, 0, jsonBytes.Length);
+			jsonBytes = new BinaryReader(stream).ReadBytes(length);
 			stream.Close();
 			string json = Encoding.UTF8.GetString(jsonBytes);
 			try
