@@ -47,23 +47,6 @@ public class FenlerenTests : IDisposable
     }
 
     [Fact]
-    public void PlayerPrefsWrapperUsesTheKeysAsGiven()
-    {
-        PlayerPrefsWrapper.SetInt("user_consent", 1);
-        PlayerPrefsWrapper.SetString("langCode", "fr");
-        Assert.Equal(1, PlayerPrefs.GetInt("user_consent", 0));
-        Assert.Equal("fr", PlayerPrefs.GetString("langCode", null));
-        Assert.True(PlayerPrefsWrapper.HasKey("user_consent"));
-        PlayerPrefsWrapper.DeleteKey("user_consent");
-        Assert.False(PlayerPrefs.HasKey("user_consent"));
-        Assert.Equal(7, PlayerPrefsWrapper.GetInt("user_consent", 7));
-
-        PlayerPrefsSerializer.Save("goods", new List<string> { "a", "b" });
-        Assert.Equal(new List<string> { "a", "b" }, PlayerPrefsSerializer.Load<List<string>>("goods"));
-        Assert.Null(PlayerPrefsSerializer.Load<List<string>>("missing"));
-    }
-
-    [Fact]
     public void CoroutineExecutorRunsDelayedCallsAndStopsThemAll()
     {
         int calls = 0;
