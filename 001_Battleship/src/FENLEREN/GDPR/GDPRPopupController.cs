@@ -349,12 +349,13 @@ namespace FENLEREN.GDPR
         }
 
         /// <summary>
-        /// A failed challenge leaves UserConsent at its previous value. That value is what SetDone
-        /// saves and reports.
+        /// A failed challenge withdraws consent, even one given before a review; SetDone saves and
+        /// reports that.
         /// </summary>
         public void OnParentalConsentFailure()
         {
             ParentConsent = false;
+            UserConsent = false;
 
             DismissAll();
             // Goes through the static Instance rather than this object, so it relies on this
