@@ -12,22 +12,25 @@ namespace GameSparks.StandIn
     public static partial class GSServer
     {
         /// <summary>
-        /// Checks a store receipt (payload, signature or null) before goods are granted. Refuses all
-        /// until wired to the store stand-in that issues receipts.
+        /// Checks a store receipt (payload, signature or null) before goods are granted: only receipts
+        /// that the store stand-in issued pass.
         /// </summary>
-        public static Func<string, string, bool> ReceiptValidator = (payload, signature) => false;
+        public static Func<string, string, bool> ReceiptValidator = (payload, signature) => signature != null && UnityEngine.Purchasing.StandInStore.Issued(payload, signature);
 
         /// <summary>
         /// Resolves a Facebook access token to the user's (id, name), or null if the token is not one
-        /// the Facebook stand-in issued. Refuses all until wired.
+        /// the Facebook stand-in issued.
         /// </summary>
-        public static Func<string, (string Id, string Name)?> FacebookUser = token => null;
+        public static Func<string, (string Id, string Name)?> FacebookUser = token =>
+            Facebook.Unity.StandInFacebook.UserIdForToken(token) is string id ? (id, Facebook.Unity.StandInFacebook.UserName) : null;
 
         public static Random Random = new Random();
 
         internal class Player
         {
             public string Id, DisplayName, GuestName, DeviceId, UserName, Password, FacebookId;
+            /// <summary>The game credential (GameSparksSettings.Credential) it signed up under: each is a separate game.</summary>
+            public string Credential;
             public string Save = "";
             public GSClient Client;
             public readonly Dictionary<string, long> Goods = new Dictionary<string, long>();
@@ -62,7 +65,7 @@ namespace GameSparks.StandIn
                 switch (cls)
                 {
                     case ".DeviceAuthenticationRequest":
-                        var byDevice = s_Players.Values.FirstOrDefault(x => x.DeviceId == client.DeviceId);
+                        var byDevice = s_Players.Values.FirstOrDefault(x => x.DeviceId == client.DeviceId && x.Credential == GameSparksSettings.Credential);
                         return SignIn(client, byDevice ?? NewPlayer(x => x.DeviceId = client.DeviceId), byDevice == null, r);
                     case ".AuthenticationRequest":
                         var byName = s_Players.Values.FirstOrDefault(x => x.UserName != null
@@ -125,7 +128,7 @@ namespace GameSparks.StandIn
 
         static Player NewPlayer(Action<Player> init)
         {
-            var p = new Player { Id = NewId() };
+            var p = new Player { Id = NewId(), Credential = GameSparksSettings.Credential };
             p.DisplayName = p.GuestName = "Guest" + Random.Next(10000, 100000);
             init(p);
             s_Players[p.Id] = p;
