@@ -16,10 +16,12 @@ using Xunit;
 /// <summary>A solo game built and deployed as HeadToHeadMenu and FleetDeploymentMenu do it.</summary>
 static class SoloGame
 {
+    static string s_Dir;
+
     public static void ResetEngine()
     {
         EngineLoop.Reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = s_Dir = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
         Battleship.FeedbackController.Instance.Reset();
         // The scene's MenuManager (its menus are prefabs, so its Awake logs their absence);
         // MatchTimer reads MenuManager.Instance.
@@ -30,22 +32,25 @@ static class SoloGame
         Battleship.AppController.LoadUser();
     }
 
-    /// <summary>AppController.Awake turns the engine's log off; later tests read it.</summary>
+    /// <summary>Leaves no queued feedback (PlayerState.Enter queues some) and the engine's log on
+    /// (AppController.Awake turns it off) for later tests.</summary>
     public static void Dispose()
     {
         EngineLoop.Reset();
+        Battleship.FeedbackController.Instance.Reset();
         Debug.unityLogger.logEnabled = true;
+        if (Directory.Exists(s_Dir)) Directory.Delete(s_Dir, true);
     }
 
     /// <summary>HeadToHeadMenu.OnReadyClicked for Solo with the local seat 0.</summary>
-    public static Game Build(string commander = "ENG", string opponent = "ITA", int aiDiff = 1)
+    public static Game Build()
     {
         var modifiers = new GameModifiers
         {
             ChainedShotsEnabled = true, ShowNearMisses = false, GridSize = 10, DynamicAbilityCosts = false,
-            GameMode = EGameMode.Commanders, Variation = EVariation.Solo, firstPlayerIdx = 0, AIDiff = aiDiff,
+            GameMode = EGameMode.Commanders, Variation = EVariation.Solo, firstPlayerIdx = 0, AIDiff = 1,
         };
-        var game = new Game(new[] { EPlayerType.Human, EPlayerType.AI }, modifiers, "Montevideo", commander, opponent, null);
+        var game = new Game(new[] { EPlayerType.Human, EPlayerType.AI }, modifiers, "Montevideo", "ENG", "ITA", null);
         game.UIGameView = new UIGameView(game, EClientType.Standalone);
         game.ClientType = EClientType.Standalone;
         return game;
@@ -193,14 +198,13 @@ public class GameplayTests : IDisposable
         Assert.Equal(EActionErrorCode.None, firstBomb.CanDo(game));
         game.RegisterAction(firstBomb);
         Assert.Equal(EActionErrorCode.AbilityUsageLimitNotReachedRule, new ActionBomb(human.playerId, bomb, new Coord(5, 5)).CanDo(game));
-        Ability corvus = ai.FindAbility("CV");
-        Assert.Equal(EActionErrorCode.PlayerFleetMustHaveAbilityRule, new ActionJammer(human.playerId, corvus).CanDo(game));
+        Ability jammer = SoloGame.Give(ai, "JM", 3, 1);
+        Assert.Equal(EActionErrorCode.PlayerFleetMustHaveAbilityRule, new ActionJammer(human.playerId, jammer).CanDo(game));
 
         // The AI jams on its turn: the human's abilities are unavailable on the next one.
         game.EndTurn();
         Assert.Equal(EStateTransitionErrorCode.None, human.Logic.IsStateAvailable(GamePlayer.EState.Bomb));
         ai.Energy = 5;
-        Ability jammer = SoloGame.Give(ai, "JM", 3, 1);
         Assert.Equal(EActionErrorCode.None, game.ExecuteAction(new ActionJammer(ai.playerId, jammer)));
         Assert.Equal(2, ai.Energy);
         game.EndTurn();
