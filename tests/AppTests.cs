@@ -39,7 +39,6 @@ public class AppTests : IDisposable
 		EngineLoop.Reset();
 		GSServer.Reset();
 		StandInStore.Reset();
-		Debug.unityLogger.logEnabled = true;	// AppController turns Unity's log off
 		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
 	}
 

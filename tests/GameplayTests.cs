@@ -32,13 +32,11 @@ static class SoloGame
         Battleship.AppController.LoadUser();
     }
 
-    /// <summary>Leaves no queued feedback (PlayerState.Enter queues some) and the engine's log on
-    /// (AppController.Awake turns it off) for later tests.</summary>
+    /// <summary>Leaves no queued feedback (PlayerState.Enter queues some) for later tests.</summary>
     public static void Dispose()
     {
         EngineLoop.Reset();
         Battleship.FeedbackController.Instance.Reset();
-        Debug.unityLogger.logEnabled = true;
         if (Directory.Exists(s_Dir)) Directory.Delete(s_Dir, true);
     }
 

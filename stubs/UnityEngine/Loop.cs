@@ -79,7 +79,7 @@ namespace UnityEngine
             FrameCount = 0; s_FixedAccumulator = 0; IsQuitting = false;
             Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); AssetBundle.UnloadAllAssetBundles(false);
             EventSystems.EventSystem.current = null;
-            Application.Reset(); Screen.width = 1920; Screen.height = 1080;
+            Application.Reset(); Screen.width = 1920; Screen.height = 1080; Debug.unityLogger.logEnabled = true;
         }
 
         static void CallAll(string message)
