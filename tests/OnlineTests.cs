@@ -56,7 +56,6 @@ static class TestApp
     public static void Shutdown()
     {
         EngineLoop.Reset();
-        Debug.unityLogger.logEnabled = true;    // AppController turned it off; EngineLoop.Reset leaves it
         GSServer.Reset();
         if (Directory.Exists(s_Dir)) Directory.Delete(s_Dir, true);
     }
