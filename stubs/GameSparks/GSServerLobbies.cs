@@ -191,6 +191,8 @@ namespace GameSparks.StandIn
                     bool all = l.Members.Count == 2 && l.Members.All(m => lm ? m.ReadyLM : m.Ready);
                     Tell(l, p, "OppLobbyReady", new GSData().Set("playerId", p.Id).Set("playerIdx", SeenIdx(l, me))
                         .Set("ready", true).Set("lm_lobby", lm).Set("claim_owner", claim));
+                    // Both ready: the player who claimed the host's seat takes slot 0 from now on, as the phones and host screen reorder theirs.
+                    if (lm && all && l.Members.Find(m => m.Claim) is Member owner && owner.Idx != 0) foreach (var m in l.Members) m.Idx = 1 - m.Idx;
                     return r.Set("result", all ? 1 : 0).Set("ready", true).Set("claim_owner", claim);
                 case "lobby_cancel_ready":
                     bool wasClaim = lm && me.Claim;
@@ -366,6 +368,8 @@ namespace GameSparks.StandIn
             var ch = FindChallenge(req.GetString("challengeId"));
             if (ch == null || !ch.Participants.Contains(p)) return false;
             ch.Actions.Add(req);
+            // A forfeit ("FG" in the chain) quits the challenge: presence reports the player offline from then on.
+            if (req.GetGSData("json")?.GetGSDataList("chain")?.Any(a => a.GetString("tid") == "FG") == true && s_LobbyOf.TryGetValue(p, out var played) && played == ch.Lobby) Leave(p, null);
             foreach (var q in ch.Participants.Where(q => q != p))
             {
                 ch.NextIdx.TryGetValue(q, out int idx);

@@ -468,8 +468,8 @@ namespace Battleship.GameSparks
             FENLEREN.Debugging.M.Log("GS.Challenges", baseData.JSON);
 
             // A missing "isLM" flag counts as a regular game-code lobby. A local-multiplayer lobby
-            // goes only to the companion join menu or the invite menu when one of them is on top.
-            // Otherwise it is dropped.
+            // goes to the companion join menu, the invite menu or the host's connect menu when one
+            // of them is on top. Otherwise it is dropped.
             bool isLM = false;
 
             if (baseData != null)
@@ -488,6 +488,10 @@ namespace Battleship.GameSparks
                 else if (menu.GetType() == typeof(UI.MenuSystem.InviteFriendMenu))
                 {
                     ((UI.MenuSystem.InviteFriendMenu)menu).OnLMLobbyCreated(baseData);
+                }
+                else if (menu.GetType() == typeof(UI.MenuSystem.LMConnectAppMenu))
+                {
+                    ((UI.MenuSystem.LMConnectAppMenu)menu).OnLobbyCreated(baseData);
                 }
             }
             else

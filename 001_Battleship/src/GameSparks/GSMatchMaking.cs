@@ -328,7 +328,7 @@ namespace Battleship.GameSparks
         {
             M.Log("GS.Matchmaking", "LeftGameCode");
             oppCommander = null;
-            phase = EMATCHMAKING.FindOpp;
+            phase = EMATCHMAKING.None;
 
             m_Callback = callback;
             ++m_RequestSent;
@@ -786,6 +786,10 @@ namespace Battleship.GameSparks
                         {
                             bool claimHost = data.GetBoolean("claim_owner").Value;
                             ((CompanionAppJoinLMLobbyMenu)menu).OnPlayerLobbyReadyStateChanged(playerIdx, ready, claimHost);
+                        }
+                        else if ( menu.GetType() == typeof(LMConnectAppMenu) )
+                        {
+                            ((LMConnectAppMenu)menu).OnPlayerLobbyReadyStateChanged(playerIdx, ready, data.GetBoolean("claim_owner").Value);
                         }
                     }
                     else

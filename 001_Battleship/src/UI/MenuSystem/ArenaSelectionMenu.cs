@@ -127,6 +127,13 @@ namespace Battleship.UI.MenuSystem
             {
                 obj.gameObject.SetActive(true);
             }
+
+            // broadcast lm sync state
+            if (m_MenuArgs.SelectedVariation == EVariation.LocalMultiplayer)
+            {
+                GameSparksService.Instance.gsChallengesHandler.UpdateLMLobbyPhase(GameSparksService.Instance.gsChallengesHandler.GetCurrentLobby().Id,
+                    GSMatchmaking.EMatchmakingSyncLM.Arena, false, _OnUpdateLMLobbyPhaseCallback);
+            }
         }
 
         /// <summary>

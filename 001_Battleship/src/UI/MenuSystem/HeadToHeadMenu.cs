@@ -376,6 +376,12 @@ namespace Battleship.UI.MenuSystem
             m_MenuArgs = m_BaseArgs as MenuArgs;
             M.LogF("HeadToHead", "Lobby Code: {0} HostId: {1}", m_MenuArgs.LobbyCode, m_MenuArgs.HostId, m_MenuArgs.ClientType.ToString());
 
+            if (m_MenuArgs.SelectedVariation == EVariation.LocalMultiplayer)
+            {
+                NewSetup();
+                return;
+            }
+
             m_LayoutResizeDone = true;
 
             //wait until the resize is done
