@@ -368,8 +368,8 @@ namespace GameSparks.StandIn
             var ch = FindChallenge(req.GetString("challengeId"));
             if (ch == null || !ch.Participants.Contains(p)) return false;
             ch.Actions.Add(req);
-            // A forfeit ("FG" in the chain) quits the challenge: presence reports the player offline from then on.
-            if (req.GetGSData("json")?.GetGSDataList("chain")?.Any(a => a.GetString("tid") == "FG") == true && s_LobbyOf.TryGetValue(p, out var played) && played == ch.Lobby) Leave(p, null);
+            // A forfeit ("FG" in the chain) quits the challenge and its lobby: presence reports the player offline from then on.
+            if (req.GetGSData("json")?.GetGSDataList("chain")?.Any(a => a.GetString("tid") == "FG") == true && s_LobbyOf.TryGetValue(p, out var played) && played == ch.Lobby) Leave(p, "ExitLobby");
             foreach (var q in ch.Participants.Where(q => q != p))
             {
                 ch.NextIdx.TryGetValue(q, out int idx);
