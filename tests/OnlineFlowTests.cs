@@ -193,9 +193,13 @@ public class OnlineFlowTests : IDisposable
 		Facebook.Unity.FB.LogInWithReadPermissions(new List<string> { "user_friends" }, null);
 		GameSparksService.Instance.gsAuth.AuthenticateFacebook(Facebook.Unity.AccessToken.CurrentAccessToken.TokenString, null);
 		EngineLoop.Step(); EngineLoop.Step();
+		Facebook.Unity.StandInFacebook.AddFriend("10000000000042", "Friend");
+		string listed = null;
+		AppController.Instance.facebook.LoadFBFriends((id, name, avatar) => listed = avatar != null ? id : null, null);
+		StepUntil(() => listed != null);
 
 		string code = null;
-		ch.CreateFriendMatch("10000000000042", Battleship.Data.EGameMode.Commanders, Arena, GSMatchmaking.EOPPTYPE.FB, (r, d) => code = d.GetString("code"));
+		ch.CreateFriendMatch(listed, Battleship.Data.EGameMode.Commanders, Arena, GSMatchmaking.EOPPTYPE.FB, (r, d) => code = d.GetString("code"));
 		StepUntil(() => code != null);
 		Assert.True(Got(friend, "ReceivedInvite"));
 		Assert.Equal(code, Data(friend, "ReceivedInvite").GetString("code"));

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine API: UnityEngine.Networking (UnityWebRequest over HttpClient, download handlers,
 // UnityWebRequestTexture) and the older WWW. Requests run in the background; the loop finishes their
-// operations on the main thread. file:// URLs are read from disk.
+// operations on the main thread. file:// URLs are read from disk; only loopback addresses are reached.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -97,6 +97,9 @@ namespace UnityEngine.Networking
                 var u = new Uri(url);
                 byte[] body;
                 if (u.IsFile) { body = File.ReadAllBytes(u.LocalPath); responseCode = 200; }
+                // Profile pictures of the Facebook stand-in's users are blank; nothing else leaves this machine.
+                else if (u.Host == "graph.facebook.com" && u.AbsolutePath.EndsWith("/picture")) { body = new Texture2D(200, 200).EncodeToPNG(); responseCode = 200; }
+                else if (!u.IsLoopback) throw new HttpRequestException("Cannot resolve destination host");
                 else
                 {
                     var msg = new HttpRequestMessage(new HttpMethod(method), u);
