@@ -111,6 +111,8 @@ namespace Battleship.Audio
             // Subscribes to settings changes so mute stays in step. Nothing in this class ever
             // unsubscribes.
             AppController.Instance.User.OnSettingsChanged += OnSettingsChanged;
+            SetMusicVolume(AppController.Instance.User.gameSettings.musicVolume);
+            SetSFXVolume(AppController.Instance.User.gameSettings.sfxVolume);
 
             if (m_MusicFiles.Length > 0)
             {

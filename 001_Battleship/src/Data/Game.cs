@@ -437,6 +437,12 @@ namespace Battleship.Data
 
         public void Update()
         {
+            while (m_QueuedActions.Count > 0)
+            {
+                QueuedAction queued = m_QueuedActions.Dequeue();
+                ExecuteAction(queued.action, queued.chained, queued.notifySelf);
+            }
+
             if (m_GameLogic != null)
                 m_GameLogic.Update();
         }

@@ -37,8 +37,6 @@ namespace Battleship.FTUE
 
         void Start()
         {
-            // Registers on Start, but OnDisable removes it and nothing re-adds it on re-enable.
-            FTUEController.Instance.SetAvailable(this);
 			if (m_TriggerWhenGameObjectActivated)
 			{
 				FTUEController.Instance.TriggerLesson(m_FTUEId);
@@ -47,7 +45,8 @@ namespace Battleship.FTUE
 
         private void OnEnable()
         {
-            
+            // Registered while enabled, as OnDisable removes it.
+            FTUEController.Instance.SetAvailable(this);
         }
 
         private void OnDisable()

@@ -148,8 +148,8 @@ namespace Battleship.UI.MenuSystem
         {
             if (AppController.Instance != null)
             {
-                float musicVolume = 1;
-                float sfxVolume = 1;
+                float musicVolume = AudioSystem.Instance.GetMusicVolume();
+                float sfxVolume = AudioSystem.Instance.GetSFXVolume();
                 bool showFromMarker = true;
 
                 AppController.Instance.User.SetGameSettings(new Data.Settings(

@@ -133,10 +133,10 @@ namespace Battleship.UI.MenuSystem
         {
             if (AppController.Instance != null)
             {
-                // Volumes and vibration are saved as fixed values; slider volumes go only to the
+                // Vibration is saved as a fixed value; the volumes are the ones the sliders gave the
                 // audio system.
-                float sfxValue = 1f;
-                float musicValue = 1f;
+                float sfxValue = AudioSystem.Instance.GetSFXVolume();
+                float musicValue = AudioSystem.Instance.GetMusicVolume();
                 bool vibration = true;
 
                 AppController.Instance.User.SetGameSettings(
@@ -144,8 +144,8 @@ namespace Battleship.UI.MenuSystem
                         I2.Loc.LocalizationManager.CurrentLanguage, 
                         m_MusicToggle.IsOn,
                         m_SfxToggle.IsOn,
-                        sfxValue,
                         musicValue,
+                        sfxValue,
                         vibration));
             }
         }
