@@ -79,7 +79,7 @@ namespace UnityEngine
             FrameCount = 0; s_FixedAccumulator = 0; IsQuitting = false;
             Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); AssetBundle.UnloadAllAssetBundles(false);
             EventSystems.EventSystem.current = null;
-            Application.Reset(); Screen.width = 1920; Screen.height = 1080;
+            Application.Reset(); Screen.width = 1920; Screen.height = 1080; Debug.unityLogger.logEnabled = true;
         }
 
         static void CallAll(string message)
@@ -211,7 +211,7 @@ namespace UnityEngine
                 var r = m.Invoke(target, arg != null ? new[] { arg } : null);
                 if (r is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e);
             }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target as Object); }
+            catch (TargetInvocationException e) { Debug.LogUncaught(e.InnerException ?? e); }
         }
 
         /// <summary>Sends a message taking a bool (OnApplicationFocus/OnApplicationPause) to every live script.</summary>
