@@ -294,15 +294,14 @@ namespace UnityEngine
     {
         volatile bool m_Done; volatile int m_Time = -1;
         /// <summary>Only the own machine (a loopback address) is really pinged; nothing goes out on the network, so
-        /// any other address gets no answer and isDone stays false.</summary>
+        /// any other address, like one that doesn't answer, leaves isDone false.</summary>
         public Ping(string address)
         {
             if (!System.Net.IPAddress.TryParse(address, out var ip) || !System.Net.IPAddress.IsLoopback(ip)) return;
             System.Threading.Tasks.Task.Run(() =>
             {
-                try { using (var p = new System.Net.NetworkInformation.Ping()) { var r = p.Send(address, 2000); if (r.Status == IPStatus.Success) m_Time = (int)r.RoundtripTime; } }
+                try { using (var p = new System.Net.NetworkInformation.Ping()) { var r = p.Send(address, 2000); if (r.Status == IPStatus.Success) { m_Time = (int)r.RoundtripTime; m_Done = true; } } }
                 catch (Exception) { }
-                m_Done = true;
             });
         }
         public bool isDone => m_Done;
