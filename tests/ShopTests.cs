@@ -1,11 +1,13 @@
-// Issue 12, jobs "ownership of bundles", "restore" and "consumables": the game's IAPController, Utils
-// ownership checks and GameSparks consumable handler, joined as AppController.Awake joins them, over the
-// store and service stand-ins. A product is paid for only through StandInStore.MarkPaid.
+// Issue 12, jobs "ownership of bundles", "restore", "consumables" and "forfeit": the game's IAPController,
+// Utils ownership checks, GameSparks consumable handler and GameController, joined as AppController.Awake
+// joins them, over the store and service stand-ins. A product is paid for only through StandInStore.MarkPaid.
 using System;
 using System.IO;
 using System.Reflection;
 using Battleship;
 using Battleship.Data;
+using Battleship.Data.Action;
+using Battleship.UI.MenuSystem;
 using FENLEREN.Purchasing;
 using GameSparks.StandIn;
 using UnityEngine;
@@ -28,7 +30,6 @@ public class ShopTests : IDisposable
 		EngineLoop.Reset();
 		GSServer.Reset();
 		StandInStore.Reset();
-		Debug.unityLogger.logEnabled = true;
 		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
 	}
 
@@ -112,5 +113,29 @@ public class ShopTests : IDisposable
 		iap.UseConsumable("commander_aaf", 1, ok => used = ok);
 		EngineLoop.Run(0.2f);
 		Assert.False(used);
+	}
+
+	[Fact]
+	public void ForfeitInASoloGameEndsItAndReturnsToTheMainMenu()
+	{
+		// The scene's AudioSystem with its inspector data (as the host sets it), and its MenuManager,
+		// which MatchTimer reads; its menus are prefabs, which are not written.
+		var audio = new GameObject("AudioSystem");
+		audio.SetActive(false);
+		var system = audio.AddComponent<Battleship.Audio.AudioSystem>();
+		foreach (var (field, value) in new (string, object)[] { ("m_MusicFiles", new Battleship.Audio.SAudioFile[0]),
+			("m_SoundEffects", new Battleship.Audio.SAudioFile[0]), ("m_Music", audio.AddComponent<AudioSource>()), ("m_SFX", audio.AddComponent<AudioSource>()) })
+			typeof(Battleship.Audio.AudioSystem).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(system, value);
+		audio.SetActive(true);
+		new GameObject("MenuManager").AddComponent<MenuManager>();
+		var modifiers = new GameModifiers { ChainedShotsEnabled = true, GridSize = 10, GameMode = EGameMode.Classic, Variation = EVariation.Solo };
+		var game = new Game(new[] { EPlayerType.Human, EPlayerType.AI }, modifiers, "StraitofGibraltar", "ENG", "IGN");
+		// FleetDeploymentMenu sets the game; its pause menu's Quit confirms through ForfeitGame.
+		GameController.Instance.SetGame(game);
+
+		var e = Assert.Throws<MissingReferenceException>(() => GameController.Instance.ForfeitGame());
+		Assert.Contains("MainMenu", e.Message);
+		Assert.Null(GameController.Instance.GetGame());
+		Assert.Equal(ActionForfeitGame.TYPE_ID, game.history.GetGameTurn(game.currentTurn).actions[0].type);
 	}
 }
