@@ -8,7 +8,7 @@ using Battleship.GameLogic.Player.States;
 using Xunit;
 
 [Collection("Engine")]
-public class AITests : IDisposable
+public class AITests : EngineTest
 {
     readonly Game m_Game;
     readonly GamePlayer m_Human, m_AI;
@@ -16,7 +16,7 @@ public class AITests : IDisposable
 
     public AITests()
     {
-        SoloGame.ResetEngine();
+        SoloGame.Setup();
         m_Game = SoloGame.Build();
         m_Human = SoloGame.Deploy(m_Game);
         m_AI = m_Game.players[1];
@@ -24,7 +24,7 @@ public class AITests : IDisposable
         m_Game.currentPlayerTurn = m_AI.playerId;
     }
 
-    public void Dispose() { SoloGame.Dispose(); }
+    public override void Dispose() { SoloGame.Dispose(); base.Dispose(); }
 
     [Fact]
     public void AIHuntsACheckerboardCellThenTargetsANeighbourOfAHit()

@@ -2,10 +2,8 @@
 // engine, service and store stand-ins.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using Battleship;
 using Battleship.Data.Action;
 using Battleship.GameSparks;
 using Battleship.Missions;
@@ -16,76 +14,20 @@ using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using GameSparks.StandIn;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class AppTests : IDisposable
+public class AppTests : EngineTest
 {
-	readonly string m_Dir;
-
 	public AppTests()
 	{
-		EngineLoop.Reset();
-		GSServer.Reset();
-		StandInStore.Reset();
-		m_Dir = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
-		Application.persistentDataPath = m_Dir;
 		GameSparksSettings.Credential = GameSparksSettings.ApiSecret = null;
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		GSServer.Reset();
-		StandInStore.Reset();
-		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-	}
-
-	/// <summary>The main scene's AppController (its GameSparksService in m_GSService) and GameController (its
-	/// background image under a canvas with a CanvasScaler), on a fresh app: ActionFactory's registry emptied
-	/// as a new process has it.</summary>
-	static AppController Boot(float seconds = 1f)
-	{
-		foreach (string f in new[] { "s_Actions", "s_TypeToActionType" })
-			((System.Collections.IDictionary)typeof(ActionFactory).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-
-		var gs = new GameObject("GameSparks");
-		gs.AddComponent<GameSparksUnity>().enabled = false;
-		var service = gs.AddComponent<GameSparksService>();
-
-		var appObject = new GameObject("AppController");
-		appObject.SetActive(false);
-		var app = appObject.AddComponent<AppController>();
-		Set(app, "m_GSService", service);
-
-		var canvas = new GameObject("BackgroundCanvas");
-		canvas.AddComponent<Canvas>();
-		canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-		var background = new GameObject("Background");
-		background.transform.SetParent(canvas.transform);
-		var gameObject = new GameObject("GameController");
-		gameObject.SetActive(false);
-		var game = gameObject.AddComponent<GameController>();
-		game.m_BackgroundTexture = background.AddComponent<Image>();
-
-		appObject.SetActive(true);
-		gameObject.SetActive(true);
-		EngineLoop.Run(seconds);
-		return app;
 	}
 
 	[Fact]
 	public void StartBuildsAFirstRunProfileSignsInAndRegistersEveryAction()
 	{
-		var app = Boot();
-
-		var user = app.User;
+		var user = Boot().AppController.User;
 		Assert.Equal("ENG", user.equipedCommanderId);
 		Assert.Equal("StraitofGibraltar", user.equipedArenaId);
 		Assert.Equal(0, user.stars);

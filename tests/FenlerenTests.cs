@@ -14,25 +14,10 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class FenlerenTests : IDisposable
+public class FenlerenTests : EngineTest
 {
     public class SceneProbe : Singleton<SceneProbe> { }
     public class LazyProbe : Singleton<LazyProbe> { }
-
-    readonly string m_Dir;
-
-    public FenlerenTests()
-    {
-        EngineLoop.Reset();
-        m_Dir = Path.Combine(Path.GetTempPath(), "fenleren-tests-" + Guid.NewGuid().ToString("N"));
-        Application.persistentDataPath = m_Dir;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
-    }
 
     [Fact]
     public void SingletonFindsTheSceneObjectOrCreatesOne()

@@ -1,7 +1,6 @@
 // Issue 12, jobs "data", "solo game" and "rules": the game's own DataStore, Game, GridLogic and
 // action rules on the engine stand-in. Shared setup for GameplayTests and AITests is SoloGame below.
 using System;
-using System.IO;
 using System.Linq;
 using Battleship.Data;
 using Battleship.Data.Action;
@@ -16,12 +15,9 @@ using Xunit;
 /// <summary>A solo game built and deployed as HeadToHeadMenu and FleetDeploymentMenu do it.</summary>
 static class SoloGame
 {
-    static string s_Dir;
-
-    public static void ResetEngine()
+    /// <summary>The scene's MenuManager and the profile, on the fresh engine that EngineTest gives.</summary>
+    public static void Setup()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = s_Dir = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
         Battleship.FeedbackController.Instance.Reset();
         // The scene's MenuManager (its menus are prefabs, so its Awake logs their absence);
         // MatchTimer reads MenuManager.Instance.
@@ -35,9 +31,7 @@ static class SoloGame
     /// <summary>Leaves no queued feedback (PlayerState.Enter queues some) for later tests.</summary>
     public static void Dispose()
     {
-        EngineLoop.Reset();
         Battleship.FeedbackController.Instance.Reset();
-        if (Directory.Exists(s_Dir)) Directory.Delete(s_Dir, true);
     }
 
     /// <summary>HeadToHeadMenu.OnReadyClicked for Solo with the local seat 0.</summary>
@@ -93,10 +87,10 @@ static class SoloGame
 }
 
 [Collection("Engine")]
-public class GameplayTests : IDisposable
+public class GameplayTests : EngineTest
 {
-    public GameplayTests() { SoloGame.ResetEngine(); }
-    public void Dispose() { SoloGame.Dispose(); }
+    public GameplayTests() { SoloGame.Setup(); }
+    public override void Dispose() { SoloGame.Dispose(); base.Dispose(); }
 
     [Fact]
     public void EveryArenaAndFleetLoadsAndAClassicFleetIsTheClassicFleetRenamed()

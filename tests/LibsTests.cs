@@ -1,16 +1,11 @@
 // A feedback step of the game finishes through its tween under the engine stand-in's frame loop.
-using System;
 using Battleship;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class LibsTests : IDisposable
+public class LibsTests : EngineTest
 {
-	public LibsTests() { EngineLoop.Reset(); }
-
-	public void Dispose() { EngineLoop.Reset(); }
-
 	[Fact]
 	public void GameTweenCompletesAfterItsTimeUnderTheFrameLoop()
 	{

@@ -4,92 +4,35 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using Battleship;
 using Battleship.Audio;
 using Battleship.Data;
 using Battleship.FTUE;
-using Battleship.UI.MenuSystem;
 using FENLEREN.Achievements;
 using FENLEREN.Core;
 using FENLEREN.Debugging;
 using FENLEREN.Utils;
+using Host;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Achievements = Battleship.BattleshipAchievements;
 
 [Collection("Engine")]
-public class MetaTests : IDisposable
+public class MetaTests : EngineTest
 {
-	readonly string m_Dir;
 	readonly AudioClip m_FrontendTrack = new AudioClip();
 	readonly AudioClip m_InGameTrack = new AudioClip();
 
-	public MetaTests()
-	{
-		EngineLoop.Reset();
-		GameSparks.StandIn.GSServer.Reset();
-		m_Dir = Path.Combine(Path.GetTempPath(), "meta-tests-" + Guid.NewGuid().ToString("N"));
-		Application.persistentDataPath = m_Dir;
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		// AppController.Awake turns Unity's log off.
-		Debug.unityLogger.logEnabled = true;
-		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) { f.SetValue(target, value); return; }
-		}
-		throw new MissingFieldException(field);
-	}
-
-	static GameObject Inactive(string name)
-	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		return go;
-	}
-
-	/// <summary>The main scene's objects, wired as the scene file does, woken and run for a moment.</summary>
+	/// <summary>The main scene (as the host loads it) with the audio system's music tracks, woken and run for a moment.</summary>
 	AudioSystem Launch()
 	{
-		// As in a new process, GameController.Start registers the action types anew.
-		foreach (string registry in new[] { "s_Actions", "s_TypeToActionType" })
-			((System.Collections.IDictionary)typeof(Battleship.Data.Action.ActionFactory).GetField(registry, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		GameObject gs = Inactive("GameSparks");
-		gs.AddComponent<GameSparksUnity>();
-		var service = gs.AddComponent<Battleship.GameSparks.GameSparksService>();
-		GameObject app = Inactive("AppController");
-		Set(app.AddComponent<AppController>(), "m_GSService", service);
-		GameObject background = Inactive("BackgroundCanvas");
-		background.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-		var image = new GameObject("Background").AddComponent<Image>();
-		image.transform.SetParent(background.transform, false);
-		GameObject game = Inactive("GameController");
-		game.AddComponent<GameController>().m_BackgroundTexture = image;
-		GameObject audio = Inactive("AudioSystem");
-		var audioSystem = audio.AddComponent<AudioSystem>();
-		Set(audioSystem, "m_MusicFiles", new[] { new SAudioFile { Name = EAudioFile.MusicFrontend, Clip = m_FrontendTrack, Volume = 1 }, new SAudioFile { Name = EAudioFile.MusicInGame, Clip = m_InGameTrack, Volume = 1 } });
-		Set(audioSystem, "m_SoundEffects", new SAudioFile[0]);
-		Set(audioSystem, "m_Music", audio.AddComponent<AudioSource>());
-		Set(audioSystem, "m_SFX", audio.AddComponent<AudioSource>());
-		audioSystem.MusicAudioSource.loop = true;
-		GameObject menus = Inactive("MenuManager");
-		menus.AddComponent<MenuManager>();
-		foreach (var go in new[] { gs, app, background, game, audio, menus })
-			go.SetActive(true);
+		MainScene scene = LoadScene();
+		MainScene.Set(scene.AudioSystem, "m_MusicFiles", new[] { new SAudioFile { Name = EAudioFile.MusicFrontend, Clip = m_FrontendTrack, Volume = 1 }, new SAudioFile { Name = EAudioFile.MusicInGame, Clip = m_InGameTrack, Volume = 1 } });
+		scene.AudioSystem.MusicAudioSource.loop = true;
+		scene.Wake();
 		EngineLoop.Run(0.5f);
-		return audioSystem;
+		return scene.AudioSystem;
 	}
 
 	[Fact]
@@ -181,18 +124,14 @@ public class MetaTests : IDisposable
 		string dump = File.ReadAllText(Path.Combine(m_Dir, "DebugFiles", DebugSystem.SessionId, "GameData", "game.json"));
 		Assert.Contains("\"commanderId\": \"IGN\"", dump);
 		Assert.Contains("\"ArenaDescId\": \"StraitofGibraltar\"", dump);
-		// The controller stays subscribed to the static event after the test.
-		GameController.Instance.SetGame(null);
 	}
 
 	[Fact]
 	public void ALostNetworkIsSeenAtTheNextCheckAndAnnouncedOnce()
 	{
-		GameObject go = Inactive("ConnectionManager");
-		var connection = go.AddComponent<ConnectionManager>();
+		MainScene scene = LoadScene();
+		var connection = scene.ConnectionManager;
 		connection.checkInterval = 0.5f;
-		Set(connection, "m_SendAllChecks", true);
-		Set(connection, "m_SendOnConnDown", true);
 		var events = new List<string>();
 		UnityEngine.Events.UnityAction<object> onCheck = s => events.Add("check"), onDown = s => events.Add("down");
 		EventManager.Instance.RegisterListener(ConnectionManager.CONNECTION_UPDATE, onCheck);
@@ -200,7 +139,7 @@ public class MetaTests : IDisposable
 		Application.internetReachability = NetworkReachability.NotReachable;
 		try
 		{
-			go.SetActive(true);
+			scene.Wake();
 			EngineLoop.Run(0.3f);
 			Assert.True(connection.connected);
 			EngineLoop.Run(1.5f);

@@ -3,87 +3,44 @@
 // accepted and declined, and the local-multiplayer lobby.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using Battleship;
 using Battleship.GameSparks;
 using GameSparks.Core;
 using GameSparks.StandIn;
+using Host;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
 [Collection("Engine")]
-public class OnlineFlowTests : IDisposable
+public class OnlineFlowTests : EngineTest
 {
-	readonly string m_Dir;
 	readonly ITestOutputHelper m_Out;
 	readonly List<string> m_Log = new List<string>();
 
 	public OnlineFlowTests(ITestOutputHelper output)
 	{
 		m_Out = output;
-		EngineLoop.Reset();
-		GSServer.Reset();
-		m_Dir = Path.Combine(Path.GetTempPath(), "online-tests-" + Guid.NewGuid().ToString("N"));
-		Application.persistentDataPath = m_Dir;
 		Application.logMessageReceived += _OnLog;
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		Application.logMessageReceived -= _OnLog;
 		Facebook.Unity.FB.LogOut();
-		EngineLoop.Reset();
-		GSServer.Reset();
-		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
+		base.Dispose();
 	}
 
 	void _OnLog(string msg, string stack, LogType type) { m_Log.Add(msg); m_Out.WriteLine("[" + type + "] " + msg); }
 
-	static GameObject Inactive(string name) { var go = new GameObject(name); go.SetActive(false); return go; }
-
-	static void Set(object target, string field, object value)
+	/// <summary>The main scene as the host loads it (its menus are prefabs, which are not written), woken and signed in.</summary>
+	static GSChallenges SignIn()
 	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) { f.SetValue(target, value); return; }
-		}
-		throw new MissingFieldException(field);
-	}
-
-	/// <summary>The main scene's service objects (no menus: they are prefabs), woken and signed in.</summary>
-	static GSChallenges Boot()
-	{
-		GameObject gs = Inactive("GameSparks");
-		gs.AddComponent<GameSparksUnity>().enabled = false;
-		var service = gs.AddComponent<GameSparksService>();
-		GameObject app = Inactive("AppController");
-		Set(app.AddComponent<AppController>(), "m_GSService", service);
-		GameObject bg = Inactive("BackgroundCanvas");
-		bg.AddComponent<Canvas>();
-		bg.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-		var image = new GameObject("Background");
-		image.transform.SetParent(bg.transform, false);
-		GameObject game = Inactive("GameController");
-		var gc = game.AddComponent<GameController>();
-		gc.m_BackgroundTexture = image.AddComponent<Image>();
-		gc.m_BackgroundAnimationsContainer = new GameObject("Animations").transform;
-		GameObject audio = Inactive("AudioSystem");
-		var audioSystem = audio.AddComponent<Battleship.Audio.AudioSystem>();
-		Set(audioSystem, "m_MusicFiles", new Battleship.Audio.SAudioFile[0]);
-		Set(audioSystem, "m_SoundEffects", new Battleship.Audio.SAudioFile[0]);
-		Set(audioSystem, "m_Music", audio.AddComponent<AudioSource>());
-		Set(audioSystem, "m_SFX", audio.AddComponent<AudioSource>());
-		// Its menu prefabs are not written: its Awake stops at the first one, with Instance set.
-		GameObject menus = Inactive("MenuManager");
-		menus.AddComponent<Battleship.UI.MenuSystem.MenuManager>();
-		foreach (var go in new[] { gs, app, bg, game, audio, menus }) go.SetActive(true);
+		MainScene scene = LoadScene();
+		scene.Wake();
 		Debug.unityLogger.logEnabled = true;
-		for (int i = 0; i < 10 && service.playerId == null; i++) EngineLoop.Step();
-		return service.gsChallengesHandler;
+		for (int i = 0; i < 10 && scene.Service.playerId == null; i++) EngineLoop.Step();
+		return scene.Service.gsChallengesHandler;
 	}
 
 	/// <summary>Another player's device: signs in and talks to the service by hand.</summary>
@@ -160,7 +117,7 @@ public class OnlineFlowTests : IDisposable
 	[InlineData(false)]
 	public void AnOpponentWhoForfeitsOrDropsIsPlayedOnByTheAI(bool forfeit)
 	{
-		var ch = Boot();
+		var ch = SignIn();
 		var (game, opp) = StartMatch(ch);
 		var remote = game.GetPlayerById(opp.PlayerId);
 		game.currentPlayerTurn = remote.playerId;
@@ -182,7 +139,7 @@ public class OnlineFlowTests : IDisposable
 	[Fact]
 	public void FacebookFriendChallengeIsDeclinedThenAccepted()
 	{
-		var ch = Boot();
+		var ch = SignIn();
 		string myFacebookId = Facebook.Unity.StandInFacebook.UserId;
 		var friend = Opponent();
 		Facebook.Unity.StandInFacebook.UserId = "10000000000042";
@@ -233,7 +190,7 @@ public class OnlineFlowTests : IDisposable
 	[Fact]
 	public void LocalMultiplayerHostSyncsThePhonesAndStartsTheirChallenge()
 	{
-		var ch = Boot();
+		var ch = SignIn();
 		string code = null;
 		ch.HostGameCode(Battleship.Data.EGameMode.Commanders, null, (r, d) => code = d.GetString("code"), true);
 		StepUntil(() => code != null);

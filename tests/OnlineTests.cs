@@ -3,10 +3,7 @@
 // stand-ins. The game's client is GSClient.Default; a second player is a client the test drives.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using Battleship;
 using Battleship.Data;
 using Battleship.Data.Action;
 using Battleship.Data.Descriptor;
@@ -16,48 +13,19 @@ using GameSparks.Api.Requests;
 using GameSparks.Core;
 using GameSparks.StandIn;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The main scene's objects as the host builds them, woken and stepped until the device is signed in.</summary>
+/// <summary>The main scene as the host loads it, woken and stepped until the device is signed in.</summary>
 static class TestApp
 {
     public const string Arena = "StraitofGibraltar";
-    static string s_Dir;
 
     public static string Boot()
     {
-        EngineLoop.Reset();
-        GSServer.Reset();
-        Application.persistentDataPath = s_Dir = Path.Combine(Path.GetTempPath(), "t2-tests-" + Guid.NewGuid().ToString("N"));
         PlayerPrefs.SetInt("user_consent", 1);
-
-        var gs = Inactive("GameSparks");
-        gs.AddComponent<GameSparksUnity>().enabled = false;
-        var service = gs.AddComponent<GameSparksService>();
-        var app = Inactive("AppController");
-        typeof(AppController).GetField("m_GSService", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(app.AddComponent<AppController>(), service);
-        var background = Inactive("BackgroundCanvas");
-        background.AddComponent<Canvas>();
-        background.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-        var image = new GameObject("Background");
-        image.transform.SetParent(background.transform, false);
-        var game = Inactive("GameController");
-        game.AddComponent<GameController>().m_BackgroundTexture = image.AddComponent<Image>();
-        var menus = Inactive("MenuManager");     // no menu prefabs: its Awake sets Instance, then stops
-        menus.AddComponent<Canvas>();
-        menus.AddComponent<Battleship.UI.MenuSystem.MenuManager>();
-        foreach (var go in new[] { gs, app, background, game, menus }) go.SetActive(true);
+        EngineTest.LoadScene().Wake();
         Until(() => GS.Authenticated && GameSparksService.Instance.playerId != null);
         return GameSparksService.Instance.playerId;
-    }
-
-    public static void Shutdown()
-    {
-        EngineLoop.Reset();
-        GSServer.Reset();
-        if (Directory.Exists(s_Dir)) Directory.Delete(s_Dir, true);
     }
 
     /// <summary>Steps the frame loop until the condition holds (at most the given game time).</summary>
@@ -114,20 +82,13 @@ static class TestApp
         }
         player.Logic.Init(game, player);
     }
-
-    static GameObject Inactive(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
 }
 
 [Collection("Engine")]
-public class OnlineTests : IDisposable
+public class OnlineTests : EngineTest
 {
-    readonly string m_Me = TestApp.Boot();
-    public void Dispose() => TestApp.Shutdown();
+    readonly string m_Me;
+    public OnlineTests() => m_Me = TestApp.Boot();
     GSChallenges Challenges => GameSparksService.Instance.gsChallengesHandler;
 
     [Fact]

@@ -3,16 +3,11 @@ using System;
 using Battleship.Data;
 using Battleship.GameLogic.Player;
 using Battleship.View;
-using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class OwnTypesTests : IDisposable
+public class OwnTypesTests : EngineTest
 {
-	public OwnTypesTests() { EngineLoop.Reset(); }
-
-	public void Dispose() { EngineLoop.Reset(); }
-
 	[Fact]
 	public void InterfaceActionsSixToNineteenAreTheSpecialAbilities()
 	{

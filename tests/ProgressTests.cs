@@ -11,10 +11,9 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class ProgressTests : IDisposable
+public class ProgressTests : EngineTest
 {
     public ProgressTests() => TestApp.Boot();
-    public void Dispose() => TestApp.Shutdown();
 
     [Fact]
     public void AFinishedGameCompletesTheFirstGameMissionAndPaysItsStars()

@@ -3,11 +3,9 @@
 // joins them, over the store and service stand-ins. A product is paid for only through StandInStore.MarkPaid.
 using System;
 using System.IO;
-using System.Reflection;
 using Battleship;
 using Battleship.Data;
 using Battleship.Data.Action;
-using Battleship.UI.MenuSystem;
 using FENLEREN.Purchasing;
 using GameSparks.StandIn;
 using UnityEngine;
@@ -15,42 +13,21 @@ using UnityEngine.Purchasing;
 using Xunit;
 
 [Collection("Engine")]
-public class ShopTests : IDisposable
+public class ShopTests : EngineTest
 {
-	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N"));
-
 	public ShopTests()
 	{
-		StandInStore.Reset();
 		Start();
 	}
 
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		GSServer.Reset();
-		StandInStore.Reset();
-		if (Directory.Exists(m_Dir)) Directory.Delete(m_Dir, true);
-	}
-
-	/// <summary>A fresh install: the main scene's service and AppController (as host/Program.cs builds
-	/// them), woken and run until signed in; the store keeps what the account bought.</summary>
+	/// <summary>A fresh install: the main scene (as the host loads it), woken and run until signed in; the
+	/// store keeps what the account bought.</summary>
 	void Start()
 	{
 		EngineLoop.Reset();
 		GSServer.Reset();
 		Application.persistentDataPath = Path.Combine(m_Dir, Guid.NewGuid().ToString("N"));
-		var gs = new GameObject("GameSparks");
-		gs.SetActive(false);
-		gs.AddComponent<GameSparksUnity>().enabled = false;
-		var service = gs.AddComponent<Battleship.GameSparks.GameSparksService>();
-		var app = new GameObject("AppController");
-		app.SetActive(false);
-		typeof(AppController).GetField("m_GSService", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(app.AddComponent<AppController>(), service);
-		gs.SetActive(true);
-		app.SetActive(true);
-		EngineLoop.Run(1f);
+		Boot(1f);
 		Assert.True(GameSparks.Core.GS.Authenticated);
 	}
 
@@ -118,16 +95,6 @@ public class ShopTests : IDisposable
 	[Fact]
 	public void ForfeitInASoloGameEndsItAndReturnsToTheMainMenu()
 	{
-		// The scene's AudioSystem with its inspector data (as the host sets it), and its MenuManager,
-		// which MatchTimer reads; its menus are prefabs, which are not written.
-		var audio = new GameObject("AudioSystem");
-		audio.SetActive(false);
-		var system = audio.AddComponent<Battleship.Audio.AudioSystem>();
-		foreach (var (field, value) in new (string, object)[] { ("m_MusicFiles", new Battleship.Audio.SAudioFile[0]),
-			("m_SoundEffects", new Battleship.Audio.SAudioFile[0]), ("m_Music", audio.AddComponent<AudioSource>()), ("m_SFX", audio.AddComponent<AudioSource>()) })
-			typeof(Battleship.Audio.AudioSystem).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(system, value);
-		audio.SetActive(true);
-		new GameObject("MenuManager").AddComponent<MenuManager>();
 		var modifiers = new GameModifiers { ChainedShotsEnabled = true, GridSize = 10, GameMode = EGameMode.Classic, Variation = EVariation.Solo };
 		var game = new Game(new[] { EPlayerType.Human, EPlayerType.AI }, modifiers, "StraitofGibraltar", "ENG", "IGN");
 		// FleetDeploymentMenu sets the game; its pause menu's Quit confirms through ForfeitGame.
