@@ -21,14 +21,10 @@ using Achievements = Battleship.BattleshipAchievements;
 [Collection("Engine")]
 public class MetaTests : EngineTest
 {
-	readonly AudioClip m_FrontendTrack = new AudioClip();
-	readonly AudioClip m_InGameTrack = new AudioClip();
-
-	/// <summary>The main scene (as the host loads it) with the audio system's music tracks, woken and run for a moment.</summary>
+	/// <summary>The main scene (as the host loads it), woken and run for a moment.</summary>
 	AudioSystem Launch()
 	{
 		MainScene scene = LoadScene();
-		MainScene.Set(scene.AudioSystem, "m_MusicFiles", new[] { new SAudioFile { Name = EAudioFile.MusicFrontend, Clip = m_FrontendTrack, Volume = 1 }, new SAudioFile { Name = EAudioFile.MusicInGame, Clip = m_InGameTrack, Volume = 1 } });
 		scene.AudioSystem.MusicAudioSource.loop = true;
 		scene.Wake();
 		EngineLoop.Run(0.5f);
@@ -62,15 +58,17 @@ public class MetaTests : EngineTest
 	public void MusicStartsOnTheFrontendTrackAndFadesOverToTheGameTrack()
 	{
 		AudioSystem audio = Launch();
-		Assert.Same(m_FrontendTrack, audio.MusicAudioSource.clip);
+		AudioClip frontendTrack = audio.GetAudioFile(EAudioFile.MusicFrontend, true).Clip, inGameTrack = audio.GetAudioFile(EAudioFile.MusicInGame, true).Clip;
+		Assert.Same(frontendTrack, audio.MusicAudioSource.clip);
 		Assert.True(audio.MusicAudioSource.isPlaying);
 
 		audio.FadeToMusicClip(EAudioFile.MusicInGame, 0.5f, 0f, 0.5f, 0.8f);
 		EngineLoop.Run(0.25f);
-		Assert.Same(m_FrontendTrack, audio.MusicAudioSource.clip);
+		Assert.Same(frontendTrack, audio.MusicAudioSource.clip);
 		Assert.InRange(audio.GetMusicVolume(), 0.1f, 0.9f);
 		EngineLoop.Run(1.5f);
-		Assert.Same(m_InGameTrack, audio.MusicAudioSource.clip);
+		Assert.NotSame(frontendTrack, inGameTrack);
+		Assert.Same(inGameTrack, audio.MusicAudioSource.clip);
 		Assert.Equal(0.8f, audio.GetMusicVolume());
 	}
 

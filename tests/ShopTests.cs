@@ -93,6 +93,20 @@ public class ShopTests : EngineTest
 	}
 
 	[Fact]
+	public void AnArenaChosenAsTheSelectionMenuDoesShowsItsBackgroundGreyedWhileLocked()
+	{
+		var mask = GameController.Instance.m_BackgroundTexture.GetComponent<UnityEngine.UI.Extensions.SoftMaskScript>();
+		// ArenaScrollView's lock, then ArenaSelectionMenu._UpdateArenaDetails.
+		foreach (string arena in new[] { "Montevideo", "StraitofGibraltar" })
+		{
+			string iapId = "arena_" + arena.ToLower();
+			bool locked = IAPController.Instance.GetProductMetadata(iapId) != null && !Utils.CheckIapOwned(iapId);
+			GameController.Instance.SetArenaBackground(arena, !locked, locked, "frontend");
+			Assert.Equal(arena == "Montevideo" ? 1 : 0, mask.GrayscaleAmount);
+		}
+	}
+
+	[Fact]
 	public void ForfeitInASoloGameEndsItAndReturnsToTheMainMenu()
 	{
 		var modifiers = new GameModifiers { ChainedShotsEnabled = true, GridSize = 10, GameMode = EGameMode.Classic, Variation = EVariation.Solo };
