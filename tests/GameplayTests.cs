@@ -48,13 +48,19 @@ static class SoloGame
         return game;
     }
 
-    /// <summary>FleetDeploymentMenu: PerformAutoDeploy, then _SetPlayerFleet on ready.</summary>
+    /// <summary>FleetDeploymentMenu: PerformAutoDeploy, PerformAutoRearrange, RandomPlaceShip for one ship,
+    /// then _SetPlayerFleet on ready.</summary>
     public static GamePlayer Deploy(Game game)
     {
         GamePlayer human = game.GetHumanPlayer();
         ShipDesc[] descs = DataStore.LoadFleetDesc(human.fleetDescId).allShips;
         Ship[] placed = descs.Select((d, i) => ShipDesc.CreateShipInstance(i, d)).ToArray();
-        GridLogic.RandomPlaceShips(human.grid, placed);
+        GridLogic.RandomPlaceShips(human.grid, placed, false);
+        placed = placed.Select(p => Copy(p, p.location, p.rotation)).ToArray();
+        GridLogic.RandomPlaceShips(human.grid, placed, false);
+        Ship moved = Copy(placed[0], placed[0].location, placed[0].rotation);
+        GridLogic.FindRandomLocationForShips(human.grid, placed, new[] { moved });
+        placed[0] = moved;
         human.fleet = placed.Select(p => Copy(p, p.location, p.rotation)).ToArray();
         human.LoadAbilities();
         foreach (Ship ship in human.fleet)

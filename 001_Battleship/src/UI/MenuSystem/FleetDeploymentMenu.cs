@@ -540,7 +540,7 @@ namespace Battleship.UI.MenuSystem
 				ships[i] = m_Ships[index].CreateTempShip(index);
 			}
 
-			GridLogic.RandomPlaceShips(m_Player.grid, ships);
+			GridLogic.RandomPlaceShips(m_Player.grid, ships, false);
 
 			for (int i = 0; i < ships.Length; i++)
 			{
@@ -573,7 +573,7 @@ namespace Battleship.UI.MenuSystem
 
 			Ship[] tempShipsArray = tempShips.ToArray();
 
-			GridLogic.RandomPlaceShips(m_Player.grid, tempShipsArray);
+			GridLogic.RandomPlaceShips(m_Player.grid, tempShipsArray, false);
 
 			for (int i = 0; i < tempShipsArray.Length; i++)
 			{
