@@ -148,10 +148,9 @@ namespace Battleship.Blueprints
             var sum    = 0f;
             for (int i = 0; i < probabilities.Length; ++i)
             {
-                // sum is never increased, so each entry is compared alone rather than
-                // cumulatively. For example, with {0.6, 0.3, 0.1} and a roll of 0.7, no entry
-                // matches.
+                // Entries are compared cumulatively against the roll.
                 var p = probabilities[i] + sum;
+                sum = p;
                 if (random <= p)
                 {
                     index = i;
