@@ -110,14 +110,17 @@ namespace Battleship.Data.Descriptor {
 					if (skewedFleetDesc.Count < num) {
 						skewedFleetDesc.Add(one);
 					}
+					else {
+						remainingFleetDesc.Add(one);
+					}
 				}
 				else {
 					remainingFleetDesc.Add(one);
 				}
 			}
 
-			// Fills the rest randomly from the non-matching ships. Matching ships beyond num are
-			// dropped, and if too few ships are left this throws.
+			// Fills the rest randomly from the remaining ships. Matching ships beyond num join
+			// that pool.
 			for (int i = skewedFleetDesc.Count; i < fleetSize; i++) {
 				int randomIndex = UnityEngine.Random.Range(0, remainingFleetDesc.Count);
 				skewedFleetDesc.Add(remainingFleetDesc[randomIndex]);
