@@ -305,12 +305,13 @@ namespace Battleship.Data.Logic {
 
 		/// <summary>
 		/// Always checks a 3x3 area, not range, when called from GetRandomAttackableCellNearCell.
-		/// The centre cell is included in the check.
+		/// The centre cell is not included in the check.
 		/// </summary>
 		public static bool CellIsEnclosedByUnattackableCells(Cell cell, int range = 1) {
 			Grid grid = cell.grid;
 			for (int x = -range; x <= range; x++) {
 				for (int y = -range; y <= range; y++) {
+					if (x == 0 && y == 0) { continue; }
 					Coord delta = new Coord(cell.id.x + x, cell.id.y + y);
 
 					if (grid[delta] != null
@@ -649,15 +650,17 @@ namespace Battleship.Data.Logic {
 
 		/// <summary>
 		/// All ships are detached before any is reattached, so a ship can move into a cell another
-		/// relocated ship just left. Detach and attach errors are ignored, and a hit ship stays
-		/// attached.
+		/// relocated ship just left. A ship that fails to detach, such as a hit ship, stays
+		/// where it is; attach errors are ignored.
 		/// </summary>
 		public static void RelocateShips(Grid grid, Ship [] originalFleet, Ship [] relocatedShips) {
+			bool [] detached = new bool[relocatedShips.Length];
 			for (int i = 0; i < relocatedShips.Length; i++) {
-				DetachShip (grid, originalFleet [relocatedShips [i].fleetIndex]);
+				detached [i] = DetachShip (grid, originalFleet [relocatedShips [i].fleetIndex]) == (int)GridLogic.ErrorCode.NONE;
 			}
 
 			for (int i = 0; i < relocatedShips.Length; i++) {
+				if (!detached [i]) { continue; }
 				Ship oS = originalFleet [relocatedShips [i].fleetIndex];
 				oS.location = relocatedShips [i].location;
 				oS.rotation = relocatedShips [i].rotation;
