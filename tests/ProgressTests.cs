@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using Battleship;
 using Battleship.Data;
+using Battleship.Data.Descriptor;
 using Battleship.GameSparks;
 using Battleship.Missions;
 using Battleship.Ranks;
@@ -61,6 +62,8 @@ public class ProgressTests : EngineTest
         user.IncrementStars(7);
         user.GetStats(EGameMode.Commanders).SetStat("VIK", UserStats.EUserStat.GamesWon, 4);
         user.SetEquipedCommander("VIK");
+        Host.MainScene.Set(user, "m_BlueprintPoints", 15);
+        user.blueprints.Add(new Blueprint { id = "ENG1_1" });
         var settings = new Settings("French", false, true, 0.5f, 0.25f, false);
         user.SetGameSettings(settings);     // saves to PlayerPrefs and the service
 
@@ -80,6 +83,7 @@ public class ProgressTests : EngineTest
         Assert.Equal((7, 2), (user.stars, user.rank));
         Assert.Equal(4, user.GetStats(EGameMode.Commanders).GetStat("VIK", UserStats.EUserStat.GamesWon));
         Assert.Equal("VIK", user.equipedCommanderId);
+        Assert.Equal((15, "ENG1_1"), (user.blueprintPoints, user.blueprints.Single().id));
         Assert.Equal(settings, user.gameSettings);
     }
 }

@@ -64,8 +64,10 @@ namespace Battleship.Data
             get { return RankSystem.GetRankFromStars(m_Stars, 0); }
         }
         
+        [Newtonsoft.Json.JsonProperty]
         public int blueprintPoints {
             get { return m_BlueprintPoints; }
+            private set { m_BlueprintPoints = value; }
         }
 
         public Stats stats {
@@ -78,9 +80,11 @@ namespace Battleship.Data
             set { m_Missions = value; }
         }
 
+        [Newtonsoft.Json.JsonProperty]
         public List<Blueprint> blueprints
         {
             get { return m_Blueprints; }
+            private set { m_Blueprints = value; }
         }
 
         [Newtonsoft.Json.JsonIgnore]
@@ -216,6 +220,8 @@ namespace Battleship.Data
 			{
 				m_Stars = save.stars;
 				m_Stats = save.stats;
+				m_BlueprintPoints = save.blueprintPoints;
+				m_Blueprints = save.blueprints;
                 m_EquipedCommanderId = save.equipedCommanderId;
 				m_EquipedArenaId = save.equipedArenaId;
 				m_GameSettings = save.gameSettings;
