@@ -39,6 +39,7 @@ namespace Battleship {
 		private float m_Delay = 0.1f;
 
 		private FeedbackLoseHitPointsWrapper m_Wrapper;
+		private FeedbackLoseHitPoints m_Previous;
 
 		public FeedbackLoseHitPoints(Game game, GamePlayer player, int hits) {
 			m_Game = game;
@@ -98,12 +99,19 @@ namespace Battleship {
 				m_SegmentFeedbackList.OnStart();
 			}
 
-			// Registering the wrapper last replaces any earlier hit still animating on this
-			// banner.
+			// Registering the wrapper last keeps any earlier hit still animating on this
+			// banner, and this feedback drives it until it is done.
+			m_Previous = m_Wrapper.feedback;
 			m_Wrapper.feedback = this;
 		}
 
         public void OnUpdate() {
+            if (m_Previous != null) {
+                m_Previous.OnUpdate();
+                if (m_Previous.m_SegmentFeedbackList == null) {
+                    m_Previous = m_Previous.m_Previous;
+                }
+            }
             if (m_SegmentFeedbackList != null) {
                 if (m_SegmentFeedbackList.IsFinished() == false) {
                     m_SegmentFeedbackList.OnUpdate();
@@ -122,7 +130,9 @@ namespace Battleship {
 				}
 
                 m_SegmentFeedbackList = null;
-                m_Wrapper.feedback = null;
+                if (m_Wrapper.feedback == this) {
+                    m_Wrapper.feedback = m_Previous;
+                }
             }
         }
     }
