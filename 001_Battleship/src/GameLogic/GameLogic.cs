@@ -25,7 +25,7 @@ namespace Battleship.GameLogic
 
         public void Rewind(bool replay)
         {
-            m_Replay = m_Game.history.GetNumTurns() > 0;
+            m_Replay = replay && m_Game.history.GetNumTurns() > 0;
 
             if (m_Replay)
             {
@@ -69,7 +69,7 @@ namespace Battleship.GameLogic
 
                 if (gt == null || gt.actions.Count == 0 || gt.actions[gt.actions.Count - 1].type != "ET")
                 {
-                    if (m_CurrentReplayAction == gt.actions.Count - 1)
+                    if (gt == null || m_CurrentReplayAction == gt.actions.Count - 1)
                     {
                         m_Replay = false;
                         GameModifiers gm = m_Game.GameModifiers;
