@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using Battleship.Data;
+using Battleship.Data.Action;
 using Battleship.GameLogic.Player;
 using Battleship.GameLogic.Player.States;
 using Xunit;
@@ -78,5 +79,24 @@ public class AITests : EngineTest
         Cell[] attacked = m_Human.grid.cellList.Where(c => c.state != Cell.State.UNATTACKED && !hits.Contains(c)).ToArray();
         Assert.Equal(2, attacked.Length);
         Assert.All(attacked, c => Assert.Contains(hits, h => Math.Abs(h.id.row - c.id.row) <= 1 && Math.Abs(h.id.col - c.id.col) <= 1));
+    }
+
+    [Fact]
+    public void AIWithNoUsableActionPassesAndEndsItsTurn()
+    {
+        // A missed shot already this turn and no energy: _WaitAndAct has nothing to do and passes.
+        Coord water = m_Human.grid.cellList.First(c => c.ship == null).id;
+        var shot = new ActionSingleShot(m_AI.playerId, water);
+        ActionUtils.AttackCell(m_Game, shot, m_AI.playerId, water, true, GamePlayer.EState.SingleShot);
+        m_Game.RegisterAction(shot);
+        m_AI.Energy = 0;
+
+        bool ended = false;
+        for (int frame = 0; frame < 600 && !ended; frame++)
+        {
+            ended = m_Logic.Update();
+            UnityEngine.EngineLoop.Step();
+        }
+        Assert.True(ended);
     }
 }

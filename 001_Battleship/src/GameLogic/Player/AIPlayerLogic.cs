@@ -232,6 +232,7 @@ namespace Battleship.GameLogic.Player
 				}
 			} else {
 				// No usable action means the AI passes and ends the turn.
+				yield return null;
 				m_State = null;
 				m_TurnPlayed = true;
 				_ClearActRoutine ();
