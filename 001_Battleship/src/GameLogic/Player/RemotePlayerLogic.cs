@@ -141,7 +141,12 @@ namespace Battleship.GameLogic.Player {
 
             player.SetLogicTypeEnum(GamePlayer.ELogicType.Remote);
 
-            m_RemotePlayerHandler = new GameSparksRemotePlayerHandler();
+            if (m_Args != null && m_Args.Length > 0 && m_Args[0] is MultiplayerSocketComponent) {
+                m_RemotePlayerHandler = new SocketRemotePlayerHandler();
+            }
+            else {
+                m_RemotePlayerHandler = new GameSparksRemotePlayerHandler();
+            }
 
             if (m_Args != null) {
                 object[] args = new object[m_Args.Length + 1];
