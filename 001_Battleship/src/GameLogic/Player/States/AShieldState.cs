@@ -81,9 +81,8 @@ namespace Battleship.GameLogic.Player.States
                             if (m_SelectedCells[i1] == null)
                             {
                                 m_SelectedCells[i1] = c;
-                                // This stores the slot index, not a count. With 4 shields, filling
-                                // slot 3 sets it to 3, and 3 < 4 - 1 is false, so the next pass
-                                // submits.
+                                // This stores the slot index, not a count. Submission waits until
+                                // every slot holds a cell.
                                 m_NumSelectedShields = i1;
                                 return false;
                             }
@@ -93,7 +92,7 @@ namespace Battleship.GameLogic.Player.States
                 
 
                 // otherwise, continue...
-                if (!_CanAddMoreShields())
+                if (AllCellsSelected())
                     Accept();
             }
             return m_Exit;
