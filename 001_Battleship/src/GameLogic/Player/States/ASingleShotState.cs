@@ -40,8 +40,8 @@ namespace Battleship.GameLogic.Player.States
         {            
             if (!m_HasFired)
             {
-                // m_Thinking stays set after a rejected shot, so there is no retry. Update keeps
-                // returning false until Exit clears the flags.
+                // m_Thinking is cleared after a rejected shot, so the next Update retries. Update
+                // keeps returning false until a shot is accepted.
                 if (!m_Thinking)
                 {
                     M.Log("AI.SingleShotState", "Update");
@@ -69,6 +69,10 @@ namespace Battleship.GameLogic.Player.States
             {
                 M.Log("AI.SingleShotState", "AI firing at " + doc.ToString());
                 m_HasFired = true;
+            }
+            else
+            {
+                m_Thinking = false;
             }
            
 
