@@ -59,13 +59,24 @@ namespace Battleship.GameLogic.Player.States
 
         /// <summary>
         /// Scans row by row for a placement whose whole pattern fits and contains an attackable
-        /// cell; with none left this never ends.
+        /// cell, once more from the top past the last row; with none left it falls back to the
+        /// first cell.
         /// </summary>
         private void _FindValidLocation()
         {
+            bool wrapped = false;
             while (!_IsValidLocation(m_CurrentLocation))
             {
                 Data.Grid grid = m_Game.GetOpponentForPlayer(m_Player.playerId).grid;
+                if (m_CurrentLocation.y >= grid.bounds.h)
+                {
+                    // Past the last row the scan starts once more from the top.
+                    m_CurrentLocation = new Coord(0, 0);
+                    if (wrapped)
+                        return;
+                    wrapped = true;
+                    continue;
+                }
                 m_CurrentLocation += new Coord(1, 0);
                 if (grid[m_CurrentLocation] == null)
                     if (m_CurrentLocation.x >= grid.bounds.w)
