@@ -23,6 +23,7 @@ namespace Battleship.GameLogic.Player.States
         private Coord m_DragCoord;
 
         private PlayerShipView m_SelectedShip;
+        private bool m_FromSlot;
         private Vector3 m_MousePosition = new Vector2();
 
         private List<PlayerShipView> m_Ships = new List<PlayerShipView>();
@@ -167,6 +168,7 @@ namespace Battleship.GameLogic.Player.States
 
                     int index = shipSlot.index;
                     m_SelectedShip = m_Ships[index];
+                    m_FromSlot = true;
 
                     m_SelectedShip.SetFloating(true);
                     m_SelectedShip.EnableRender(true);
@@ -227,7 +229,7 @@ namespace Battleship.GameLogic.Player.States
 
             if (Input.GetMouseButtonUp(0))
             {
-                if (m_Dragging)
+                if (m_Dragging || m_FromSlot)
                 {
                     if (m_SelectedShip != null && m_SelectedShip.isFloating)
                     {
@@ -384,6 +386,7 @@ namespace Battleship.GameLogic.Player.States
         private void _Reset()
         {
             m_Dragging = false;
+            m_FromSlot = false;
             m_DragTime = 0.0f;
             m_SelectedShip = null;
             m_Offset = new Coord();
