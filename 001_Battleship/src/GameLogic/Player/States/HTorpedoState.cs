@@ -85,9 +85,10 @@ namespace Battleship.GameLogic.Player.States
 					_SetSelectedCell (view.data);
 				}
 			}
-			// This assumes at least one valid cell that has at least one direction; with none,
-			// m_SelectedCell is null and this line throws.
-			m_PreviewTorpedo.Set (m_SelectedCell.id, -m_SelectedCellDirections [m_SelectedDirection], m_SelectedCellDirections.Length > 1);
+			// With no valid cell, m_SelectedCell stays null and the preview is left hidden.
+			if (m_SelectedCell != null) {
+				m_PreviewTorpedo.Set (m_SelectedCell.id, -m_SelectedCellDirections [m_SelectedDirection], m_SelectedCellDirections.Length > 1);
+			}
 		}
 
 		void _SetSelectedCell (Cell cell)
