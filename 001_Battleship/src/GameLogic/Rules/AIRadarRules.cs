@@ -10,8 +10,8 @@ namespace Battleship.GameLogic.Rules
 			// Human players always pass.
 			if (player.logicType != GamePlayer.ELogicType.AI)
                 return true;
-			// Reads difficulty and reasoning from the opponent's logic, so it is cast to AI logic.
-			AIPlayerLogic opLogic = (AIPlayerLogic)game.GetOpponentForPlayer(player.playerId).Logic;
+			// Reads difficulty and reasoning from this AI player's own logic, so it is cast to AI logic.
+			AIPlayerLogic opLogic = (AIPlayerLogic)player.Logic;
 			// Above Easy, radar is blocked once reasoning already knows enemy cells.
 			if (opLogic.aiDiff != AIPlayerLogic.EAIDifficulty.Easy && opLogic.reasoning.enemyCells.Count>0)
 			{
