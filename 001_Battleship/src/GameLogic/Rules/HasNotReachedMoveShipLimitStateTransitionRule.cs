@@ -6,8 +6,8 @@ namespace Battleship.GameLogic.Rules {
 	{
 		public override bool Check(Game game, GamePlayer player, params object[] args)
 		{
-			// A limit of 0 is passed to the base rule, together with the move-ship type.
-			return base.Check(game, player, ActionMoveShip.TYPE_ID, 0);
+			// A limit of 1 is passed to the base rule, together with the move-ship type.
+			return base.Check(game, player, ActionMoveShip.TYPE_ID, 1);
 		}
 
 		public override EStateTransitionErrorCode GetErrorCode()
