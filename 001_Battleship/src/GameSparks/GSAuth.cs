@@ -209,7 +209,7 @@ namespace Battleship.GameSparks
 				request.SetScriptData(gsdata);
 
 				request.Send((response) => {
-					RequestResponse(response, callback, _AuthenticateResponseBody);
+					RequestResponse(response, callback, null);
 				});
 			}
 			else {
@@ -228,8 +228,7 @@ namespace Battleship.GameSparks
 		private void _AuthenticateResponseBody(int arg1, object[] arg2)
 		{
 			M.Log("GS.Auth", "_AuthenticateResponseBody");
-			// Assumes the response is an AuthenticationResponse. res and NewPlayer.Value throw if
-			// it is another type or NewPlayer is missing.
+			// Assumes the response is an AuthenticationResponse. res throws if it is another type.
 			AuthenticationResponse res = arg2[1] as AuthenticationResponse;
 
 			if (res.ScriptData != null) {
@@ -243,7 +242,7 @@ namespace Battleship.GameSparks
 			// Removes the callback from the front, so the callback gets [response, args...], the
 			// same layout RequestResponse uses when no responseBody is given.
 			var m_FBCallback = (arg2[0] != null) ? arg2[0] as Action<int, object[]> : null;
-			var isNew = res.NewPlayer.Value;
+			var isNew = res.NewPlayer.GetValueOrDefault();
 			if (m_FBCallback != null) {
 				object[] args = null;
 				if (arg2 != null) {
@@ -252,8 +251,8 @@ namespace Battleship.GameSparks
 						args [i - 1] = arg2 [i];
 					}
 				}
-				// Always reports 0, even when the request failed.
-				m_FBCallback (0, args);
+				// Passes on the result of the request.
+				m_FBCallback (arg1, args);
 			}
 
 			// Reloads the stored name rather than using the response, so it only changes after
@@ -373,6 +372,9 @@ namespace Battleship.GameSparks
 		void _AuthCallback (int arg1, object[] arg2)
 		{
 			M.Log("GS.Auth", "_AuthCallback");
+			// A failed sign-in carries no profile, so the stored name is kept.
+			if (arg1 != 0)
+				return;
 			// Here the response is at index 0 because _AuthenticateResponseBody already removed
 			// the callback.
 			AuthenticationResponse res = arg2[0] as AuthenticationResponse;
@@ -472,6 +474,11 @@ namespace Battleship.GameSparks
 			// A missing displayName in ScriptData still passes null to SetDisplayName.
 			if (res.ScriptData != null) {
 				SetDisplayName(res.ScriptData.GetString("displayName"));
+			}
+
+			var cb = arg2[0] as Action<int, object[]>;
+			if (cb != null) {
+				cb(arg1, new object[] { arg2[1] });
 			}
 		}
 	}
