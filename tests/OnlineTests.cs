@@ -155,6 +155,8 @@ public class OnlineTests : EngineTest
         GamePlayer remote = game.GetPlayerById(otherId);
         Assert.IsType<Battleship.GameLogic.Player.RemotePlayerLogic>(remote.Logic);
 
+        // A refused action (its challenge is over) holds back none sent after it.
+        Challenges.DoActionRequest("ended-challenge", "0", "{}", null);
         // The game's action goes out as an ActionFactory chain and reaches the other client.
         Assert.Equal(EActionErrorCode.None, game.ExecuteAction(new ActionGiveEnergy(human.playerId, 2, ActionGiveEnergy.EReason.TurnStarted)));
         TestApp.Until(() => Relayed(other).Count == 1);

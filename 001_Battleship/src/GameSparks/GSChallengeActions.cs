@@ -26,6 +26,7 @@ namespace Battleship.GameSparks
         /// successful action response and emptied by the readiness request.
         /// </summary>
         [NotNull] private readonly Queue<KeyValuePair<LogEventRequest, Action<int, object[]>>> m_RequestsPool;
+        private bool m_RequestInFlight;
 
         #endregion
 
@@ -129,17 +130,22 @@ namespace Battleship.GameSparks
         }
 
         /// <summary>
-        /// A request is sent at once only when the queue is empty. Otherwise it waits behind the
+        /// A request is sent at once only when none is in flight. Otherwise it waits behind the
         /// queued ones, and an identical request/callback pair is not queued twice.
         /// </summary>
         void _DoActionRequest(LogEventRequest req, Action<int, object[]> callback)
         {
-            // The queue can be empty while a request is still in flight. A request made during
-            // that time is also sent at once instead of waiting.
-            if (m_RequestsPool.Count == 0)
+            // A request made while another is still in flight waits in the queue.
+            if (!m_RequestInFlight)
             {
-                req.Send(
-                    response => m_Challenges.RequestResponse(response, callback, _DoActionCallback, req));
+                m_RequestInFlight = true;
+                req.Send(response =>
+                {
+                    // RequestResponse returns before any callback on an error, so the slot is freed here.
+                    if (response.HasErrors)
+                        _SendNextPooled();
+                    m_Challenges.RequestResponse(response, callback, _DoActionCallback, req);
+                });
             }
             else
             {
@@ -165,14 +171,7 @@ namespace Battleship.GameSparks
             {
                 if (callback != null)
                     callback(0, new object[] { obj });
-                // Only a success advances the queue. Each success sends at most one queued
-                // request, so queued actions go out one per response, in order.
-                if (m_RequestsPool.Count > 0)
-                {
-                    var requestInfo = m_RequestsPool.Dequeue();
-                    M.Log("GS.GSChallengeActions", "executing pooled request " + requestInfo.Key.JSONString);
-                    _DoActionRequest(requestInfo.Key, requestInfo.Value);
-                }
+                _SendNextPooled();
             }
             else
             {
@@ -182,6 +181,21 @@ namespace Battleship.GameSparks
                 M.Log("GS.GSChallengeActions", "Retry DoActionRequest " + req.JSONString);
                 req.Send(
                     response => m_Challenges.RequestResponse(response, callback, _DoActionCallback, req));
+            }
+        }
+
+        /// <summary>
+        /// Each response sends at most one queued request, so queued actions go out one per
+        /// response, in order.
+        /// </summary>
+        void _SendNextPooled()
+        {
+            m_RequestInFlight = false;
+            if (m_RequestsPool.Count > 0)
+            {
+                var requestInfo = m_RequestsPool.Dequeue();
+                M.Log("GS.GSChallengeActions", "executing pooled request " + requestInfo.Key.JSONString);
+                _DoActionRequest(requestInfo.Key, requestInfo.Value);
             }
         }
 
