@@ -244,10 +244,8 @@ namespace Battleship.Missions
 			
 			for(int i = 0; i < m_Missions.Length; ++i)
 			{
-				// Empty slots report as finished, but they are null and simply get logged and
-				// removed. A null slot here throws on .key, so slots must be filled before
-				// updating.
-				if (_UpdateMission(m_Missions[i], stats))
+				// Empty slots are null and are skipped here.
+				if (m_Missions[i] != null && _UpdateMission(m_Missions[i], stats))
 				{
 					FENLEREN.Debugging.M.Log("Mission.Container", "COMPLETED MISSION: " + m_Missions[i].key);
 					finishedMissions.Add(m_Missions[i]);
