@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using Battleship;
 using Battleship.Data;
+using Battleship.Data.Action;
 using Battleship.Data.Descriptor;
 using Battleship.GameSparks;
 using Battleship.Missions;
@@ -38,6 +39,24 @@ public class ProgressTests : EngineTest
         Assert.Equal(3, missions.Count(m => m != null && m.key != EMission.PlayFirstGameMission));
         var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<User>(PlayerPrefs.GetString("user_save"));
         Assert.Equal(user.stars, saved.stars);
+    }
+
+    [Fact]
+    public void ATorpedoStreakStillCountsForItsMissionAfterALaterTurnsShot()
+    {
+        var game = new Game(new[] { EPlayerType.Human, EPlayerType.AI }, TestApp.Modifiers(EVariation.Solo), TestApp.Arena, "ENG", "VIK");
+        GamePlayer human = game.GetHumanPlayer(), ai = game.players[1];
+        TestApp.Deploy(game, human);
+        game.currentPlayerTurn = human.playerId;
+        Mission streak = Mission.CreateMission(EMission.HitMoreInTurnMission, 0);
+        foreach (Coord c in SoloGame.Cells(ai.fleet[4]).Take(streak.MissionProps.minStreak))
+            ActionUtils.AttackCell(game, new ActionSingleShot(human.playerId, c), human.playerId, c, true, GamePlayer.EState.Torpedo);
+        game.EndTurn(); game.EndTurn();
+        Coord water = ai.grid.cellList.First(c => c.ship == null).id;
+        ActionUtils.AttackCell(game, new ActionSingleShot(human.playerId, water), human.playerId, water, true, GamePlayer.EState.SingleShot);
+        human.missionStats.EndGame(game);   // RewardsMenu then reads each mission's progress
+
+        Assert.Equal(streak.targetValue, human.missionStats[streak]);
     }
 
     [Fact]

@@ -122,9 +122,9 @@ namespace Battleship.Missions
                         break;
                     case EMission.HitMoreInTurnMission:
                         // Reports the full target at once, so a single qualifying turn completes
-                        // the mission. The streak read is the last torpedo turn's count, not the
-                        // best one.
-                        result = m_SingleShotsThisTurn >= m.MissionProps.minStreak ? m.targetValue : 0;
+                        // the mission. The streak read is the best torpedo turn's count in the
+                        // match.
+                        result = highestHitsInTurn >= m.MissionProps.minStreak ? m.targetValue : 0;
                         break;
                     case EMission.CollectTotalScoreMission:
                         result = score;
