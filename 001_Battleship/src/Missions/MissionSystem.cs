@@ -36,7 +36,16 @@ namespace Battleship.Missions
             FENLEREN.Debugging.M.Log("Mission.System", "json: " + json);
             var firstTime = false;
             if (!string.IsNullOrEmpty(json))
-                m_MissionsContainer = JsonUtility.FromJson<MissionContainer>(json);
+            {
+                try
+                {
+                    m_MissionsContainer = JsonUtility.FromJson<MissionContainer>(json);
+                }
+                catch (System.ArgumentException e)
+                {
+                    FENLEREN.Debugging.M.Log("Mission.System", "Parse missions failed: " + e.Message);
+                }
+            }
 
             if (m_MissionsContainer.missions == null || m_MissionsContainer.NumMissions() == 0)
             {
