@@ -112,13 +112,12 @@ namespace Battleship.UI.Elements
 			int num = shipDescs.Length;			
 			int rows, cols;
 			if(!m_LimitCols) {
-				// Integer division: with 7 ships and limit 5, lines = 1, so the grid is sized for
-				// one line while the second line overflows it. Fewer ships than the limit gives 0
-				// and divides by zero in the size math.
-				cols = num / m_Limit;
+				// Rounded-up division: with 7 ships and limit 5, lines = 2, so every line fits in the
+				// grid. Fewer ships than the limit still gives one line.
+				cols = (num + m_Limit - 1) / m_Limit;
 				rows = m_Limit;
 			} else {
-				rows = num / m_Limit;
+				rows = (num + m_Limit - 1) / m_Limit;
 				cols = m_Limit;
 			}
 						
