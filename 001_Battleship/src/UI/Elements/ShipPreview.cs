@@ -75,7 +75,7 @@ namespace Battleship.UI.Elements
             }
 
             // Get cell spacing from style
-            m_CellSpacing                           = shipStyle.cellOutlineThickness;
+            m_CellSpacing                           = m_ShipStyle.cellOutlineThickness;
             // Needs m_CellSpacing already set, because the bounds use cell size plus spacing.
             _CalculateBounds();
 
@@ -93,16 +93,16 @@ namespace Battleship.UI.Elements
 
             // A dotted outline replaces the solid one; dots need at least two per edge and a ratio
             // below 1 so gaps have length.
-            if (shipStyle.outlineDottedNum > 1 && shipStyle.outlineDottedRatio < 1) { _CreateDottedOutline(); }
-            else if (shipStyle.outlineThickness > 0)                                { _CreateOutline(); }
-            if (shipStyle.cellOutlineThickness > 0)                                 { _CreateCellOutline(); }
-            if (shipStyle.crosshairLength > 0 && shipStyle.crosshairThickness > 0) 
+            if (m_ShipStyle.outlineDottedNum > 1 && m_ShipStyle.outlineDottedRatio < 1) { _CreateDottedOutline(); }
+            else if (m_ShipStyle.outlineThickness > 0)                                { _CreateOutline(); }
+            if (m_ShipStyle.cellOutlineThickness > 0)                                 { _CreateCellOutline(); }
+            if (m_ShipStyle.crosshairLength > 0 && m_ShipStyle.crosshairThickness > 0) 
             { 
                 _CreateCrosshairs(); 
             }
 
             // Add icon as image if desired
-            if (shipStyle.showImage)                { _SetupImage(tag); }
+            if (m_ShipStyle.showImage)                { _SetupImage(tag); }
         }
 
         /// <summary>
