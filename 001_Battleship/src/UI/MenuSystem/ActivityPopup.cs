@@ -61,6 +61,7 @@ namespace Battleship.UI.MenuSystem
 		
 		// Get our activity args
 		private ActivityArgs 		m_ActivityArgs;
+		private Coroutine			m_TimeoutRoutine;
 
 		// General Lifecycle
 		protected override void Awake()
@@ -95,7 +96,7 @@ namespace Battleship.UI.MenuSystem
             // The state is set to Running before the routine starts; the routine only reports a
             // timeout while the state is still Running.
             _ChangeState(ActivityState.Running, m_ActivityArgs.RunningMsg);
-            StartCoroutine(TimeoutRoutine());
+            m_TimeoutRoutine = StartCoroutine(TimeoutRoutine());
         }
         /// <summary>
         /// Counts down in whole-second steps. A Timeout of 2.5 loops three times and waits 3
@@ -152,9 +153,10 @@ namespace Battleship.UI.MenuSystem
 	        m_ActivityState             = newState;
 	        m_StateString               = stateString;
 
-	        if(m_ActivityState != ActivityState.Running) 
+	        if(m_ActivityState != ActivityState.Running && m_TimeoutRoutine != null) 
 	        {
-	            StopCoroutine(TimeoutRoutine());
+	            StopCoroutine(m_TimeoutRoutine);
+	            m_TimeoutRoutine = null;
 	        }	        
 	        
 	        // Update the GUI based on game state
