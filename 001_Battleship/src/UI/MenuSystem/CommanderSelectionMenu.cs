@@ -83,8 +83,8 @@ namespace Battleship.UI.MenuSystem
 
             string previousCommander = AppController.Instance.User.equipedCommanderId;
             
-            // The default index is computed only on the first Setup. Later opens reuse the stored
-            // index even if the equipped commander has changed since. If the equipped commander is
+            // The commander list is loaded only on the first Setup. The default index is computed
+            // on every open from the equipped commander. If the equipped commander is
             // not in the list, index 0 is used.
             if (m_Commanders == null)
             {
@@ -103,6 +103,13 @@ namespace Battleship.UI.MenuSystem
             }
             else
             {
+                for (int i = 0; i < m_Commanders.Length; i++)
+                {
+                    if (previousCommander == m_Commanders[i])
+                    {
+                        m_DefaultIndex = i;
+                    }
+                }
                 m_CurrentSelectedCommander = m_Commanders[m_DefaultIndex];
             }
 
