@@ -142,6 +142,7 @@ namespace Battleship.UI.MenuSystem
             m_CurrentLobbyCode = "";
 
             m_CurrentLobby = null;
+            m_LMLobbySynced = false;
 
             m_GameMode = EGameMode.NumGameModes;
 
