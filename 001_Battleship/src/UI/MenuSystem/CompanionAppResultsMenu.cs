@@ -137,7 +137,7 @@ namespace Battleship.UI.MenuSystem
                     }
                     // Any state other than Running, including Quit and Rematch, is handed to
                     // _HandleLobbyStateChanged.
-                    if (m_CurrentLobby.LobbyState != Lobby.State.Running)
+                    if (m_CurrentLobby != null && m_CurrentLobby.LobbyState != Lobby.State.Running)
                     {
                         m_CheckRematchCalled = true;
                         _HandleLobbyStateChanged();
