@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Linq;
 using Battleship.Data;
 using Battleship.GameSparks;
 using static Battleship.GameSparks.GSMatchmaking;
@@ -70,6 +71,10 @@ namespace Battleship.UI.MenuSystem
         protected override void Setup()
         {
             m_MenuArgs = m_BaseArgs as MenuArgs;
+            m_Ready = false;
+            m_OppReady = false;
+            m_LMLobbySynced = false;
+            m_CurrentPlayerCommanderIds = new string[2];
 
             // Read once per Setup; Update polls this lobby for its sync state, so a null lobby
             // means the Ready button never enables.
@@ -95,8 +100,8 @@ namespace Battleship.UI.MenuSystem
                 m_WaitingLabel = m_ReadyContainer.Find("WaitingLabel").GetComponent<TextMeshProUGUI>();
             }
             
-            // An LMCommanderPool of null falls back to DataStore's full commander list, but only
-            // on the first Setup, because m_Commanders is kept afterwards.
+            // An LMCommanderPool of null falls back to DataStore's full commander list; the list
+            // is read again on every Setup.
             _InitScrollview(m_MenuArgs.LMCommanderPool);
             _UpdateState();
         }
@@ -115,7 +120,7 @@ namespace Battleship.UI.MenuSystem
             // Every open starts at the first commander, and re-opening re-selects it so the name
             // label and side buttons are refreshed.
             int startIndex = 0;
-            if (m_Commanders == null)
+            string[] previousCommanders = m_Commanders;
             {
                 if (possibleCommanders == null)
                 {
@@ -127,10 +132,16 @@ namespace Battleship.UI.MenuSystem
                 }
             }
 
+            if (previousCommanders != null && m_CommanderScrollView.IsLoaded() && !previousCommanders.SequenceEqual(m_Commanders))
+            {
+                m_CommanderScrollView.Unload();
+            }
+
             if (!m_CommanderScrollView.IsLoaded())
             {
-                // Subscribed only on the first load; later opens reuse the loaded view, which
-                // keeps the handler from being added twice.
+                // Removing the handler before adding it keeps it from being added twice when the
+                // view is loaded again; later opens with the same list reuse the loaded view.
+                m_CommanderScrollView.OnItemClicked -= _OnCommanderItemPressed;
                 m_CommanderScrollView.OnItemClicked += _OnCommanderItemPressed;
                 m_CommanderScrollView.Init(m_CommanderScrollItemPrefab, m_Commanders, startIndex);
             }
