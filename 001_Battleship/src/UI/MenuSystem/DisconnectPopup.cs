@@ -146,8 +146,12 @@ namespace Battleship.UI.MenuSystem
 		// Update the GUI depending on our state
 		void _Setup()
 		{
-			// Every state change clears the handle, so IsShowing returns false afterwards even if
-			// the countdown coroutine is still running.
+			// Every state change stops the countdown and clears the handle, so IsShowing returns
+			// false afterwards.
+			if(m_DCRoutine != null)
+			{
+				CoroutineExecutor.Instance.StopCoroutine(m_DCRoutine);
+			}
 			m_DCRoutine = null;
 			_Reset();
 
