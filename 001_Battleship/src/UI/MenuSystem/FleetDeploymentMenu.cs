@@ -449,7 +449,7 @@ namespace Battleship.UI.MenuSystem
 					temp &= m_LMLobbySynced;
 				}
 			}
-			m_ReadyButton.interactable = !m_Ready && deployComplete;
+			m_ReadyButton.interactable = temp;
 		}
 
 		public void HighlightErrors()
