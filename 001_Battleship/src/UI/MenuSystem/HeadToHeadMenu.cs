@@ -733,10 +733,10 @@ namespace Battleship.UI.MenuSystem
 
         /// <summary>
         /// Simulates an opponent browsing commanders. Each call picks a random commander and
-        /// decrements t, and only the call that brings t to exactly 0 marks slot 1 ready and
+        /// decrements t, and only the call that brings t to 0 or below marks slot 1 ready and
         /// readies it in the lobby a second later. Example: t = 3 gives three picks, and the third
-        /// one readies. With t = 0 there is a single pick, t becomes -1, and nothing further
-        /// follows.
+        /// one readies. With t = 0 there is a single pick, t becomes -1, that pick readies, and
+        /// nothing further follows.
         /// </summary>
         private void _FakeOppCommanderChoice(int t)
         {
@@ -753,7 +753,7 @@ namespace Battleship.UI.MenuSystem
 
             m_CurrentPlayerCommanderIds[1] = commanders[rnd];
 
-            m_PlayersReady[1] = (--t == 0);
+            m_PlayersReady[1] = (--t <= 0);
 
             if (m_PlayersReady[1])
             {
