@@ -222,7 +222,7 @@ namespace Battleship.UI.MenuSystem
             }
             
             // Fills slots in the order the entries are listed. More than two entries would
-            // overflow the two-slot array. Slots past the last entry keep their earlier values.
+            // overflow the two-slot array. Slots past the last entry are cleared.
             foreach (KeyValuePair<string, object> pair in playerData.BaseData)
             {
                 GSData data = (GSData)pair.Value;
@@ -242,6 +242,10 @@ namespace Battleship.UI.MenuSystem
                 
                 m_ConnectedPlayers[index] = new OpponentInfo(id, commanderId, displayName, stars, false, ava, rIdx);
                 index++;
+            }
+            for (int i = index; i < m_ConnectedPlayers.Length; i++)
+            {
+                m_ConnectedPlayers[i] = null;
             }
         }
 
