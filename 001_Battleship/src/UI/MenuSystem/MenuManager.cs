@@ -344,6 +344,16 @@ namespace Battleship.UI.MenuSystem
                     // Then show Target
                     m_MenuAnimator.NewTransition(new MenuAnimator.TransitionParams(origin, target, MenuAnimator.ETransition.Show, MenuAnimator.EAnimation.Fade, m_TransitionDuration, m_TranslationEasing));
                 }
+                else
+                {
+                    if (origin.DestroyWhenClosed)
+                        Destroy(origin.gameObject);
+                    else
+                    {
+                        origin.gameObject.SetActive(false);
+                        origin.Unload();
+                    }
+                }
             }
             // No animation
             else
@@ -526,7 +536,7 @@ namespace Battleship.UI.MenuSystem
 
         void Update()
         {
-            if(Input.GetKey(KeyCode.Escape))
+            if(Input.GetKeyDown(KeyCode.Escape))
             {
                 // Back is ignored while a transition plays or no menu is open. During an FTUE
                 // lesson it dismisses the lesson instead, and on MainMenu it asks before exiting.
