@@ -74,13 +74,13 @@ namespace Battleship.UI
             if (instant)
             {
                 // Maps the index onto 0 to 1, for example 2 of 5 items gives 2/4 = 0.5; a single
-                // item divides by zero.
-                horizontalNormalizedPosition = (float)index / (float)(m_ScrollItems.Length - 1);
+                // item maps to 0.
+                horizontalNormalizedPosition = (float)index / (float)Mathf.Max(1, m_ScrollItems.Length - 1);
                 return;
             }
 
             var scrollFrom = horizontalNormalizedPosition;
-            var scrollTo = (float)index / (float)(m_ScrollItems.Length - 1);
+            var scrollTo = (float)index / (float)Mathf.Max(1, m_ScrollItems.Length - 1);
 
             _StartScroll(scrollFrom, scrollTo);
         }
