@@ -49,6 +49,9 @@ namespace Battleship.UI
         bool m_IsLocalPlayer;
         bool m_IsWinner;
         LTDescr m_ScoreTween;
+        bool m_DefaultSpritesStored;
+        Sprite m_DefaultBgSprite;
+        Sprite m_DefaultHeaderSprite;
 
         public int Score { get { return m_Score;  } }
 
@@ -63,9 +66,23 @@ namespace Battleship.UI
             m_IsLocalPlayer = game.GetLocalPlayer().playerId == player.playerId;
             m_IsWinner = game.winnerId == player.playerId;
 
+            var bgImage = m_ResultsBg.GetComponent<Image>();
+            var headerImage = m_ResultsBg.GetChild(0).GetComponent<Image>();
+            if (!m_DefaultSpritesStored) {
+                m_DefaultBgSprite = bgImage.sprite;
+                m_DefaultHeaderSprite = headerImage.sprite;
+                m_DefaultSpritesStored = true;
+            }
+
             if (m_IsWinner) {
-                m_ResultsBg.GetComponent<Image>().sprite = m_PlayerResultsBgSprite;
-                m_ResultsBg.GetChild(0).GetComponent<Image>().sprite = m_PlayerResultsHeaderSprite;
+                bgImage.sprite = m_PlayerResultsBgSprite;
+                headerImage.sprite = m_PlayerResultsHeaderSprite;
+            } else {
+                bgImage.sprite = m_DefaultBgSprite;
+                headerImage.sprite = m_DefaultHeaderSprite;
+                foreach (var winElements in m_VictoryElements) {
+                    winElements.gameObject.SetActive(false);
+                }
             }
 
             if (m_IsLocalPlayer)
