@@ -120,6 +120,12 @@ namespace Battleship.UI
 			return willComplete;
 		}
 
+		private void OnDisable()
+		{
+			// Unity stops running coroutines on disable, so the handle no longer refers to a live run.
+			m_ProgressRoutine = null;
+		}
+
 		private IEnumerator ProgressRoutine(float delta, System.Action cb)
 		{
 			float progress = delta;
