@@ -86,6 +86,13 @@ namespace Battleship.UI
             #endif
         }
 
+        private void OnDisable()
+        {
+            #if UNITY_STANDALONE
+            SteamAdvanced.SteamAdvancedController.OnResizeDone -= OnSteamResizeDone;
+            #endif
+        }
+
         private void OnSteamResizeDone()
         {
             GetComponent<Animator>().enabled = false;
