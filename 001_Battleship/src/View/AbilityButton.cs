@@ -70,9 +70,8 @@ namespace Battleship.View
         }
 
         /// <summary>
-        /// When progress reaches 1, the scale is fixed to its final value. The lerp below still
-        /// runs that same frame against a zeroed target, and the next frame corrects it because
-        /// m_Animate is off. Progress grows by deltaTime, so the blend takes about one second.
+        /// When progress reaches 1, the scale is fixed to its final value and the lerp below is
+        /// skipped for that frame. Progress grows by deltaTime, so the blend takes about one second.
         /// </summary>
         protected override void _UpdateTransition()
         {
@@ -81,6 +80,7 @@ namespace Battleship.View
                 if (m_CurrentProgress >= 1f)
                 {
                     _TransitionFinished();
+                    return;
                 }
 
                 float delta = Time.deltaTime;
