@@ -119,6 +119,7 @@ namespace Battleship.View
             // Turns off the built-in Button transitions so they don't fight the scale and sprite
             // handling.
             transition = Transition.None;
+            interactable = m_Enabled;
         }
 
         public override void OnPointerDown(PointerEventData eventData)
