@@ -114,8 +114,7 @@ namespace Battleship.View.Deploy
 			// Updating ability costs
 			ShipDesc ship = m_Ship;
 
-			// Every ability writes the same text to every entry in m_CostEntries, so with several
-			// abilities the last one's cost is what stays shown.
+			// Each ability writes its cost to the entry at the same index in m_CostEntries.
 			for (int j = 0; j < ship.abilities.Length; j++)
 			{
 				AbilityDesc ability = ship.abilities[j];
@@ -126,10 +125,7 @@ namespace Battleship.View.Deploy
 
 					// Updating costs
 					var txt = assumedCost.ToString();
-					foreach (var abilityCost in m_CostEntries)
-					{
-						abilityCost.UpdateCost(txt);
-					}
+					m_CostEntries[j].UpdateCost(txt);
 				}
 			}
 		}
