@@ -175,7 +175,7 @@ namespace Battleship.View
 
             Vector2 segmentPosition = new Vector2(Mathf.Cos(angleRad), Mathf.Sin(angleRad));
 
-            segment.rectTransform.sizeDelta *= m_SegmentScale;
+            segment.rectTransform.sizeDelta = ((RectTransform)m_SegmentPrefab.transform).sizeDelta * m_SegmentScale;
             // The segments sit on a circle pulled in from the frame radius by three quarters of a
             // segment's height plus the shadow inset.
             segment.rectTransform.localPosition = segmentPosition * (m_FrameRadius - m_SegmentHeight * 0.75f - m_ShadowCompensation);
