@@ -24,8 +24,8 @@ namespace Battleship.View
         private Data.Coord.Rotation m_Rotation;
         private int m_Index;
         /// <summary>
-        /// DETACHED is the only flag set to begin with: bit 1, so m_State is 2, not the enum value
-        /// 1.
+        /// The enum value of DETACHED, 1, is the ATTACHED bit, so a new view starts attached and
+        /// follows its Ship's placement until Detach() is called.
         /// </summary>
         private int m_State = (int)State.DETACHED;
 
@@ -101,6 +101,7 @@ namespace Battleship.View
         {
             get
             {
+                if (m_Ship == null) return null;
                 for (int i = 0; i < m_Compartments.Count; i++)
                 {
                     if (ship[i].id == coord) return m_Compartments[i];
@@ -151,8 +152,11 @@ namespace Battleship.View
 
             Data.Descriptor.ShipCompartmentDesc[] compartments = m_ShipDesc.compartments;
 
-            // Only the list is cleared here; compartment objects made by an earlier model stay as
-            // children of m_Model.
+            // Compartment objects made by an earlier model are destroyed before the list is cleared.
+            for (int i = 0; i < m_Compartments.Count; i++)
+            {
+                if (m_Compartments[i] != null) UnityEngine.Object.Destroy(m_Compartments[i].gameObject);
+            }
             m_Compartments.Clear();
 
             for (int i = 0; i < compartments.Length; i++)
