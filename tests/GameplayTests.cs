@@ -173,6 +173,27 @@ public class GameplayTests : EngineTest
         Assert.Equal(EActionErrorCode.None, new ActionSingleShot(human.playerId, SoloGame.Cells(ai.fleet[4])[1]).CanDo(game));
     }
 
+    [Fact]
+    public void AnInstantRefreshPaintsAShotCellInItsStyleColour()
+    {
+        // UIGridView lays its cells out with Refresh(true), as GameLogic's UpdateViews refreshes them.
+        Game game = SoloGame.Build();
+        GamePlayer human = SoloGame.Deploy(game), ai = game.players[1];
+        game.currentPlayerTurn = human.playerId;
+        Coord water = ai.grid.cellList.First(c => c.ship == null).id;
+        _Shoot(game, human, water);
+        var style = ScriptableObject.CreateInstance<Battleship.Style.GridStyle>();
+        style.m_MissColour = new Color32(40, 60, 200, 255);
+        var cell = new GameObject("cell").AddComponent<UICellView>();
+        var image = cell.gameObject.AddComponent<UnityEngine.UI.Image>();
+        Host.MainScene.Set(cell, "m_CellImage", image);
+        cell.gridStyle = style;
+        cell.data = ai.grid[water];
+
+        cell.Refresh(true);
+        Assert.Equal((Color)style.m_MissColour, image.color);
+    }
+
     /// <summary>ActionSingleShot.Do up to its feedback (which draws on the in-game grid view).</summary>
     static void _Shoot(Game game, GamePlayer shooter, Coord target)
     {

@@ -57,7 +57,7 @@ namespace Battleship.View
                 state == Data.Cell.State.BROKEN_SHIELD ||
                 state == Data.Cell.State.HIT_DECOY)
             {
-                if (!m_Ready && !m_Animating)
+                if ((!m_Ready || instant) && !m_Animating)
                 {
                     switch (state)
                     {
