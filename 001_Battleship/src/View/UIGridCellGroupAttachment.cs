@@ -109,9 +109,14 @@ namespace Battleship.View
 
 		public virtual void SetVisible( bool visible )
 		{
-			// Hides only this object. The child markers sit on the ship layer, so they stay as
-			// they were.
+			// Hides this object and its child markers, which sit on the ship layer and so are
+			// not covered by this object's active state.
 			gameObject.SetActive( visible );
+
+			for ( int i = 0; i < m_Cells.Count; ++i )
+			{
+				m_Cells[ i ].gameObject.SetActive( visible );
+			}
 		}
 
 		public virtual void UpdateLayout()
