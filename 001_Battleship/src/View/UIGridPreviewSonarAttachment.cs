@@ -138,11 +138,12 @@ namespace Battleship.View
             Vector2 localpos = m_GridView.GetWorldCellStartPos();
             Vector2 parentLocalPos = m_Region.transform.parent.InverseTransformPoint(localpos);
             // Scale taken from how the transform maps a unit vector, so the 5-unit line thickness
-            // is converted to parent space; at scale 1 the line is 5 and is inset by 2.5.
-            float parentScale = transform.TransformVector(Vector3.left).x;
+            // is converted to parent space; at scale 1 the line is 5 and is inset by 2.5 (outline
+            // normals point outward).
+            float parentScale = transform.TransformVector(Vector3.right).x;
             float lineThickness = 5 * parentScale;
 
-            Vector2[] points = outlines[0].Offset(parentLocalPos, m_GridView.cellSize, m_GridView.cellSpacing, (lineThickness / 2));
+            Vector2[] points = outlines[0].Offset(parentLocalPos, m_GridView.cellSize, m_GridView.cellSpacing, -(lineThickness / 2));
             m_Region.Points = points;
             m_Region.LineThickness = lineThickness;
             m_Region.LineList = false;
