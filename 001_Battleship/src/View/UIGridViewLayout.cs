@@ -203,8 +203,8 @@ namespace Battleship.View {
 			float preCellSize = longer / numDivs;
 
 			// Below 35 units per cell, thin every line, drop the subdivisions and rulers, and
-			// switch to the small grid view. This runs after adjWidth was computed, so the ruler
-			// space is still subtracted.
+			// switch to the small grid view. The cell size still leaves out the ruler space; only
+			// the centring space is worked out again.
 			if (adjustedParams.AutoAdjustSizes) {
 				if (preCellSize < 35) {
 					adjustedParams.CellSeperatorThickness = 1;
@@ -216,6 +216,9 @@ namespace Battleship.View {
 					adjustedParams.CellCrosshairsSize = 3;
 					adjustedParams.SmallGridView = true;
                     adjustedParams.GridRulers = false;
+					gridOutlineSize = 2 * (adjustedParams.GridOutlineBorderOffset + adjustedParams.GridOutlineBorderThickness);
+					adjWidth = allWidth - gridOutlineSize;
+					adjHeight = allHeight - gridOutlineSize;
 				}
 			}
 
