@@ -76,6 +76,10 @@ namespace Battleship.View
 
         public void ClearMessages()
         {
+            foreach (ActionFeedback queued in m_Messages)
+            {
+                queued.finished = true;
+            }
             m_Messages.Clear();
             if (m_CurrentMessage != null)
             {
