@@ -181,6 +181,7 @@ namespace Battleship.View {
             // Drops the last character of the id.
             string shipString = m_ShipDesc.id.Substring( 0, m_ShipDesc.id.Length - 1 );
             m_Image.sprite = ResourceManager.LoadShipTexture( m_ShipDesc.id.ToUpper() + "_UI", shipString );
+            _UpdateImage();
             if (m_Image.sprite == null) {
                 // With no sprite found, the icon colour is made fully transparent.
                 m_Image.color = new Color32(255, 0, 0, 0);
@@ -188,7 +189,10 @@ namespace Battleship.View {
 
             ShipCompartmentDesc[] compartmentDescs = m_ShipDesc.compartments;
 
-            // The list is cleared but old compartment objects are not destroyed here.
+            // Old compartment objects are destroyed and the list is cleared.
+            for (int i = 0; i < m_Compartments.Count; ++ i ) {
+                GameObject.Destroy( m_Compartments[i].gameObject );
+            }
             m_Compartments.Clear();
             for (int i = 0; i < compartmentDescs.Length; ++ i ) {
                 Coord compartmentLocation = compartmentDescs[i].id;
