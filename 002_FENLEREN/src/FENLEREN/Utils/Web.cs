@@ -88,8 +88,9 @@ namespace FENLEREN.Utils
 
             if (string.IsNullOrEmpty(request.error))
             {
-                if (request.texture != null && request.texture.width > 0)
-                    callback(request.texture);
+                Texture2D texture = request.texture;
+                if (texture != null && texture.width > 0)
+                    callback(texture);
                 else
                 {
                     M.LogErrorF("WebUtils", "{0} did not return a valid texture", url);
