@@ -61,13 +61,24 @@ namespace Battleship.GameLogic.Player.States
 
         /// <summary>
         /// Scans left to right, wrapping to the next row past the right edge, until an attackable
-        /// cell is found; with no attackable cell left this never ends.
+        /// cell is found, once more from the top past the last row; with no attackable cell left it
+        /// falls back to the first cell.
         /// </summary>
         private void _FindValidLocation()
         {
+            bool wrapped = false;
             while (!_IsValidLocation(m_CurrentLocation))
             {
                 Data.Grid grid = m_Game.GetOpponentForPlayer(m_Player.playerId).grid;
+                if (m_CurrentLocation.y >= grid.bounds.h)
+                {
+                    // Past the last row the scan starts once more from the top.
+                    m_CurrentLocation = new Coord(0, 0);
+                    if (wrapped)
+                        return;
+                    wrapped = true;
+                    continue;
+                }
                 m_CurrentLocation += new Coord(1, 0);
                 // Wraps only when the stepped-to cell is missing and past the right edge; missing
                 // cells inside the width are stepped over.

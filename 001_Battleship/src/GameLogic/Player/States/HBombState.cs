@@ -56,14 +56,24 @@ namespace Battleship.GameLogic.Player.States
         }
 
         /// <summary>
-        /// Scans left to right, wrapping to the next row past the right edge; when no placement is
-        /// valid this never ends.
+        /// Scans left to right, wrapping to the next row past the right edge, once more from the top
+        /// past the last row; when no placement is valid it falls back to the first cell.
         /// </summary>
         private void _FindValidLocation()
         {
+            bool wrapped = false;
             while (!_IsValidLocation(m_CurrentLocation))
             {
                 Data.Grid grid = m_Game.GetOpponentForPlayer(m_Player.playerId).grid;
+                if (m_CurrentLocation.y >= grid.bounds.h)
+                {
+                    // Past the last row the scan starts once more from the top.
+                    m_CurrentLocation = new Coord(0, 0);
+                    if (wrapped)
+                        return;
+                    wrapped = true;
+                    continue;
+                }
                 m_CurrentLocation += new Coord(1, 0);
                 if (grid[m_CurrentLocation] == null)
                     if (m_CurrentLocation.x >= grid.bounds.w)
