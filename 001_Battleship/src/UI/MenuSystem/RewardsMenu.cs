@@ -848,7 +848,7 @@ namespace Battleship.UI.MenuSystem
                         m_CurrentLobby = GameSparksService.Instance.gsChallengesHandler.GetCurrentLobby();
                     }
 
-                    if(m_CurrentLobby.LobbyState != Lobby.State.Running)
+                    if(m_CurrentLobby != null && m_CurrentLobby.LobbyState != Lobby.State.Running)
                     {
                         m_CheckRematchCalled = true;
                         _HandleLobbyStateChanged();
