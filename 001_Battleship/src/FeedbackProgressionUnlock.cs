@@ -251,13 +251,13 @@ namespace Battleship
 
             if (m_ArenaScrollView != null && m_ArenaScrollItem != null)
             {
-                // Normalised scroll position of the item; with a single item this divides by zero.
-                targetPos = (float)m_ArenaScrollItem.Index / (float)(m_ArenaScrollView.Items.Length - 1);
+                // Normalised scroll position of the item; a single item maps to 0.
+                targetPos = (float)m_ArenaScrollItem.Index / (float)Mathf.Max(1, m_ArenaScrollView.Items.Length - 1);
                 currentPos = m_ArenaScrollView.horizontalNormalizedPosition;
             }
             else if (m_CommanderScrollView != null && m_CommanderScrollItem != null)
             {
-                targetPos = (float)m_CommanderScrollItem.Index / (float)(m_CommanderScrollView.Items.Length - 1);
+                targetPos = (float)m_CommanderScrollItem.Index / (float)Mathf.Max(1, m_CommanderScrollView.Items.Length - 1);
                 currentPos = m_CommanderScrollView.horizontalNormalizedPosition;
             }
 
