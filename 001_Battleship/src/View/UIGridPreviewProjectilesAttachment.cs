@@ -87,7 +87,7 @@ namespace Battleship.View
             Vector2 cellStart = m_GridView.GetCellStartPos();
             // A unit world vector in local space, so the line width stays about 5 world units
             // whatever this transform's scale.
-            float outlineThickness = this.transform.InverseTransformVector(Vector3.left).x;
+            float outlineThickness = this.transform.InverseTransformVector(Vector3.right).x;
 
             //create
             LineUtils.Outline[] outlines = LineUtils.CreateNormalisedOutline(m_Coordinates);
@@ -123,6 +123,12 @@ namespace Battleship.View
         public void SetVisible(bool visible)
         {
             gameObject.SetActive(visible);
+
+            // The outlines sit on the grid's top layer, so they are hidden with this object too.
+            for (int i = 0; i < m_GridOutline.Count; i++)
+            {
+                m_GridOutline[i].gameObject.SetActive(visible);
+            }
         }
 
         public void Activate()
