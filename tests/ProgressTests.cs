@@ -4,6 +4,8 @@ using System;
 using System.Linq;
 using Battleship;
 using Battleship.Data;
+using Battleship.Data.Action;
+using Battleship.Data.Descriptor;
 using Battleship.GameSparks;
 using Battleship.Missions;
 using Battleship.Ranks;
@@ -40,6 +42,24 @@ public class ProgressTests : EngineTest
     }
 
     [Fact]
+    public void ATorpedoStreakStillCountsForItsMissionAfterALaterTurnsShot()
+    {
+        var game = new Game(new[] { EPlayerType.Human, EPlayerType.AI }, TestApp.Modifiers(EVariation.Solo), TestApp.Arena, "ENG", "VIK");
+        GamePlayer human = game.GetHumanPlayer(), ai = game.players[1];
+        TestApp.Deploy(game, human);
+        game.currentPlayerTurn = human.playerId;
+        Mission streak = Mission.CreateMission(EMission.HitMoreInTurnMission, 0);
+        foreach (Coord c in SoloGame.Cells(ai.fleet[4]).Take(streak.MissionProps.minStreak))
+            ActionUtils.AttackCell(game, new ActionSingleShot(human.playerId, c), human.playerId, c, true, GamePlayer.EState.Torpedo);
+        game.EndTurn(); game.EndTurn();
+        Coord water = ai.grid.cellList.First(c => c.ship == null).id;
+        ActionUtils.AttackCell(game, new ActionSingleShot(human.playerId, water), human.playerId, water, true, GamePlayer.EState.SingleShot);
+        human.missionStats.EndGame(game);   // RewardsMenu then reads each mission's progress
+
+        Assert.Equal(streak.targetValue, human.missionStats[streak]);
+    }
+
+    [Fact]
     public void RankFollowsTheShippedTableUpToItsTotalThenOnePerTenStars()
     {
         int ranks = RankSystem.maxRank;
@@ -61,6 +81,8 @@ public class ProgressTests : EngineTest
         user.IncrementStars(7);
         user.GetStats(EGameMode.Commanders).SetStat("VIK", UserStats.EUserStat.GamesWon, 4);
         user.SetEquipedCommander("VIK");
+        Host.MainScene.Set(user, "m_BlueprintPoints", 15);
+        user.blueprints.Add(new Blueprint { id = "ENG1_1" });
         var settings = new Settings("French", false, true, 0.5f, 0.25f, false);
         user.SetGameSettings(settings);     // saves to PlayerPrefs and the service
 
@@ -80,6 +102,7 @@ public class ProgressTests : EngineTest
         Assert.Equal((7, 2), (user.stars, user.rank));
         Assert.Equal(4, user.GetStats(EGameMode.Commanders).GetStat("VIK", UserStats.EUserStat.GamesWon));
         Assert.Equal("VIK", user.equipedCommanderId);
+        Assert.Equal((15, "ENG1_1"), (user.blueprintPoints, user.blueprints.Single().id));
         Assert.Equal(settings, user.gameSettings);
     }
 }
