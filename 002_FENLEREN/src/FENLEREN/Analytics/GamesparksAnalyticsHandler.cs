@@ -18,8 +18,8 @@ namespace FENLEREN.Analytics
 		{
 			M.Log("AnalyticsSystem.GamesparksAnalyticsHandler", "Gamesparks analytics initializing...");
 
-			AddCustomEventHandler(typeof(AnalyticsEvent), GamepsarksEventHandlers.LogEvent);
-			AddCustomEventHandler(typeof(AnalyticsPurchaseEvent), GamepsarksEventHandlers.LogPurchaseEvent);
+			AddCustomEventHandler(typeof(AnalyticsEvent), GamesparksEventHandlers.LogEvent);
+			AddCustomEventHandler(typeof(AnalyticsPurchaseEvent), GamesparksEventHandlers.LogPurchaseEvent);
 		}
 
 		public void AddCustomEventHandler(Type eventType, Action<object, AnalyticsEvent> handler)
@@ -54,7 +54,7 @@ namespace FENLEREN.Analytics
 		}
 	}
 
-	public static class GamepsarksEventHandlers
+	public static class GamesparksEventHandlers
 	{
 		public static void LogEvent(object system, AnalyticsEvent analyticsEvent)
 		{
