@@ -219,14 +219,14 @@ namespace Battleship
 
             // Running total of opponent energy handed to each cell so its display shows the value
             // after that hit.
-            int opponentEnergyd = m_OpponentEnergy;
+            int opponentEnergyUpdated = m_OpponentEnergy;
 
             for (int i = 0; i < m_Action.m_AttackedCoords.Length; ++i)
             {
                 //Gain energy for hits that don't count for this action
                 if (grid[m_Action.m_AttackedCoords[i]].state == Cell.State.HIT && m_Action.m_PreviousCellStates[i] != Cell.State.HIT)
                 {
-                    ++opponentEnergyd;
+                    ++opponentEnergyUpdated;
                     ++newHitCount;
                 }
 
@@ -234,7 +234,7 @@ namespace Battleship
                 // Cell i starts 0.1 × i s in, e.g. the 5th cell (i = 4) at 0.4 s.
                 cellAttackedPackage.Add(new FeedbackWait(0.1f * i)); //Airstrike added delay to hitting cells, to match the "explosions from the air" intro anim
 
-                cellAttackedPackage.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_AttackedCoords[i], m_Action.m_PreviousCellStates[i], opponentEnergyd));
+                cellAttackedPackage.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_AttackedCoords[i], m_Action.m_PreviousCellStates[i], opponentEnergyUpdated));
 
                 // Reactions fire once, at index floor(0.8 × length), e.g. index 4 of 5 cells,
                 // delayed 0.15 × i + 0.15 s; newHitCount counts hits only up to that cell.

@@ -42,7 +42,7 @@ namespace Battleship
             GamePlayer opponent = m_Game.GetOpponentForPlayer(m_Action.playerId);
             Grid grid = opponent.grid;
 
-            int opponentEnergyd = m_OpponentEnergy;
+            int opponentEnergyUpdated = m_OpponentEnergy;
 
             for (int i = 0; i < indexes.Length; ++i)
             {
@@ -52,7 +52,7 @@ namespace Battleship
                 // unlike the bomb and air strike.
                 if (grid[m_Action.m_TargetCoords[index]].state == Cell.State.HIT)
                 {
-                    ++opponentEnergyd;
+                    ++opponentEnergyUpdated;
                     ++newHitCount;
                 }
 
@@ -66,7 +66,7 @@ namespace Battleship
                     cellPackage.Add(new FeedbackShotBanner(m_Game, newHitCount > 0, 0.15f * i));
                 }
 
-                cellPackage.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_TargetCoords[index], m_Action.m_PreviousCellStates[index], opponentEnergyd));
+                cellPackage.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_TargetCoords[index], m_Action.m_PreviousCellStates[index], opponentEnergyUpdated));
                 cellsQueue.Add(cellPackage);
             }
 

@@ -101,14 +101,14 @@ namespace Battleship
             GamePlayer opponent = m_Game.GetOpponentForPlayer(m_Action.playerId);
             Grid grid = opponent.grid;
 
-            int opponentEnergyd = m_OpponentEnergy;
+            int opponentEnergyUpdated = m_OpponentEnergy;
 
             for (int i = 0; i < m_Action.m_AttackedCoords.Length; ++i)
             {
                 //Gain energy for hits that don't count for this action
                 if (grid[m_Action.m_AttackedCoords[i]].state == Cell.State.HIT && m_Action.m_PreviousCellStates[i] != Cell.State.HIT)
                 {
-                    ++opponentEnergyd;
+                    ++opponentEnergyUpdated;
                     ++newHitCount;
                 }
 
@@ -118,7 +118,7 @@ namespace Battleship
                 // Shuffled cell i starts 0.1 × i s after the bomb animation.
                 cellReaction.Add(new FeedbackWait(0.1f * i));
 
-                cellReaction.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_AttackedCoords[index], m_Action.m_PreviousCellStates[index], opponentEnergyd));
+                cellReaction.Add(new FeedbackCellAttacked(game, m_Action.playerId, m_Action.m_AttackedCoords[index], m_Action.m_PreviousCellStates[index], opponentEnergyUpdated));
                 cellQueue.Add(cellReaction);
             }
 

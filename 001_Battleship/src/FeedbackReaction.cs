@@ -32,8 +32,8 @@ namespace Battleship
             // "_CLA" is stripped so the base fleet id names the reaction art.
             string playerFleetId = game.GetLocalPlayer().fleetDescId.Replace("_CLA", "");
             string opponentFleetId = game.GetOpponentForPlayer(game.GetLocalPlayer().playerId).fleetDescId.Replace("_CLA", "");
-            string playerFleetIdOffset = playerFleetId;
-            string opponentFleetIdOffset = opponentFleetId;
+            string playerReactionId = playerFleetId;
+            string opponentReactionId = opponentFleetId;
 
             if (isLocalTurn)
             {
@@ -46,8 +46,8 @@ namespace Battleship
                 opponentFleetId += hit ? "_PL_HIT" : "_PL_MISS";
             }
 
-            m_PlayerReaction = ResourceManager.LoadCommanderReactionTexture(playerFleetId, playerFleetIdOffset);
-            m_OpponentReaction = ResourceManager.LoadCommanderReactionTexture(opponentFleetId, opponentFleetIdOffset);
+            m_PlayerReaction = ResourceManager.LoadCommanderReactionTexture(playerFleetId, playerReactionId);
+            m_OpponentReaction = ResourceManager.LoadCommanderReactionTexture(opponentFleetId, opponentReactionId);
             // Captured at construction, so later avatar changes before OnStart are overwritten
             // when the defaults are restored.
             m_DefaultPlayerSprite = m_PlayerAvatar.sprite;

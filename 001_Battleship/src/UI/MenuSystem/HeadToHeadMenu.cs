@@ -1631,9 +1631,9 @@ namespace Battleship.UI.MenuSystem
                 // "stars" must be present, because Value on an empty nullable int throws
                 // InvalidOperationException. The "avatar" object must be present too.
                 opponentStars = player.GetInt("stars").Value;
-                GSData avataaarData = player.GetGSData("avatar");
-                opponentAvatar.Id = avataaarData.GetString("id");
-                opponentAvatar.Url = avataaarData.GetString("url");
+                GSData avatarData = player.GetGSData("avatar");
+                opponentAvatar.Id = avatarData.GetString("id");
+                opponentAvatar.Url = avatarData.GetString("url");
 
                 m_MenuArgs.OpponentInfo = new OpponentInfo(opponentId, "", opponentName, opponentStars, false, opponentAvatar, -1);
                 // Whatever variation was active, the screen switches to invite-friend mode with
