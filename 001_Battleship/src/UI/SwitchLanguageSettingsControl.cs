@@ -33,7 +33,7 @@ namespace Battleship.UI
 
         private List<string> m_Languages;
 
-        private Toggle tmp;
+        private Toggle m_LanguageEntry;
 
         private Coroutine m_ControlRoutine;
 
@@ -102,14 +102,14 @@ namespace Battleship.UI
                 string lang = m_Languages[iref];
                 if (currentLanguage.Equals(lang)) m_CurrentEntryName = lang;
 
-                tmp = Instantiate(m_LanguageEntryPrefab, m_LanguageEntryParent);
+                m_LanguageEntry = Instantiate(m_LanguageEntryPrefab, m_LanguageEntryParent);
                 // "(UK)" is removed only to build the translation key, e.g. "English (UK)" gives
                 // "Steam/Text/Language_English".
                 string langNoPar = lang.Replace("(UK)", "").Trim();
-                tmp.name = lang;
-                tmp.GetComponentInChildren<TextMeshProUGUI>().text = Utils.GetTranslation(string.Format("Steam/Text/Language_{0}", langNoPar));
-                tmp.OnValueChanged.AddListener(_OnEntrySelected);
-                m_LanguagesDict.Add(tmp.name, tmp);
+                m_LanguageEntry.name = lang;
+                m_LanguageEntry.GetComponentInChildren<TextMeshProUGUI>().text = Utils.GetTranslation(string.Format("Steam/Text/Language_{0}", langNoPar));
+                m_LanguageEntry.OnValueChanged.AddListener(_OnEntrySelected);
+                m_LanguagesDict.Add(m_LanguageEntry.name, m_LanguageEntry);
 
                 //Setup Navigation
                 if(i == 0)
@@ -140,7 +140,7 @@ namespace Battleship.UI
                     _GetEntry(m_Languages[i]).navigation = wrapNav;
                 }
             }
-            tmp = null;
+            m_LanguageEntry = null;
             // The enumerator is kept so later relabels and cleanup walk the same toggles.
             m_LangEnum = m_LanguagesDict.Values.GetEnumerator();
             m_LangEnum.Reset();
@@ -155,9 +155,9 @@ namespace Battleship.UI
             m_LangEnum.Reset();
             while(m_LangEnum.MoveNext())
             {
-                tmp = m_LangEnum.Current as Toggle;
-                string langNoPar = tmp.name.Replace("(UK)", "").Trim();
-                tmp.GetComponentInChildren<TextMeshProUGUI>().text = Utils.GetTranslation(string.Format("Steam/Text/Language_{0}", langNoPar));
+                m_LanguageEntry = m_LangEnum.Current as Toggle;
+                string langNoPar = m_LanguageEntry.name.Replace("(UK)", "").Trim();
+                m_LanguageEntry.GetComponentInChildren<TextMeshProUGUI>().text = Utils.GetTranslation(string.Format("Steam/Text/Language_{0}", langNoPar));
             }
         }
 
@@ -188,9 +188,9 @@ namespace Battleship.UI
 
         private Toggle _GetEntry(string entryName)
         {
-            tmp = null;
-            m_LanguagesDict.TryGetValue(entryName, out tmp);
-            return tmp;
+            m_LanguageEntry = null;
+            m_LanguagesDict.TryGetValue(entryName, out m_LanguageEntry);
+            return m_LanguageEntry;
         }
 
         private void _CleanUp()

@@ -440,16 +440,16 @@ namespace Battleship.UI.MenuSystem
 			m_ReadyButton.GetComponentInChildren<TextMeshProUGUI>().color = validShip;
 
 			//	Active and was not ready
-			var temp = !m_Ready & deployComplete;
+			var canPressReady = !m_Ready & deployComplete;
 
 			if (m_Game != null && m_Game.GameModifiers.Variation == EVariation.LocalMultiplayer)
 			{
 				if (m_Game.ClientType == EClientType.LocalMultiplayerClient)
 				{
-					temp &= m_LMLobbySynced;
+					canPressReady &= m_LMLobbySynced;
 				}
 			}
-			m_ReadyButton.interactable = temp;
+			m_ReadyButton.interactable = canPressReady;
 		}
 
 		public void HighlightErrors()

@@ -90,7 +90,7 @@ namespace Battleship.GameLogic.Player.States
                 // One temporary, detached copy is made per real ship, and the real ship is hidden.
                 // Exit relies on m_Ships[i] matching playerShipView[i] by index when it restores
                 // rendering.
-                PlayerShipView temp = new GameObject("Ship")
+                PlayerShipView shipView = new GameObject("Ship")
                      {
                          transform =
                          {
@@ -100,13 +100,13 @@ namespace Battleship.GameLogic.Player.States
                              localScale = new Vector3(1, 1, 1)
                          }
                      }.AddComponent<PlayerShipView>();
-                temp.Init(ships[i]);
-                temp.Detach ();
+                shipView.Init(ships[i]);
+                shipView.Detach ();
                 // Ships that the grid logic refuses to detach stay visible but ignore input.
-                temp.EnableInput(GridLogic.CanDetachShip(m_Player.grid, ships[i].ship) == (int)GridLogic.ErrorCode.NONE);
+                shipView.EnableInput(GridLogic.CanDetachShip(m_Player.grid, ships[i].ship) == (int)GridLogic.ErrorCode.NONE);
                 ships[i].EnableRender(false);
 
-                m_Ships.Add(temp);
+                m_Ships.Add(shipView);
             }
             _Reset();
             _RefreshShips();
