@@ -66,7 +66,7 @@ static class SoloGame
         foreach (Ship ship in human.fleet)
         {
             ship.Resolve(human);
-            Assert.Equal(0, GridLogic.AttachShip(human.grid, ship));
+            Assert.Equal((int)GridLogic.ErrorCode.NONE, GridLogic.AttachShip(human.grid, ship));
         }
         human.Logic.Init(game, human);
         return human;
@@ -148,7 +148,7 @@ public class GameplayTests : EngineTest
         Assert.Equal((int)GridLogic.ErrorCode.ATTACH_NON_EMPTY_CELL, GridLogic.AttachShip(human.grid, onOther));
         Ship offGrid = SoloGame.Copy(human.fleet[4], new Coord(9, 9), Coord.Rotation.R0);
         Assert.Equal((int)GridLogic.ErrorCode.ATTACH_OUT_OF_BOUNDS, GridLogic.ShipPositionValid(human.grid, offGrid, human.fleet));
-        Assert.NotEqual(0, GridLogic.AttachShip(human.grid, offGrid));
+        Assert.NotEqual((int)GridLogic.ErrorCode.NONE, GridLogic.AttachShip(human.grid, offGrid));
         Assert.All(human.fleet, s => Assert.All(SoloGame.Cells(s), c => Assert.Same(s, human.grid[c].ship)));
     }
 

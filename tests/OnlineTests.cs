@@ -78,7 +78,7 @@ static class TestApp
         foreach (Ship ship in ships)
         {
             ship.Resolve(player);
-            Assert.Equal(0, GridLogic.AttachShip(player.grid, ship));
+            Assert.Equal((int)GridLogic.ErrorCode.NONE, GridLogic.AttachShip(player.grid, ship));
         }
         player.Logic.Init(game, player);
     }

@@ -20,7 +20,7 @@ namespace Battleship.GameLogic.Player {
         protected bool m_TurnPlayed;
 
         // State system
-        protected PlayerState[] m_States = new PlayerState[19];
+        protected PlayerState[] m_States = new PlayerState[(int)GamePlayer.EState.NumStates];
         protected Dictionary<GamePlayer.EState, List<IStateTransitionRule>> m_StateTransitionRules = new Dictionary<GamePlayer.EState, List<IStateTransitionRule>>();
         #endregion
 
@@ -46,8 +46,8 @@ namespace Battleship.GameLogic.Player {
             string actionType;
 
             // Create transition rules for all other states
-            for (int i = 0; i < 19; ++i) {
-                if (i != 0) {
+            for (int i = 0; i < (int)GamePlayer.EState.NumStates; ++i) {
+                if (i != (int)GamePlayer.EState.SingleShot) {
                     m_StateTransitionRules[(GamePlayer.EState)i] = new List<IStateTransitionRule>();
 
                     actionType = PlayerLogic.StateToActionTypeId((GamePlayer.EState)i);
@@ -110,7 +110,7 @@ namespace Battleship.GameLogic.Player {
         }
 
         public EStateTransitionErrorCode IsStateAvailable(GamePlayer.EState state) {
-            if ((int)state < 19) {
+            if (state < GamePlayer.EState.NumStates) {
                 for (int i = 0; i < m_StateTransitionRules[state].Count; i++) {
                     if (!m_StateTransitionRules[state][i].Check(m_Game, m_Player)) {
                         return m_StateTransitionRules[state][i].GetErrorCode();

@@ -471,8 +471,8 @@ namespace Battleship.UI.MenuSystem
 				// Each ship is checked against all the other deployed ships. Any non-zero result
 				// marks that ship and the whole layout as invalid.
 				int result = GridLogic.ShipPositionValid(m_Player.grid, tempShipsArray[i], tempShipsArray);
-				m_Ships[tempShipsArray[i].fleetIndex].SetValid(result == 0);
-				if (result != 0)
+				m_Ships[tempShipsArray[i].fleetIndex].SetValid(result == (int)GridLogic.ErrorCode.NONE);
+				if (result != (int)GridLogic.ErrorCode.NONE)
 				{
 					m_Valid = false;
 				}
@@ -825,7 +825,7 @@ namespace Battleship.UI.MenuSystem
 				m_Player.fleet[i].Resolve(m_Player);
 				// A non-zero return means the ship could not be attached. This is only logged, and
 				// the rest of the fleet is still committed.
-				if (GridLogic.AttachShip(m_Player.grid, m_Player.fleet[i]) != 0)
+				if (GridLogic.AttachShip(m_Player.grid, m_Player.fleet[i]) != (int)GridLogic.ErrorCode.NONE)
 				{
 					M.LogError("HDeployFleetState", "unable to attach ship");
 				}

@@ -127,9 +127,9 @@ namespace Battleship.GameLogic.Player.States
             Ability ability = m_Player.FindAbility(ActionCorvus.TYPE_ID);
             var action = new ActionCorvus(m_Player.playerId, ability, coords);
             EActionErrorCode result = m_Game.ExecuteAction(action, true);
-            // A result of 0 means the action was accepted. Only then is the use logged and the
+            // A result of None means the action was accepted. Only then is the use logged and the
             // state left; any other result keeps the picks so the player can retry.
-            if (result == 0)
+            if (result == EActionErrorCode.None)
             {
                 FENLEREN.Analytics.AnalyticsSystem.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")
                     .AddParameter("Type", "Corvus")

@@ -116,9 +116,9 @@ namespace Battleship.GameLogic.Player.States
 
             var action = new ActionDecoy(m_Player.playerId, m_Ability, coords);
             EActionErrorCode result = m_Game.ExecuteAction(action, true);
-            // A result of 0 means the action was accepted. Only then is the use logged and the
+            // A result of None means the action was accepted. Only then is the use logged and the
             // state left.
-            if (result == 0)
+            if (result == EActionErrorCode.None)
             {
                 Analytics.AnalyticsSystem.Instance.LogEvent(new Analytics.AnalyticsEvent("AbilityUsed")
                     .AddParameter("Type", "Decoy")

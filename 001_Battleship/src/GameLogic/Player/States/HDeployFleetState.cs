@@ -99,7 +99,7 @@ namespace Battleship.GameLogic.Player.States
             {
                 int error = GridLogic.ShipPositionValid(m_Player.grid, tempShipsArray[i], tempShipsArray);
 
-                m_Ships[tempShipsArray[i].fleetIndex].SetValid(error == 0);
+                m_Ships[tempShipsArray[i].fleetIndex].SetValid(error == (int)GridLogic.ErrorCode.NONE);
             }
         }
 
@@ -285,7 +285,7 @@ namespace Battleship.GameLogic.Player.States
                 // failure is only logged and does not stop deployment.
                 m_Player.fleet[i].Resolve(m_Player);
                 int err = GridLogic.AttachShip(m_Player.grid, m_Player.fleet[i]);
-                if (err != 0)
+                if (err != (int)GridLogic.ErrorCode.NONE)
                 {
                     FENLEREN.Debugging.M.LogError("HDeployFleetState", "unable to attach ship");
                 }

@@ -33,9 +33,9 @@ namespace Battleship.GameLogic.Player.States
 
             var action = new ActionJammer(m_Player.playerId, ability);
             EActionErrorCode result = m_Game.ExecuteAction(action, true);
-            // A result of 0 means the action was accepted. Only then is the use logged and the
+            // A result of None means the action was accepted. Only then is the use logged and the
             // state left; otherwise the state stays open so the player can retry or cancel.
-            if (result == 0)
+            if (result == EActionErrorCode.None)
             {
                 FENLEREN.Analytics.AnalyticsSystem.Instance.LogEvent(new FENLEREN.Analytics.AnalyticsEvent("AbilityUsed")
                     .AddParameter("Type", "Jammer")

@@ -40,15 +40,15 @@ namespace Battleship.GameLogic.Player.States
             string error = "";
             switch(errorCode)
             {
-                case 2:
+                case (int)GridLogic.ErrorCode.ATTACH_NON_EMPTY_CELL:
                 error = "Ship is colliding with another ship";
                 break;
 
-                case 1:
+                case (int)GridLogic.ErrorCode.ATTACH_OUT_OF_BOUNDS:
                 error = "Ship is not positioned within the Grid";
                 break;
 
-                case 3:
+                case (int)GridLogic.ErrorCode.ATTACH_NON_UNATTACKED_CELL:
                 error = "Ship is positioned on top of and Attacked cell";
                 break;
 
@@ -57,11 +57,11 @@ namespace Battleship.GameLogic.Player.States
                 break;
             }
 
-            if(errorCode == 0 && m_MovedShip != null)
+            if(errorCode == (int)GridLogic.ErrorCode.NONE && m_MovedShip != null)
             {
                 return "Click accept to Move the ship";
             }
-            else if(errorCode == 0 && m_MovedShip == null)
+            else if(errorCode == (int)GridLogic.ErrorCode.NONE && m_MovedShip == null)
             {
                 return "Start Moving a ship";
             }
@@ -135,9 +135,9 @@ namespace Battleship.GameLogic.Player.States
                 }
                 int shipResult = GridLogic.ShipPositionValid(m_Player.grid, ships[i],  ships);
 
-                m_Ships[i].SetValid(shipResult == 0);
+                m_Ships[i].SetValid(shipResult == (int)GridLogic.ErrorCode.NONE);
 
-                if (shipResult != 0)
+                if (shipResult != (int)GridLogic.ErrorCode.NONE)
                 {
                     m_Valid = false;
                     // When several ships are invalid, the instruction shows the error of the last
