@@ -54,7 +54,7 @@ namespace Battleship.Data
 		}
 		public static ShipDesc LoadShipDesc(string shipDescriptorId)
 		{
-			string path = "Ships/" + shipDescriptorId;
+			string path = SHIP_BASE_PATH + shipDescriptorId;
 			TextAsset textAsset = Resources.Load<TextAsset>(path);
 			if (textAsset == null)
 			{
@@ -85,8 +85,8 @@ namespace Battleship.Data
 				arenaDesc.Resolve();
 				return arenaDesc;
 			}
-			string path = "Arena/" + arenaDescriptorId;
-			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(arenaDescriptorId + ".bytes", "Arena/", "datastore", "");
+			string path = ARENA_BASE_PATH + arenaDescriptorId;
+			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(arenaDescriptorId + ".bytes", ARENA_BASE_PATH, "datastore", "");
 			// The key is the SHA-256 of "Arena/<id>.json", so renaming a resource path breaks
 			// decryption.
 			Stream stream = _DecryptionStream(new MemoryStream(textAsset.bytes), path + ".json");
@@ -129,9 +129,9 @@ namespace Battleship.Data
 		/// </summary>
 		private static Stream _DecryptionStream(Stream file, string path)
 		{
-			byte[] iv = new byte[16];
+			byte[] iv = new byte[AES_IV_SIZE];
 			byte[] signature = new byte[SIGNATURE.Length];
-			file.Read(signature, 0, 4);
+			file.Read(signature, 0, SIGNATURE.Length);
 			for (int i = 0; i < SIGNATURE.Length; i++)
 			{
 				if (signature[i] != SIGNATURE[i])
@@ -144,7 +144,7 @@ namespace Battleship.Data
 			byte[] key = new SHA256Managed().ComputeHash(pathBytes);
 			byte[] header = new byte[4];
 			file.Read(header, 0, header.Length);
-			file.Read(iv, 0, 16);
+			file.Read(iv, 0, AES_IV_SIZE);
 			ICryptoTransform transform = new AesManaged().CreateDecryptor(key, iv);
 			return new CryptoStream(file, transform, CryptoStreamMode.Read);
 		}
@@ -172,8 +172,8 @@ namespace Battleship.Data
 				fleetDesc.Resolve();
 				return fleetDesc;
 			}
-			string path = "Fleet/" + fleetDescriptorId;
-			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(fleetDescriptorId + ".bytes", "Fleet/", "datastore", "");
+			string path = FLEET_BASE_PATH + fleetDescriptorId;
+			TextAsset textAsset = ResourceManager.LoadResource<TextAsset>(fleetDescriptorId + ".bytes", FLEET_BASE_PATH, "datastore", "");
 			Stream stream = _DecryptionStream(new MemoryStream(textAsset.bytes), path + ".json");
 			byte[] lengthBytes = new byte[4];
 			stream.Read(lengthBytes, 0, lengthBytes.Length);

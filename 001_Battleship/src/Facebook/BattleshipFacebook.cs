@@ -298,9 +298,7 @@ namespace Battleship.Facebook
 		}
 		private string _GetPictureUrl(string facebookId)
 		{
-			// The size in the URL is written as the literal 200, so changing the kFacebookPicture
-			// constants does not change it.
-			return string.Concat("http://graph.facebook.com/", facebookId, "/picture?type=square&width=", 200, "&height=", 200);
+			return string.Concat("http://graph.facebook.com/", facebookId, "/picture?type=square&width=", kFacebookPictureWidth, "&height=", kFacebookPictureHeight);
 		}
 		/// <summary>
 		/// Clamps the sprite rect to 200x200, e.g. a 250x180 texture gives a 200x180 rect from the
@@ -309,8 +307,8 @@ namespace Battleship.Facebook
 		private Sprite _GetPictureSprite(Texture texture)
 		{
 			Texture2D texture2D = (Texture2D)texture;
-			float width = (float)((texture2D.width >= 200) ? 200 : texture2D.width);
-			float height = (float)((texture2D.height >= 200) ? 200 : texture2D.height);
+			float width = (texture2D.width >= kFacebookPictureWidth) ? kFacebookPictureWidth : texture2D.width;
+			float height = (texture2D.height >= kFacebookPictureHeight) ? kFacebookPictureHeight : texture2D.height;
 			return Sprite.Create(texture2D, new Rect(0f, 0f, width, height), default(Vector2));
 		}
 	}
