@@ -74,7 +74,7 @@ namespace Battleship.Data.Descriptor {
 			Ship[] fleet = new Ship[fleetDesc.ships.Length];
 			GamePlayer.EState prefAbility = gameModifiers.prefAbility;
 			bool isSkewed = (UnityEngine.Random.Range(0f, 1f) < 0.25f);
-			if (gameModifiers.AIDiff >= 2 && prefAbility != GamePlayer.EState.NumStates && isSkewed && gameModifiers.GameMode == EGameMode.Commanders) {
+			if (gameModifiers.AIDiff >= (int)Battleship.GameLogic.Player.AIPlayerLogic.EAIDifficulty.Hard && prefAbility != GamePlayer.EState.NumStates && isSkewed && gameModifiers.GameMode == EGameMode.Commanders) {
 				fleet = GetSkewedFleet(prefAbility, 3, fleetDesc.ships.Length, fleetDesc.ships);
 			}
 			else {
