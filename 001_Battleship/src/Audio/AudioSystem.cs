@@ -390,14 +390,13 @@ namespace Battleship.Audio
                     yield break;
                 }
 
-                float target = targetVolume;
                 // delta is the volume change per second. For example, going from 1 to 0 over 2
                 // seconds gives -0.5.
-                float delta = (float)(target - source.volume) / (float)duration;
+                float delta = (targetVolume - source.volume) / duration;
                 // The loop steps toward the target each frame until the volume passes it, then
                 // snaps to the exact value.
-                while ((delta < 0 && source.volume > target) ||
-                        (delta >= 0 && target > source.volume))
+                while ((delta < 0 && source.volume > targetVolume) ||
+                        (delta >= 0 && targetVolume > source.volume))
                 {
                     source.volume += delta * Time.deltaTime;
                     yield return new WaitForEndOfFrame();

@@ -89,7 +89,7 @@ namespace Battleship.Data
 		/// </summary>
 		public static Coord operator /(Coord c, float divider)
 		{
-			return new Coord((int)((float)c.x / divider), (int)((float)c.y / divider));
+			return new Coord((int)(c.x / divider), (int)(c.y / divider));
 		}
 		public static bool operator ==(Coord a, Coord b)
 		{

@@ -104,10 +104,10 @@ namespace Battleship.Data
 			for( int i = 0; i < m_CellList.Length; i++ )
 			{
 				Coord c = m_CellList[i].id;
-				min.x = Mathf.Min( min.x, (int)c.x );
-				min.y = Mathf.Min( min.y, (int)c.y );
-				max.x = Mathf.Max( max.x, (int)c.x );
-				max.y = Mathf.Max( max.y, (int)c.y );
+				min.x = Mathf.Min( min.x, c.x );
+				min.y = Mathf.Min( min.y, c.y );
+				max.x = Mathf.Max( max.x, c.x );
+				max.y = Mathf.Max( max.y, c.y );
 			}
 		}
 

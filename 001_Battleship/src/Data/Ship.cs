@@ -176,10 +176,10 @@ namespace Battleship.Data
 			for( int i = 0; i < m_CompartmentList.Length; i++ )
 			{
 				Coord c = m_CompartmentList[i].id;
-				min.x = System.Math.Min( min.x, (int)c.x );
-				min.y = System.Math.Min( min.y, (int)c.y );
-				max.x = System.Math.Max( max.x, (int)c.x );
-				max.y = System.Math.Max( max.y, (int)c.y );
+				min.x = System.Math.Min( min.x, c.x );
+				min.y = System.Math.Min( min.y, c.y );
+				max.x = System.Math.Max( max.x, c.x );
+				max.y = System.Math.Max( max.y, c.y );
 			}
 		}
 

@@ -695,7 +695,7 @@ namespace Battleship.View
 		{
 			// Same row-major index as the layout; returns null for a grid position that has no
 			// cell.
-			return m_Cells[r * (int)m_GridBounds.w + c];
+			return m_Cells[r * m_GridBounds.w + c];
 		}
 
 		public ICellView GetCellByCoordinate(Coord coord)
