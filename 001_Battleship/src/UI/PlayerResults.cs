@@ -268,7 +268,6 @@ namespace Battleship.UI
 
         void CalculateStats(bool localWin)
         {
-            var win = localWin;
             var localPlayer = m_Game.GetLocalPlayer();
 
             // A local player without a User skips all stat and achievement updates but still
@@ -292,7 +291,7 @@ namespace Battleship.UI
                     stats.Increment(localPlayer.commanderId, UserStats.EUserStat.FriendGamesPlayed);
                 }
 
-                if (win)
+                if (localWin)
                 {
                     stats.Increment(localPlayer.commanderId, UserStats.EUserStat.GamesWon);
 

@@ -158,8 +158,7 @@ namespace Battleship.UI.Steam
         {
             m_LanguageDropdown.ClearOptions();
 
-            List<string> temp = m_Languages.Values.ToList();
-            m_LanguageDropdown.AddOptions(temp);
+            m_LanguageDropdown.AddOptions(m_Languages.Values.ToList());
 
             // refresh dropdown with the right value
             m_LanguageDropdown.value = m_CurrentlySelectedLanguageIndex;
