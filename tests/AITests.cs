@@ -1,4 +1,4 @@
-// Issue 12, job "AI", and issue 13's AI radar and corvus: the AI's reasoning and its states on a
+// The AI: its reasoning and its states (radar and corvus among them) on a
 // solo game built as the menus build it (SoloGame in GameplayTests.cs).
 using System;
 using System.Linq;

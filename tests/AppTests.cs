@@ -1,4 +1,4 @@
-// Tests of the start, purchase, consent and rate-prompt jobs (issue 12), through the game's own classes on the
+// Tests of the start, purchase, consent and rate-prompt jobs, through the game's own classes on the
 // engine, service and store stand-ins.
 using System;
 using System.Collections.Generic;

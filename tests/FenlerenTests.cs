@@ -1,4 +1,4 @@
-// Tests of the framework parts written for issue 6 (FENLEREN), run on the engine stand-in.
+// Tests of the framework parts (FENLEREN), run on the engine stand-in.
 using System;
 using System.Collections.Generic;
 using System.IO;

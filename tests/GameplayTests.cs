@@ -1,4 +1,4 @@
-// Issue 12, jobs "data", "solo game" and "rules": the game's own DataStore, Game, GridLogic and
+// The jobs "data", "solo game" and "rules": the game's own DataStore, Game, GridLogic and
 // action rules on the engine stand-in. Shared setup for GameplayTests and AITests is SoloGame below.
 using System;
 using System.Linq;

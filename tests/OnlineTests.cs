@@ -1,4 +1,4 @@
-// Tests of the online jobs (issue 12: remote play, service; issue 4's done-criterion), through the
+// Tests of the online jobs (remote play, service), through the
 // game's own GameSparksService/GSChallenges/GSMatchmaking/RemotePlayerLogic on the engine and service
 // stand-ins. The game's client is GSClient.Default; a second player is a client the test drives.
 using System;

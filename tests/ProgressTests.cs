@@ -1,4 +1,4 @@
-// Tests of the progress jobs (issue 12: missions and ranks, profile) through the game's own
+// Tests of the progress jobs (missions and ranks, profile) through the game's own
 // MissionSystem, RankSystem and User on the engine and service stand-ins (setup: TestApp in OnlineTests.cs).
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 12, jobs "ownership of bundles", "restore", "consumables" and "forfeit": the game's IAPController,
+// The jobs "ownership of bundles", "restore", "consumables" and "forfeit": the game's IAPController,
 // Utils ownership checks, GameSparks consumable handler and GameController, joined as AppController.Awake
 // joins them, over the store and service stand-ins. A product is paid for only through StandInStore.MarkPaid.
 using System;
