@@ -18,7 +18,6 @@ namespace Battleship.GameLogic.Player.States
         private bool m_Exit;
         private Ability m_Ability;
         private int m_NumShields            = 0;    // target number of shields to add
-        private int m_NumSelectedShields    = 0;    // how many we have going atm
         private Grid m_DefenseGrid;
 
         public AShieldState(Game game, GamePlayer player)
@@ -32,7 +31,6 @@ namespace Battleship.GameLogic.Player.States
             base.Enter();
 
             M.Log("AI.ShieldState", "Enter");
-            m_NumSelectedShields    = 0;
             m_Ability               = m_Player.FindAbility(BS.Action.ActionShield.TYPE_ID);
             m_Exit                  = false;
             m_NumShields            = m_Ability.accuracy;
@@ -81,9 +79,6 @@ namespace Battleship.GameLogic.Player.States
                             if (m_SelectedCells[i1] == null)
                             {
                                 m_SelectedCells[i1] = c;
-                                // This stores the slot index, not a count. Submission waits until
-                                // every slot holds a cell.
-                                m_NumSelectedShields = i1;
                                 return false;
                             }
                         }
@@ -98,9 +93,6 @@ namespace Battleship.GameLogic.Player.States
             return m_Exit;
         }
 
-
-        private bool _CanAddMoreShields()
-            { return m_NumSelectedShields < m_NumShields - 1; }
 
         private bool _DoShield( out Cell cell)
         {
