@@ -121,15 +121,13 @@ namespace Battleship.UI.MenuSystem
             // label and side buttons are refreshed.
             int startIndex = 0;
             string[] previousCommanders = m_Commanders;
+            if (possibleCommanders == null)
             {
-                if (possibleCommanders == null)
-                {
-                    m_Commanders = DataStore.ListPossibleCommanders();
-                }
-                else
-                {
-                    m_Commanders = possibleCommanders;
-                }
+                m_Commanders = DataStore.ListPossibleCommanders();
+            }
+            else
+            {
+                m_Commanders = possibleCommanders;
             }
 
             if (previousCommanders != null && m_CommanderScrollView.IsLoaded() && !previousCommanders.SequenceEqual(m_Commanders))
