@@ -63,6 +63,28 @@ public class AITests : EngineTest
         ShipCompartment[] radared = m_Human.fleet.SelectMany(s => s.compartmentList).Where(c => c.state == ShipCompartment.State.RADAR).ToArray();
         Assert.Single(radared);
         Assert.Equal(Cell.State.UNATTACKED, m_Human.grid[radared[0].GetGridCoord()].state);
+
+        // On Normal, an AI that already knows a hit cell leaves the radar state without using it.
+        SoloGame.Give(m_AI, "RD", 3, 1);    // a second radar, so this turn's limit allows one more
+        m_Human.grid[SoloGame.Cells(m_Human.fleet[4])[2]].Attack();
+        m_Logic.reasoning.DeliberateAction();
+        m_AI.Energy = 5;
+        state.Enter();
+        Assert.True(state.Update());
+        Assert.Equal(5, m_AI.Energy);
+    }
+
+    [Fact]
+    public void AISalvoWithFewerShootableCellsThanItsAccuracyLeavesTheState()
+    {
+        SoloGame.Give(m_AI, "SV", 3, 4);
+        m_AI.Energy = 5;
+        foreach (Cell cell in m_Human.grid.cellList.Skip(3)) cell.Attack();
+        var state = new ASalvoState(m_Game, m_AI);
+        state.Enter();
+        var update = System.Threading.Tasks.Task.Run(() => state.Update());
+        Assert.True(update.Wait(5000) && update.Result);
+        Assert.Equal(5, m_AI.Energy);
     }
 
     [Fact]

@@ -79,8 +79,8 @@ namespace Battleship.GameLogic.Player.States
             _GetRadarCell();
 
             // With no candidate, m_Exit stays false and the state keeps polling until something
-            // calls Cancel.
-            if (m_SelectedCell != null)
+            // calls Cancel. A state that Enter has already left fires nothing.
+            if (!m_Exit && m_SelectedCell != null)
             {
                 Accept();
             }

@@ -34,9 +34,12 @@ namespace Battleship.GameLogic.Player.States
             Grid defGrid    = m_Game.GetOpponentForPlayer(m_Player.playerId).grid;
         }
 
+        /// <summary>
+        /// A salvo needs as many distinct shootable enemy cells as its accuracy.
+        /// </summary>
         private bool _DoSalvo()
         {
-            return true;
+            return GridLogic.GetRandomShootableCells(m_Game.GetOpponentForPlayer(m_Player.playerId).grid, true, m_Ability.accuracy).Count == m_Ability.accuracy;
         }
 
 
@@ -46,7 +49,7 @@ namespace Battleship.GameLogic.Player.States
             List<Cell>  candidateCells  = new List<Cell>();
 
             // Duplicates are dropped, so the loop needs at least accuracy distinct shootable cells
-            // to finish. For example, accuracy 4 with only 3 shootable cells would loop forever.
+            // to finish; Update calls it only when _DoSalvo has found them.
             while (candidateCells.Count < m_Ability.accuracy)
             {
                 Cell c  = GridLogic.GetRandomShootableCell(enemyGrid, true);
@@ -64,6 +67,11 @@ namespace Battleship.GameLogic.Player.States
                 // salvo is retried with a fresh set of cells.
                 _GetSalvoCells();
                 Accept();
+            }
+            else
+            {
+                // Too few cells are left for a salvo, so the state leaves and the AI picks again.
+                Cancel();
             }
 
             return m_Exit;
