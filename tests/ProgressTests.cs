@@ -72,6 +72,30 @@ public class ProgressTests : EngineTest
         Assert.True(RankSystem.IsRankUp(total - 1, total, out int newRank));
         Assert.Equal(ranks, newRank);
         Assert.Equal(5, RankSystem.GetRankFromStars(0, 5));
+        Assert.Equal(new[] { 1 }, RankSystem.GetRankUpsFromReward(RankSystem.GetRankInfo(1).starsNeeded, 0, out _).Select(r => r.rank));
+    }
+
+    [Fact]
+    public void StatsSavedByAnOlderVersionWithFewerStatsAreReadAndRecorded()
+    {
+        // An older version's save holds only the stats it knew (here GamesPlayed and GamesWon).
+        var stats = new UserStats();
+        stats.m_Stats["ENG"] = new[] { 3, 2 };
+        Assert.Equal(-1, stats.GetLowest(UserStats.EUserStat.FastestGame));
+        Assert.Equal(-1, stats.GetHighest(UserStats.EUserStat.BestScore));
+        Assert.Equal(-1, stats.GetTotal(UserStats.EUserStat.TotalHits));
+        stats.SetIfLower("ENG", UserStats.EUserStat.FastestGame, 120);
+        Assert.Equal(120, stats.GetLowest(UserStats.EUserStat.FastestGame));
+        Assert.Equal(2, stats.GetTotal(UserStats.EUserStat.GamesWon));
+    }
+
+    [Fact]
+    public void ACrateForACommanderWhoseFleetHasNoBlueprintsEndsWithNoPieces()
+    {
+        var crate = ScriptableObject.CreateInstance<Battleship.Crates.CrateMetadata>();
+        Host.MainScene.Set(crate, "m_BlueprintPieces", 3);
+        Host.MainScene.Set(crate, "m_Probabilities", new[] { 0.6f, 0.3f, 0.1f });
+        Assert.Empty(Battleship.Blueprints.BlueprintSystem.GenerateBlueprintPieces(crate, "ENG"));
     }
 
     [Fact]

@@ -11,8 +11,9 @@ namespace Battleship.Blueprints
     {
         /// <summary>
         /// Draws metadata.numPieces pieces. Unless validDuplicates is true, a piece already drawn
-        /// is rejected and drawn again. The loop only ends once enough distinct pieces are found,
-        /// so a pool smaller than numPieces never terminates.
+        /// is rejected and drawn again. A draw from a fleet with no piece of the rolled rarity is
+        /// counted without a piece. The loop only ends once enough pieces are counted, so a pool of
+        /// fewer distinct pieces than numPieces never terminates.
         /// </summary>
         public static List<Blueprint> GenerateBlueprintPieces(CrateMetadata metadata, string commander, bool validDuplicates = false)
         {
@@ -31,8 +32,8 @@ namespace Battleship.Blueprints
                 var commanderToGet = (commander != "all") ? commander : _GetRandomCommander(excudeCommanders);
                 var blueprint = _GetRandomBlueprint(metadata, commanderToGet);
 
-                // A null result means the fleet has no blueprints. The loop retries without
-                // counting it.
+                // A null result means the fleet has no piece to give. It is counted all the same,
+                // so a crate for such a commander ends with fewer pieces.
                 if (blueprint != null)
                 {
                     if (validDuplicates || !blueprints.Contains(blueprint))
@@ -41,6 +42,10 @@ namespace Battleship.Blueprints
                         --numPiecesToGenerate;
                     }
                 } 
+                else
+                {
+                    --numPiecesToGenerate;
+                }
             }
 
             return blueprints;
@@ -131,11 +136,10 @@ namespace Battleship.Blueprints
                 }
             }
 
-            // If no piece has the chosen rarity, Count is 0, Range returns 0, and the indexer
-            // throws.
+            // If no piece has the chosen rarity, there is no piece to return.
             var index = Random.Range(0, potentials.Count);
 
-            return potentials[index];
+            return potentials.Count > 0 ? potentials[index] : null;
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Battleship.Data
             int statVal = (int)stat;
             foreach (var modeStats in m_Stats.Values)
             {
-                modeStatVal = modeStats[statVal];
+                modeStatVal = statVal < modeStats.Length ? modeStats[statVal] : -1;
                 if (modeStatVal > highest)
                 {
                     highest = modeStatVal;
@@ -108,7 +108,7 @@ namespace Battleship.Data
             foreach (var k in m_Stats.Keys)//k = Key for that score
             {
                 m_Stats.TryGetValue(k, out modeStats);
-                if (modeStats != null)
+                if (modeStats != null && statVal < modeStats.Length)
                 {
                     if (modeStats[statVal] > highest)
                     {
@@ -137,7 +137,7 @@ namespace Battleship.Data
             int lowest = -1;
             foreach (var modeStats in m_Stats.Values)
             {
-                modeStatVal = modeStats[statVal];
+                modeStatVal = statVal < modeStats.Length ? modeStats[statVal] : -1;
                 if (modeStatVal != -1 && (modeStatVal < lowest || lowest == -1))
                 {
                     lowest = modeStatVal;
@@ -153,7 +153,7 @@ namespace Battleship.Data
             int val;
             foreach (var modeStats in m_Stats.Values)
             {
-                val = modeStats[statVal];
+                val = statVal < modeStats.Length ? modeStats[statVal] : -1;
                 if (val != -1)
                 {
                     if (total == -1)
@@ -178,7 +178,7 @@ namespace Battleship.Data
 
 		private void _ResizeStatsArray( string commanderId )
 		{
-			int[] newStats = new int[(int)EUserStat.NumUserStats];
+			int[] newStats = Enumerable.Repeat(-1, (int)EUserStat.NumUserStats).ToArray();
 			for (int i = 0; i < m_Stats[commanderId].Length; i++) {
 				newStats[i] = m_Stats[commanderId][i];
 			}

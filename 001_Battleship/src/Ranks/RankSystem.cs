@@ -157,8 +157,8 @@ namespace Battleship.Ranks
                 {
                     break;
                 }
-                // A rank is added only when the reward strictly exceeds its cost.
-                if(tmpReward > rank.starsNeeded)
+                // A rank is added when the reward reaches its cost.
+                if(tmpReward >= rank.starsNeeded)
                 {
                     ranksUp.Add(rank);
                 }
