@@ -194,6 +194,26 @@ public class GameplayTests : EngineTest
         Assert.Equal((Color)style.m_MissColour, image.color);
     }
 
+    [Fact]
+    public void AMovableSelectionShowsItsOutlineAgainAndLightensAnAccentedCellKeepingItsTint()
+    {
+        var gridView = new GameObject("grid").AddComponent<UIGridView>();
+        gridView.m_SlightlyAboveCellLayer = new GameObject("layer", typeof(RectTransform)).transform as RectTransform;
+        var parent = new GameObject("preview", typeof(RectTransform)).transform as RectTransform;
+        var selection = new UIGridPreviewMovableSelection(parent, new[] { new Coord(0, 0), new Coord(1, 0) }, gridView, true);
+        GameObject outline = parent.Find("PreviewOutlineValid").gameObject;
+
+        selection.EnableOutline(false);
+        selection.EnableOutline(true);
+        Assert.True(outline.activeSelf);
+
+        selection.SetAccentedHighlight(new Coord(1, 0));
+        selection.SetValid(false);
+        var cells = gridView.m_SlightlyAboveCellLayer.GetComponentsInChildren<UnityEngine.UI.Image>();
+        Assert.Equal(cells[0].color.a, cells[1].color.a, 3);
+        Assert.Equal(cells[0].color.r + 0.1f, cells[1].color.r, 3);
+    }
+
     /// <summary>ActionSingleShot.Do up to its feedback (which draws on the in-game grid view).</summary>
     static void _Shoot(Game game, GamePlayer shooter, Coord target)
     {

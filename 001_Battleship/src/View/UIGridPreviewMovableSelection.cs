@@ -168,13 +168,13 @@ public class UIGridPreviewMovableSelection
             return;
         }
         // Restores whichever outline matches the stored validity.
-        SetValid(m_Valid);
+        m_OutlineValid.gameObject.SetActive(m_Valid);
+        m_OutlineInvalid.gameObject.SetActive(!m_Valid);
     }
 
     public void SetValid(bool valid)
     {
-        // No change when validity is unchanged, which also means EnableOutline(true) can't re-show
-        // outlines after EnableOutline(false).
+        // No change when validity is unchanged.
         if (m_Valid != valid)
         {
             m_Valid = valid;
@@ -191,9 +191,9 @@ public class UIGridPreviewMovableSelection
             m_HighlightedCells[i].color = m_Valid ? new Color32(32, 158, 255, 90) : new Color32(254, 34, 34, 102);
             if (m_AccentedHighlights.Contains(i))
             {
-                // Accented cells are lightened by 0.1 per channel on top of the valid or invalid
-                // tint.
-                m_HighlightedCells[i].color += new Color(0.1f, 0.1f, 0.1f) ;
+                // Accented cells are lightened by 0.1 per colour channel on top of the valid or
+                // invalid tint, which keeps its alpha.
+                m_HighlightedCells[i].color += new Color(0.1f, 0.1f, 0.1f, 0f) ;
             }
             
         }
