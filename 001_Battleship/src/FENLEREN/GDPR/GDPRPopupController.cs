@@ -211,9 +211,10 @@ namespace FENLEREN.GDPR
             var popup = AgeGatePopup.Show(args);
             popup.OnConfirmCallback = () =>
             {
-                // Convert.ToInt32 returns 0 for a null string, which counts as under-age.
-                // Non-numeric text throws.
-                if (Convert.ToInt32(popup.Age) >= LEGAL_AGE)
+                // A null, empty or non-numeric age reads as 0, which counts as under-age.
+                int age;
+                int.TryParse(popup.Age, out age);
+                if (age >= LEGAL_AGE)
                 {
                     UserUnderage = false;
                     OnAgeGateAllowed();
