@@ -758,11 +758,11 @@ namespace Battleship.UI.MenuSystem
                         }
                     }
                 }
-
-                // The queue is started only after it is fully built, so Update never sees a
-                // partial queue.
-                m_AnimationsInitialized = true;   
             }
+
+            // The queue is started only after it is fully built, so Update never sees a
+            // partial queue. A replay's empty queue completes at once.
+            m_AnimationsInitialized = true;   
         }
 
         void OnAnimationsCompleted(bool animate = true)
