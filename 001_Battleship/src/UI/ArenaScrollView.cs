@@ -153,7 +153,7 @@ namespace Battleship.UI
         {
             for (int i = 0; i < m_ScrollItems.Length; i++)
             {
-                if(m_ScrollItems[i].Item.Equals(arena))
+                if(m_ScrollItems[i].Item.Equals(arena.id))
                 {
                     _OnItemClicked(m_ScrollItems[i]);
                 }
