@@ -75,7 +75,7 @@ public class AITests : EngineTest
     }
 
     [Fact]
-    public void AISalvoWithFewerShootableCellsThanItsAccuracyLeavesTheState()
+    public async System.Threading.Tasks.Task AISalvoWithFewerShootableCellsThanItsAccuracyLeavesTheState()
     {
         SoloGame.Give(m_AI, "SV", 3, 4);
         m_AI.Energy = 5;
@@ -83,7 +83,8 @@ public class AITests : EngineTest
         var state = new ASalvoState(m_Game, m_AI);
         state.Enter();
         var update = System.Threading.Tasks.Task.Run(() => state.Update());
-        Assert.True(update.Wait(5000) && update.Result);
+        Assert.Same(update, await System.Threading.Tasks.Task.WhenAny(update, System.Threading.Tasks.Task.Delay(5000)));
+        Assert.True(await update);
         Assert.Equal(5, m_AI.Energy);
     }
 
