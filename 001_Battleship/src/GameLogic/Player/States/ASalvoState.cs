@@ -35,11 +35,13 @@ namespace Battleship.GameLogic.Player.States
         }
 
         /// <summary>
-        /// A salvo needs as many distinct shootable enemy cells as its accuracy.
+        /// A salvo needs as many distinct shootable enemy cells as its accuracy. Asking for as many
+        /// cells as the grid holds returns every shootable cell without drawing from the random source.
         /// </summary>
         private bool _DoSalvo()
         {
-            return GridLogic.GetRandomShootableCells(m_Game.GetOpponentForPlayer(m_Player.playerId).grid, true, m_Ability.accuracy).Count == m_Ability.accuracy;
+            Grid enemyGrid = m_Game.GetOpponentForPlayer(m_Player.playerId).grid;
+            return GridLogic.GetRandomShootableCells(enemyGrid, true, enemyGrid.cellList.Length).Count >= m_Ability.accuracy;
         }
 
 
